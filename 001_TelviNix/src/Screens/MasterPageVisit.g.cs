@@ -1,0 +1,24 @@
+namespace TelviNix.Screens {
+    using System.Collections.Generic;
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+    
+    
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class MasterPageVisit : global::Xamarin.Forms.ContentPage {
+        
+        public Xamarin.Forms.ListView ListView {
+            get {
+                return listView;
+            }
+        }
+        
+        public MasterPageVisit() {
+            this.InitializeComponent();
+            List<MasterPageItem> masterPageItems = new List<MasterPageItem>();
+            masterPageItems.Add(new MasterPageItem() { Title = Resx.AppResources.SuspendVisit, IconSource = "suspend.png", TargetType = typeof(HomeScreen) });
+            masterPageItems.Add(new MasterPageItem() { Title = Resx.AppResources.QuitVisit, IconSource = "logout.png", TargetType = null });
+            listView.ItemsSource = masterPageItems;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.IO;
+using TelviNix.Interfaces;
+
+namespace TelviNix.Droid.Implementation
+{
+    class ReadFromFile : IReadFromFile
+    {
+        public Stream LoadFromfile(string fileName)
+        {
+            // The caller owns the returned stream; a missing file throws FileNotFoundException.
+            return File.OpenRead(fileName.ToString());
+        }
+    }
+}
