@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using TelviNix.Droid;
 using TelviNix.Interfaces;
 
+[assembly: Dependency(typeof(TelviNix.Droid.SaveFile))]
+
 namespace TelviNix.Droid
 {
     class SaveFile : ISaveFile

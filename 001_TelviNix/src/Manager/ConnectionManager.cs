@@ -1415,7 +1415,7 @@ namespace TelviNix.Manager
                                             int countDateUpd = 0;
                                             foreach (InventorySpace inv in singleInventorySpaces)
                                             {
-                                                int oldIdPos = inv.idPos;
+                                                long oldIdPos = inv.idPos;
                                                 int oldId = inv.localId;
                                                 inv.dateSynchro = DateTime.UtcNow;
                                                 inv.Id = responseReturn.newInventorySpaceIds[count];
@@ -1445,8 +1445,8 @@ namespace TelviNix.Manager
 
                                             foreach (PlanogramUpdate planogram in singlePlanograms)
                                             {
-                                                PlanogramUpdate localPlanogram = await App.Database.GetPlanogram(planogram.IdPlano);
-                                                await App.Database.SavePlanogram(localPlanogram);
+                                                PlanogramUpdate localPlanogram = await App.Database.GetPlanogramUpdate(planogram.IdPlano, planogram.IdPos);
+                                                await App.Database.SavePlanogramUpdate(localPlanogram);
                                             }
 
                                             foreach (Contact cnt in singleContacts)

@@ -1,4 +1,3 @@
-using TelviNix.ViewModel;
 using System;
 
 namespace TelviNix.Model

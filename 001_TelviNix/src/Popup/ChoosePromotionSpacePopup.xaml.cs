@@ -7,10 +7,8 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 
-using static TelviNix.Commons;
 
 using TelviNix.Screens;
-using TelviNix.Screens._Product;
 
 namespace TelviNix.Popup
 {

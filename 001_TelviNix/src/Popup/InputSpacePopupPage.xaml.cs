@@ -36,6 +36,8 @@ namespace TelviNix.Popup
             this.editSpace = editSpace;
 
             InitializeComponent();
+            cbBrands.ItemTemplate = CreateBrandItemTemplate();
+            cbSpaceType.ItemTemplate = CreateSpaceTypeItemTemplate();
             Populate();
         }
 

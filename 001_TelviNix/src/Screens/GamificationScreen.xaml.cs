@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
-using TelviNix.Services;
-using TelviNix.Models;
 using Newtonsoft.Json;
 
 namespace TelviNix.Screens

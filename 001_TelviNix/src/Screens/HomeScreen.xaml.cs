@@ -161,7 +161,7 @@ namespace TelviNix.Screens
 			StateActivityIndicator(false);
 		}
 
-		async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+		async void OnItemSelected(object sender, ItemTappedEventArgs e)
 		{
 			slHome.IsEnabled = false;
 			var visit = (VisitDisplay)((ListView)sender).SelectedItem;

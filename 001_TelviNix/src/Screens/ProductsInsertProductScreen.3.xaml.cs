@@ -7,6 +7,16 @@ namespace TelviNix.Screens
 {
     public partial class ProductsInsertProductScreen : ContentPage
     {
+        private CachedImage iBackGround, bCamera, bEnter;
+        private Grid gInsert;
+        private Entry eBarcode, eQuantity, ePrice, eRows, eColumns;
+        private EntryBehavior BarcodeValidator, QuantityValidator, PriceValidator, RowValidator, ColumnValidator;
+        private Switch sOutStock, sPromotion;
+        private Label lCurrency, lColumnsRows, lRows, lColumns, lPrice;
+        private Button bInsertProduct, bCompleteInventory;
+        private SfListView lvInventoryProducts;
+        private DataTemplate RightSwipeTemplate;
+
         /// <summary>
         /// Insert stays disabled until all five entry validators report IsValid.
         /// </summary>
@@ -396,9 +406,9 @@ namespace TelviNix.Screens
             lvInventoryProducts.ItemTapped += OnItemTapped;
             lvInventoryProducts.SwipeStarted += lvInventoryProductsSwipeStarted;
             lvInventoryProducts.SwipeEnded += lvInventoryProductsSwipeEnded;
-            RightSwipeTemplate = new DataTemplate(new RightSwipeTemplateLoader { root = this }.LoadDataTemplate);
+            RightSwipeTemplate = new DataTemplate(CreateRightSwipeTemplateContent);
             lvInventoryProducts.RightSwipeTemplate = RightSwipeTemplate;
-            lvInventoryProducts.ItemTemplate = new DataTemplate(new ItemTemplateLoader { root = this }.LoadDataTemplate);
+            lvInventoryProducts.ItemTemplate = new DataTemplate(CreateProductItemCell);
 
             bCompleteInventory = new Button
             {

@@ -1,30 +1,15 @@
 using System;
-using TelviNix.BusinessLogic;
-using TelviNix.LocalDB.Repositories;
-using TelviNix.Global_Classes;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
-using TelviNix.BE;
 using TelviNix.Interfaces;
 using Syncfusion.ListView.XForms;
 using ZXing.Net.Mobile.Forms;
 using FFImageLoading.Forms;
-using static TelviNix.Global_Classes.Tools;
-using TelviNix.Screens.Popups;
 using TelviNix.Behaviors;
-using TelviNix.Helpers;
-using TelviNix.Services;
-using Exception = System.Exception;
-using TelviNix.LocalDB.Entities;
-using Product = TelviNix.BusinessLogic.Product;
-using Promotion = TelviNix.LocalDB.Entities.Promotion;
-using ScannereService = TelviNix.Services.ScannereService;
-using ExternalPromotion = TelviNix.BusinessLogic.ExternalPromotion;
 
 namespace TelviNix.Screens  
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductsInsertProductScreen : ContentPage
     {
         #region Class properties 

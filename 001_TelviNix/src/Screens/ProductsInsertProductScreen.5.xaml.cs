@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TelviNix.Screens
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ProductsInsertProductScreen : ContentPage
 	{
 		public ProductsInsertProductScreen ()

@@ -12,7 +12,6 @@ using System.Linq;
 using Rg.Plugins.Popup.Services;
 using System.Collections.ObjectModel;
 using TelviNix.Model.Helper;
-using TelviNix.Helpers;
 using System.Globalization;
 
 namespace TelviNix.Screens

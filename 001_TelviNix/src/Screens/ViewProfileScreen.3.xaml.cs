@@ -6,13 +6,8 @@ using ImageCircle.Forms.Plugin.Abstractions;
 using Rg.Plugins.Popup.Services;
 using TelviNix.Behaviors;
 using TelviNix.Model;
-using TelviNix.Services;
 using TelviNix.Screens.Templates;
-using TelviNix.Screens.Templates.Cells;
 using TelviNix.Screens.Templates.OnScreenViews;
-using TelviNix.Utils;
-using TelviNix.Exceptions;
-using TelviNix.Screens.Templates.Popup;
 
 using Plugin.Media;
 using Plugin.Media.Abstractions;

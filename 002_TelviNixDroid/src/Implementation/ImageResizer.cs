@@ -2,6 +2,7 @@ using System.IO;
 using Android.Graphics;
 using Java.Nio;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TelviNix.Droid.Implementation.ImageResizer))]
 
 namespace TelviNix.Droid.Implementation
 {

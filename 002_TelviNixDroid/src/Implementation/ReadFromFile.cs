@@ -1,6 +1,8 @@
 using System.IO;
 using TelviNix.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TelviNix.Droid.Implementation.ReadFromFile))]
+
 namespace TelviNix.Droid.Implementation
 {
     class ReadFromFile : IReadFromFile

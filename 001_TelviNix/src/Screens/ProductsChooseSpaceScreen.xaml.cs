@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using TelviNix.Model;
 using TelviNix.Utility;
 using TelviNix.Screens.Templates.OnScreenViews;
-using TelviNix.Views;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -14,7 +14,6 @@ using TelviNix.SFConverter;
 using TelviNix.Interfaces;
 using Rg.Plugins.Popup.Services;
 using TelviNix.Popup;
-using Branch = TelviNix.Model.Branch;
 
 namespace TelviNix.Screens
 {

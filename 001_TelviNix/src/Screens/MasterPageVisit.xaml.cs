@@ -16,6 +16,7 @@ namespace TelviNix.Screens {
         public MasterPageVisit() {
             this.InitializeComponent();
             List<MasterPageItem> masterPageItems = new List<MasterPageItem>();
+            masterPageItems.Add(new MasterPageItem() { Title = Resx.AppResources.Contacts, IconSource = "profile.png", TargetType = typeof(ContactScreen) });
             masterPageItems.Add(new MasterPageItem() { Title = Resx.AppResources.SuspendVisit, IconSource = "suspend.png", TargetType = typeof(HomeScreen) });
             masterPageItems.Add(new MasterPageItem() { Title = Resx.AppResources.QuitVisit, IconSource = "logout.png", TargetType = null });
             listView.ItemsSource = masterPageItems;
