@@ -131,6 +131,7 @@ namespace Android.Device
         // Appearing/Disappearing when the page on top (popups aside) changes, as the platform sends them.
         static bool Appear()
         {
+            // A page on screen has its platform view: its dialogs show at once.
             if (app?.MainPage != null) foreach (var p in Pages(app.MainPage).Concat(app.MainPage.Navigation.ModalStack.SelectMany(Pages)).Concat(Popups())) p.IsPlatformEnabled = true;
             var top = app == null ? null : TopPage(false);
             if (top == shown) return false;
@@ -139,8 +140,6 @@ namespace Android.Device
             Guard(() => { old?.SendDisappearing(); top?.SendAppearing(); });
             return true;
         }
-
-        // A page on screen has its platform view: its dialogs are shown at once.
 
         static IEnumerable<Page> Pages(Page page) => new[] { page }.Concat(page is FlyoutPage f ? Pages(f.Flyout).Concat(Pages(f.Detail))
             : page is NavigationPage n ? n.Navigation.NavigationStack.SelectMany(Pages) : page is MultiPage<Page> m ? m.Children.SelectMany(Pages) : new Page[0]);
@@ -178,9 +177,6 @@ namespace Android.Device
             var page = TopPage(true);
             if (page == null) { output.WriteLine("SCREEN (none)"); return; }
             Names(page);
-            for (var t = page.GetType(); t != null && t.Assembly != typeof(Page).Assembly; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                    if (typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(page) is Element e) names.TryAdd(e, f.Name);
             var popup = Popups().Contains(page);
             output.WriteLine($"{(popup ? "POPUP" : "SCREEN")} {page.GetType().Name}{Attr("title", page.Title)}{(page.IsEnabled ? "" : " disabled")}");
             Walk(page, "  ");
@@ -225,7 +221,7 @@ namespace Android.Device
             || v switch
             {
                 Layout _ => v.GetType().Assembly != typeof(View).Assembly && Text(v) != null,
-                Image i => names.ContainsKey(i),
+                _ when Prop(v, "Source") is ImageSource => names.ContainsKey(v),
                 BoxView _ => false,
                 ActivityIndicator a => a.IsRunning,
                 Label l => names.ContainsKey(l) || !string.IsNullOrEmpty(Text(l)),
@@ -246,7 +242,7 @@ namespace Android.Device
             if (Prop(e, "Value") is object value) s += Attr("value", Convert.ToString(value, CultureInfo.InvariantCulture));
             if (e is DatePicker date) s += " date=" + date.Date.ToString("yyyy-MM-dd");
             if (e is TimePicker time) s += " time=" + time.Time.ToString(@"hh\:mm");
-            if (e is Image image) s += Attr("source", image.Source is FileImageSource f ? f.File : image.Source is UriImageSource u ? u.Uri.ToString() : image.Source?.GetType().Name);
+            if (Prop(e, "Source") is ImageSource source) s += Attr("source", source is FileImageSource f ? f.File : source is UriImageSource u ? u.Uri.ToString() : source.GetType().Name);
             if (Prop(e, "DeviceChoices") is IEnumerable<string> choices) s += Attr("choices", string.Join("|", choices));
             if (e is VisualElement v && !v.IsEnabled) s += " disabled";
             if (e is View view && Tappable(view) == view) s += " tap";
@@ -334,29 +330,33 @@ namespace Android.Device
             var parts = line.Split(' ', 2);
             var rest = parts.Length > 1 ? parts[1].Trim() : "";
             var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string Word(int i) => i < words.Length ? words[i] : throw new DeviceError("missing argument: " + line);
+            string After() => rest.Substring(Word(0).Length).TrimStart();
+            double Number(int i) => double.TryParse(Word(i), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : throw new DeviceError("not a number: " + words[i]);
             switch (parts[0])
             {
                 case "tap": Guard(() => Tap(rest)); break;
-                case "type": Guard(() => TypeText(words[0], rest.Substring(words[0].Length).TrimStart())); break;
-                case "pick": Guard(() => Pick(words[0], rest.Substring(words[0].Length).TrimStart())); break;
+                case "type": Guard(() => TypeText(Word(0), After())); break;
+                case "pick": Guard(() => Pick(Word(0), After())); break;
                 case "check": Guard(() => Check(rest)); break;
                 case "swipe":
-                    var swipeList = Find(words[0]);
+                    var swipeList = Find(Word(0));
                     if (!HasMethod(swipeList, "DeviceSwipeRow")) throw new DeviceError(words[0] + " cannot be swiped");
-                    Guard(() => Call(swipeList, "DeviceSwipeRow", int.Parse(words[1])));
+                    var row = (int)Number(1);
+                    Guard(() => Call(swipeList, "DeviceSwipeRow", row));
                     break;
                 case "answer": Guard(() => Answer(rest)); break;
                 case "back": Guard(Back); break;
                 case "network": DeviceState.NetworkOn = rest == "on"; break;
                 case "gps":
-                    DeviceState.Latitude = rest == "off" ? null : double.Parse(words[0], CultureInfo.InvariantCulture);
-                    DeviceState.Longitude = rest == "off" ? null : double.Parse(words[1], CultureInfo.InvariantCulture);
+                    DeviceState.Latitude = rest == "off" ? null : Number(0);
+                    DeviceState.Longitude = rest == "off" ? null : Number(1);
                     break;
-                case "camera": DeviceState.NextPhoto = rest == "cancel" ? null : Path.GetFullPath(rest); break;
-                case "gallery": DeviceState.GalleryFile = Path.GetFullPath(rest); break;
+                case "camera": DeviceState.NextPhoto = Word(0) == "cancel" ? null : Path.GetFullPath(rest); break;
+                case "gallery": DeviceState.GalleryFile = Path.GetFullPath(Word(0) == null ? null : rest); break;
                 case "scan": Guard(() => DeviceState.Scan(rest)); break;
                 case "calendar": DeviceState.Calendars.Add(new DeviceCalendar { Id = (DeviceState.Calendars.Count + 1).ToString(), Name = rest }); break;
-                case "wait": Pump(int.Parse(rest)); break;
+                case "wait": Pump((int)Number(0)); break;
                 default: throw new DeviceError("unknown command: " + line);
             }
         }
@@ -412,8 +412,10 @@ namespace Android.Device
             Enabled(target, key);
             int Index(IList<string> choices) =>
                 choices.IndexOf(choice) is var i && i >= 0 ? i : int.TryParse(choice, out var n) && n >= 0 && n < choices.Count ? n : throw new DeviceError($"{key} has no choice {choice}");
-            if (target is DatePicker date) date.Date = DateTime.ParseExact(choice, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            else if (target is TimePicker time) time.Time = TimeSpan.ParseExact(choice, @"hh\:mm", CultureInfo.InvariantCulture);
+            if (target is DatePicker date)
+                date.Date = DateTime.TryParseExact(choice, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : throw new DeviceError("not a date (yyyy-MM-dd): " + choice);
+            else if (target is TimePicker time)
+                time.Time = TimeSpan.TryParseExact(choice, @"hh\:mm", CultureInfo.InvariantCulture, out var t) ? t : throw new DeviceError("not a time (HH:mm): " + choice);
             else if (target is Picker picker) picker.SelectedIndex = Index(picker.Items);
             else if (Prop(target, "DeviceChoices") is IEnumerable<string> choices) Call(target, "DevicePick", Index(choices.ToList()));
             else throw new DeviceError(key + " is not a picker");

@@ -1,0 +1,65 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using SQLite;
+using TelviNix.Server;
+
+namespace TelviNix.Tests
+{
+    /// <summary>The replacement backend, in this process on a free loopback port.</summary>
+    public sealed class Backend : IDisposable
+    {
+        readonly WebApplication app;
+        public string Url { get; }
+        public JObject Db => app.Services.GetRequiredService<Store>().Db;
+
+        public Backend()
+        {
+            app = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            app.StartAsync().GetAwaiter().GetResult();
+            Url = app.Urls.First() + "/";
+        }
+
+        public void Dispose() => app.StopAsync().GetAwaiter().GetResult();
+    }
+
+    /// <summary>The stand-in phone: the device program, run as the README starts it, on its own data folder.</summary>
+    public sealed class Phone : IDisposable
+    {
+        static readonly string bin = AppContext.BaseDirectory.TrimEnd('/');
+        static readonly string device = Path.GetFullPath(Path.Combine(bin, "../../../../../stubs/Android/Device/bin",
+            Path.GetFileName(Path.GetDirectoryName(bin)), "net10.0/Device.dll"));
+        readonly string url;
+        public string Data { get; } = Directory.CreateTempSubdirectory("telvinix-phone-").FullName;
+
+        public Phone(Backend backend) => url = backend.Url;
+
+        /// <summary>Types the commands, one a line, and returns all that the device printed.</summary>
+        public string Run(params string[] commands)
+        {
+            var psi = new ProcessStartInfo("dotnet", $"\"{device}\" --data \"{Data}\"")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+            };
+            psi.Environment["TELVINIX_URL"] = url;
+            using var p = Process.Start(psi);
+            var err = p.StandardError.ReadToEndAsync();
+            p.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
+            p.StandardInput.Close();
+            var output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output + err.Result;
+        }
+
+        /// <summary>The screen printed after the last command.</summary>
+        public static string Last(string output) => output.Substring(output.LastIndexOf("\n> ", output.LastIndexOf("\n> quit") - 1) + 1);
+
+        public SQLiteConnection Db() => new SQLiteConnection(Directory.GetFiles(Data, "TelviNix.db3", SearchOption.AllDirectories).Single());
+
+        public void Dispose() => Directory.Delete(Data, true);
+    }
+}
