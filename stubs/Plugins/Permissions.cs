@@ -6,7 +6,7 @@ using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Calendar }
+    public enum Permission { Calendar, Location }
     public enum PermissionStatus { Granted }
 
     public interface IPermissions

@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using ImageCircle.Forms.Plugin.Abstractions;
 using Rg.Plugins.Popup.Services;
 using TelviNix.Popup;
-using TelviNix.Core;
 using FFImageLoading.Forms;
 
 namespace TelviNix.Screens

@@ -8,7 +8,6 @@ using TelviNix.Model;
 using SQLite;
 using System.Drawing;
 using TelviNix.Resx;
-using TelviNix.DependencyImpl;
 using System.Collections.ObjectModel;
 using TelviNix.Manager;
 using Rg.Plugins.Popup.Services;

@@ -3,7 +3,6 @@ using FFImageLoading.Forms;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using TelviNix.Behaviors;
-using TelviNix.Helpers;
 using TelviNix.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -110,7 +110,7 @@ namespace Android.Device
         }
 
         // Lets the app finish what the last action started: the UI queue empty and no async operation
-        // pending, or a dialog open, or nothing new for a second; at most 30 s.
+        // pending, or a dialog open, or nothing new for a while (a popup waiting for the user, or 5 s); at most 30 s.
         static void Settle()
         {
             var total = Stopwatch.StartNew();
@@ -118,7 +118,7 @@ namespace Android.Device
             while (total.ElapsedMilliseconds < 30000)
             {
                 if (ui.RunOne(20) || Appear()) { idle.Restart(); continue; }
-                if (dialog != null || ui.Ops == 0 && idle.ElapsedMilliseconds > 100 || idle.ElapsedMilliseconds > 1000) return;
+                if (dialog != null || idle.ElapsedMilliseconds > (ui.Ops == 0 ? 100 : Popups().Count > 0 ? 300 : 5000)) return;
             }
         }
 

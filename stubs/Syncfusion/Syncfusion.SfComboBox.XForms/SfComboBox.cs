@@ -26,6 +26,7 @@ namespace Syncfusion.XForms.ComboBox
 
         public IEnumerable DataSource { get; set; }
         public string DisplayMemberPath { get; set; }
+        public DataTemplate ItemTemplate { get; set; }
         public object SelectedItem
         {
             get => selectedItem;

@@ -1,0 +1,55 @@
+using System.Linq;
+using TelviNix.Model;
+using Xunit;
+
+namespace TelviNix.Tests
+{
+    public class SessionTests
+    {
+        internal static readonly string[] LogIn = { "type eUsername anna.rossi@mivolix.example", "type ePassword Shelf-2024", "tap Login" };
+
+        [Fact]
+        public void TheDeviceStartsOnTheLoginScreen()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var screen = Phone.Last(phone.Run("type eUsername ana@example.com"));
+            Assert.StartsWith("> type eUsername ana@example.com\nSCREEN LoginScreen", screen);
+            Assert.Contains("Entry eUsername text=\"ana@example.com\"", screen);
+            Assert.Contains("Entry ePassword", screen);
+            Assert.Contains("SfCheckBox cbRememberMe text=\"Remember me\"", screen);
+            Assert.Contains("Button text=\"Login\"", screen);
+            Assert.Contains("Label text=\"Forgot your password?\" tap", screen);
+        }
+
+        [Fact]
+        public void LoggingInStoresTheUserAndMasterDataAndOpensHome()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var screen = Phone.Last(phone.Run(LogIn));
+            Assert.Contains("SCREEN HomeScreen", screen);
+            Assert.Contains("Label lTitle text=\"Welcome, Anna\"", screen);
+            using var db = phone.Db();
+            var user = db.Table<AspNetUser>().Single();
+            Assert.Equal("Anna", user.Name);
+            Assert.NotEmpty(user.PasswordHashPclCrypto);
+            Assert.NotEmpty(db.Table<Country>());
+            Assert.NotEmpty(db.Table<Brand>());
+            Assert.NotEmpty(db.Table<DataFeedProduct>());
+            Assert.NotEmpty(db.Table<PromotionType>());
+        }
+
+        [Fact]
+        public void AWrongPasswordAndALockedAccountAreRefused()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run("type eUsername anna.rossi@mivolix.example", "type ePassword wrong", "tap Login", "answer OK",
+                "type eUsername marco.bianchi@mivolix.example", "type ePassword Locked-2024", "tap Login");
+            Assert.Contains("ALERT title=\"Login\" message=\"The login failed. Try again.\"", output);
+            Assert.Contains("message=\"Your account is locked. Contact your administrator.\"", Phone.Last(output));
+            Assert.DoesNotContain("SCREEN HomeScreen", output);
+        }
+    }
+}
