@@ -159,6 +159,7 @@ public static class ServerApp
                 var o = new JObject(p) { ["Chain"] = s.Row("chains", "Id", p["IdChain"])?["Name"] };
                 if (o["PromotionProducts"] is not JArray) o["PromotionProducts"] = new JArray();
                 foreach (var pp in o["PromotionProducts"].OfType<JObject>()) if (pp["ExternalOrders"] is not JArray) pp["ExternalOrders"] = new JArray();
+                o["PromotionProductsMemo"] = string.Join("<br />", o["PromotionProducts"].Select(pp => $"{pp["SkuProduct"]} - {pp["ProductName"]}"));
                 return o;
             }));
         });

@@ -16,6 +16,7 @@ namespace TelviNix.Model
         /// The id of the order. Initial value is provided by the sql server
         /// function.
         /// </summary>
+        [SQLite.PrimaryKey]
         public int Id { get; set; }
 
         /// <summary>

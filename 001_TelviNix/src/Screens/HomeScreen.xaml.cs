@@ -193,7 +193,7 @@ namespace TelviNix.Screens
 			}
 			isSynchronizing = true;
 
-			if (!(CrossConnectivity.Current.IsConnected || Constants.networkAvailable))
+			if (!(CrossConnectivity.Current.IsConnected && Constants.networkAvailable))
 			{
 				await this.DisplayAlert(AppResources.Warning, AppResources.InternetConnectionNeeded, AppResources.Ok);
 				isSynchronizing = false;

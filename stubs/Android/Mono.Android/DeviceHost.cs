@@ -201,10 +201,10 @@ namespace Android.Device
         {
             foreach (var e in Children(element))
             {
-                if (e is VisualElement v && !v.IsVisible) continue;
+                if (!IsShown(e)) continue;
                 var rows = Rows(e);
                 if (Shows(e)) output.WriteLine(indent + Describe(e));
-                if (rows != null) foreach (var row in rows) output.WriteLine($"{indent}  #{row.Index}{Attr("", row.Text)}");
+                if (rows != null) foreach (var row in rows) output.WriteLine((row.Group == null ? "" : $"{indent}  GROUP{Attr("", row.Group)}\n") + $"{indent}  #{row.Index}{Attr("", row.Text)}");
                 else Walk(e, indent);
             }
         }
@@ -246,6 +246,7 @@ namespace Android.Device
             if (Prop(e, "DeviceChoices") is IEnumerable<string> choices) s += Attr("choices", string.Join("|", choices));
             if (e is VisualElement v && !v.IsEnabled) s += " disabled";
             if (e is View view && Tappable(view) == view) s += " tap";
+            if (e is VisualElement faded && faded.Opacity < 1) s += " opacity=" + faded.Opacity.ToString(CultureInfo.InvariantCulture);
             return s;
         }
 
@@ -267,7 +268,7 @@ namespace Android.Device
             return string.Join(" | ", parts);
         }
 
-        class Row { public int Index; public string Text; public List<Element> Views; public Action Tap; }
+        class Row { public int Index; public string Text; public List<Element> Views; public Action Tap; public string Group; }
 
         // The rows of a list on screen: a ListView's cells, a stand-in list's row views, or the lists of a page.
         static List<Row> Rows(Element e)
@@ -283,7 +284,7 @@ namespace Android.Device
                         var (cell, index) = (group[i], i);
                         rows.Add(new Row
                         {
-                            Index = rows.Count, Views = new List<Element> { cell },
+                            Index = rows.Count, Views = new List<Element> { cell }, Group = g >= 0 && i == 0 && group.HeaderContent is ViewCell head ? RowText(head.View) : null,
                             Text = cell is TextCell t ? string.Join(" | ", new[] { t.Text, t.Detail }.Where(x => !string.IsNullOrEmpty(x))) : RowText(cell is ViewCell vc ? vc.View : cell),
                             Tap = () => { if (g < 0) list.NotifyRowTapped(index, cell); else list.NotifyRowTapped(g, index, cell); }
                         });
@@ -311,7 +312,11 @@ namespace Android.Device
             return null;
         }
 
-        static bool IsShown(Element e) => !(e is VisualElement v) || v.IsVisible;
+        static bool IsShown(Element e) => !(e is VisualElement v) || v.IsVisible && !(v.Parent is Grid g
+            && (Zero(g.RowDefinitions.Select(r => r.Height), Grid.GetRow(v), Grid.GetRowSpan(v)) || Zero(g.ColumnDefinitions.Select(c => c.Width), Grid.GetColumn(v), Grid.GetColumnSpan(v))));
+
+        // A view whose grid rows (or columns) all have the absolute size 0 takes no room on screen.
+        static bool Zero(IEnumerable<GridLength> sizes, int at, int span) => sizes.Skip(at).Take(span).ToList() is var s && s.Count > 0 && s.All(l => l.IsAbsolute && l.Value == 0);
 
         static IEnumerable<Element> Descendants(Element e)
         {
@@ -336,13 +341,19 @@ namespace Android.Device
             switch (parts[0])
             {
                 case "tap": Guard(() => Tap(rest)); break;
-                case "type": Guard(() => TypeText(Word(0), After())); break;
+                case "type": Guard(() =>
+                {
+                    // The name is the shortest run of first words that finds a control (a label's text may hold spaces).
+                    var key = Enumerable.Range(1, words.Length).Select(n => string.Join(" ", words.Take(n))).FirstOrDefault(k => TryFind(k) != null) ?? Word(0);
+                    TypeText(key, rest.Substring(key.Length).TrimStart());
+                }); break;
                 case "pick": Guard(() => Pick(Word(0), After())); break;
                 case "check": Guard(() => Check(rest)); break;
                 case "swipe":
                     var swipeList = Find(Word(0));
                     if (!HasMethod(swipeList, "DeviceSwipeRow")) throw new DeviceError(words[0] + " cannot be swiped");
                     var row = (int)Number(1);
+                    if (row < 0 || row >= Rows(swipeList).Count) throw new DeviceError($"{words[0]} has no row {row}");
                     Guard(() => Call(swipeList, "DeviceSwipeRow", row));
                     break;
                 case "answer": Guard(() => Answer(rest)); break;
@@ -355,7 +366,12 @@ namespace Android.Device
                 case "camera": DeviceState.NextPhoto = Word(0) == "cancel" ? null : Path.GetFullPath(rest); break;
                 case "gallery": DeviceState.GalleryFile = Path.GetFullPath(Word(0) == null ? null : rest); break;
                 case "scan": Guard(() => DeviceState.Scan(rest)); break;
-                case "calendar": DeviceState.Calendars.Add(new DeviceCalendar { Id = (DeviceState.Calendars.Count + 1).ToString(), Name = rest }); break;
+                case "calendar":
+                    // A new name adds a calendar; a known one is opened: its events are printed.
+                    if (DeviceState.Calendars.FirstOrDefault(c => c.Name == rest) is DeviceCalendar open)
+                        foreach (var ev in open.Events) output.WriteLine($"EVENT {open.Name} {ev.Start:yyyy-MM-dd HH:mm}-{ev.End:HH:mm}{Attr("", ev.Name)}{Attr("at", ev.Location)}");
+                    else DeviceState.Calendars.Add(new DeviceCalendar { Id = (DeviceState.Calendars.Count + 1).ToString(), Name = rest });
+                    break;
                 case "wait": Pump((int)Number(0)); break;
                 default: throw new DeviceError("unknown command: " + line);
             }
@@ -397,6 +413,8 @@ namespace Android.Device
         static void TypeText(string key, string text)
         {
             var target = Find(key);
+            // A field without a name is typed into through the label before it.
+            if (target is Label) target = Descendants(TopPage(true)).SkipWhile(e => e != target).OfType<InputView>().FirstOrDefault() ?? target;
             Enabled(target, key);
             KeyboardShown = true;
             if (HasMethod(target, "DeviceType")) Call(target, "DeviceType", text);
@@ -434,18 +452,20 @@ namespace Android.Device
 
         static void Answer(string button)
         {
-            if (dialog is AlertArguments alert && (button == alert.Accept || button == alert.Cancel)) alert.SetResult(button == alert.Accept);
-            else if (dialog is ActionSheetArguments sheet && SheetButtons(sheet).Contains(button)) sheet.SetResult(button);
-            else throw new DeviceError(dialog == null ? "no dialog is open" : "the dialog has no button " + button);
-            dialog = null;
+            // The dialog closes before its result runs on: the app's next dialog may open within SetResult.
+            var open = dialog;
+            if (open is AlertArguments alert && (button == alert.Accept || button == alert.Cancel)) { dialog = null; alert.SetResult(button == alert.Accept); }
+            else if (open is ActionSheetArguments sheet && SheetButtons(sheet).Contains(button)) { dialog = null; sheet.SetResult(button); }
+            else throw new DeviceError(open == null ? "no dialog is open" : "the dialog has no button " + button);
         }
 
         // The hardware back button: a dialog is cancelled; else the top popup or page is asked, then popped.
         static void Back()
         {
-            if (dialog is AlertArguments alert) alert.SetResult(false);
-            else if (dialog is ActionSheetArguments sheet) sheet.SetResult(sheet.Cancel);
-            if (dialog != null) dialog = null;
+            var open = dialog;
+            dialog = null;
+            if (open is AlertArguments alert) alert.SetResult(false);
+            else if (open is ActionSheetArguments sheet) sheet.SetResult(sheet.Cancel);
             else if (Popups().LastOrDefault() is Page popup)
             {
                 if (popup.SendBackButtonPressed()) return;
@@ -467,8 +487,14 @@ namespace Android.Device
             var page = TopPage(true);
             Names(page);
             var all = Descendants(page).Concat(Rows(page).SelectMany(r => r.Views.SelectMany(v => new[] { v }.Concat(Descendants(v))))).ToList();
-            return all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key) ?? all.FirstOrDefault(e => Text(e) == key);
+            return all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key) ?? all.FirstOrDefault(e => Text(e) == key)
+                ?? all.FirstOrDefault(e => Prop(e, "Source") is FileImageSource f && f.File == key)
+                ?? all.Where(e => Is(e, key.Split('#')[0])).ElementAtOrDefault(key.Split('#') is var k && k.Length == 2 && int.TryParse(k[1], out var i) ? i : 0);
         }
+
+        // KEY#N: the Nth (from 0) shown control whose name, text, image file, placeholder or type is KEY.
+        static bool Is(Element e, string key) => names.TryGetValue(e, out var n) && n == key || Text(e) == key
+            || Prop(e, "Source") is FileImageSource f && f.File == key || Prop(e, "Placeholder") as string == key || e.GetType().Name == key;
 
         // Names are the page's fields and the x:Names of its name scopes (gathered while walking).
         static void Names(Page page)

@@ -1,0 +1,92 @@
+using System.IO;
+using System.Linq;
+using TelviNix.Model;
+using Xunit;
+
+namespace TelviNix.Tests
+{
+    public class ProfileTests
+    {
+        static readonly string[] Calendars = { "calendar Work", "calendar Personal", "calendar Team visits" };
+        static readonly string[] Reschedule = { "tap Home", "tap lvVisits 0", "swipe lvPointOfSales 0", "tap settings.png", "check cbSaveCalendar", "tap bChangeDate" };
+
+        static string Photo(Phone phone)
+        {
+            var file = Path.Combine(phone.Data, "photo.png");
+            File.WriteAllBytes(file, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+            return file;
+        }
+
+        [Fact]
+        public void TheProfileShowsTheUserAndAnEditReachesTheServerAndSqlite()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var photo = Photo(phone);
+            var output = phone.Run(SessionTests.LogIn.Concat(new[] { "tap Profile", "tap iPhoto", "camera " + photo, "tap Camera",
+                "type eName Annamaria", "type eSurname Rossi-Bianchi", "pick pCountry United Kingdom", "pick pCulture eng", "tap Confirm" }).ToArray());
+            var shown = output.Substring(output.IndexOf("> tap Profile"));
+            Assert.Contains("Entry eEmail text=\"anna.rossi@example.com\" disabled", shown);
+            Assert.Contains("Entry eName text=\"Anna\"", shown);
+            Assert.Contains("SfCheckBox cbCreate checked=true disabled", shown);
+            Assert.Contains("SfCheckBox cbDelete checked=false disabled", shown);
+            Assert.Contains("Picker pCountry selected=\"Italy\"", shown);
+            Assert.Contains("ALERT title=\"Confirm\" message=\"Your profile has been updated.\"", Phone.Last(output));
+            using var db = phone.Db();
+            var user = db.Table<AspNetUser>().Single();
+            Assert.Equal(("Annamaria", "Rossi-Bianchi", "GB", "en-GB"), (user.Name, user.Surname, user.Country, user.MainCultureCode));
+            Assert.Equal(File.ReadAllBytes(photo), user.ProfileImage);
+            var onServer = backend.Db["users"][0];
+            Assert.Equal(("Annamaria", "GB", "en-GB"), ((string)onServer["Name"], (string)onServer["Country"], (string)onServer["MainCultureCode"]));
+        }
+
+        [Fact]
+        public void InvalidNamesKeepConfirmDisabledAndAnOfflineEditLeavesSqliteAndTheServerAsTheyWere()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(SessionTests.LogIn.Concat(new[] { "tap Profile", "type eName ", "type eName Anna2", "type eName Annamaria",
+                "tap iPhoto", "gallery " + Photo(phone), "tap Gallery", "network off", "tap Confirm", "answer OK", "network on" }).ToArray());
+            var screens = output.Split("\n> ");
+            Assert.Contains("Button text=\"Confirm\" disabled", screens.Single(s => s.StartsWith("type eName\n")));
+            Assert.Contains("Button text=\"Confirm\" disabled", screens.Single(s => s.StartsWith("type eName Anna2")));
+            Assert.Contains("ALERT title=\"Warning\" message=\"Your profile could not be updated.\"", screens.Single(s => s.StartsWith("tap Confirm")));
+            using var db = phone.Db();
+            var user = db.Table<AspNetUser>().Single();
+            Assert.Equal("Anna", user.Name);
+            Assert.Null(user.ProfileImage);
+            Assert.Equal("Anna", (string)backend.Db["users"][0]["Name"]);
+        }
+
+        [Fact]
+        public void SettingsStoresTheCalendarPickedAfterASearch()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(Calendars.Concat(SessionTests.LogIn).Concat(new[] { "tap Settings", "tap lCalendar",
+                "type eInputSearch visit", "wait 1500", "tap lvPicker 0", "tap Confirm" }).ToArray());
+            Assert.Contains("#0 \" Team visits\"\n  Button text=\"Cancel\"", output);
+            Assert.Contains("Label lCalendar text=\" Team visits\"", Phone.Last(output));
+            Assert.Contains("message=\"The settings have been saved.\"", Phone.Last(output));
+            using var db = phone.Db();
+            Assert.Equal("3", db.Table<SettingConstant>().Single(s => s.SettingName == "DefaultCalendar").Value);
+        }
+
+        [Fact]
+        public void ReschedulingSavesToTheStoredCalendarOnlyWhileTheDeviceHasItAndCancelClearsIt()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(Calendars.Concat(SessionTests.LogIn).Concat(new[] { "tap Settings", "tap lCalendar", "tap lvPicker 1", "tap Confirm", "answer OK" })
+                .Concat(Reschedule).ToArray());
+            Assert.Contains("SCREEN ChoosePosScreen", Phone.Last(output));
+            Assert.DoesNotContain("calendar.\"", output);
+            output = phone.Run(new[] { "calendar Work" }.Concat(SessionTests.LogIn).Concat(Reschedule)
+                .Concat(new[] { "answer OK", "tap Settings", "tap lCalendar", "tap Cancel", "tap Confirm" }).ToArray());
+            Assert.Contains("ALERT title=\"Warning\" message=\"The visit could not be saved to the calendar.\"", output);
+            Assert.Contains("Label lCalendar text=\"Choose a calendar\"", Phone.Last(output));
+            using var db = phone.Db();
+            Assert.Empty(db.Table<SettingConstant>().Where(s => s.SettingName == "DefaultCalendar"));
+        }
+    }
+}
