@@ -1,0 +1,244 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using TelviNix.Model;
+using Xunit;
+
+namespace TelviNix.Tests
+{
+    // Jobs 7-11, 26, 34-36 and 40. Confirmed visits sort as 0 = 1001 Centrale (no date yet), 1 = 1002 Navigli (today),
+    // 2 = 1003 Monza (in 2 days); self-schedulable: 0 = 2001 Sesto, 1 = 2002 Centrale.
+    public class VisitTests
+    {
+        static readonly string Photo = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-i1bk.png");
+        static readonly string[] CheckOut = { "camera " + Photo, "tap Check-out", "pick rVisitRate 4", "tap bConfirm" };
+        static readonly string[] Sync = { "tap Visits to synchronize: 1", "answer Yes", "answer OK" };
+
+        // Logs in and checks in at confirmed row `row` without downloading the last inventories.
+        static string[] In(int row, params string[][] then) => SessionTests.LogIn
+            .Concat(new[] { "gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales " + row, "answer Yes", "answer No" })
+            .Concat(then.SelectMany(t => t)).ToArray();
+
+        static string[] Do(params string[] commands) => commands;
+
+        // The screen printed after the nth (from 0) run of the command.
+        static string After(string output, string command, int nth = 0)
+        {
+            int at = -1;
+            for (int i = 0; i <= nth; i++) at = output.IndexOf("\n> " + command + "\n", at + 1);
+            at++;
+            var end = output.IndexOf("\n> ", at);
+            return output.Substring(at, (end < 0 ? output.Length : end) - at);
+        }
+
+        static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
+
+        [Fact]
+        public void CheckingInAfterFilterSortAndSearchStoresServerTimePositionAndPhoto()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var before = DateTime.UtcNow;
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "pick pFilterDate This month",
+                "pick pFilterDate All", "tap iOrderArrow", "tap iOrderArrow", "type eSearch nav", "tap lvPointOfSales 0", "answer Yes", "answer Yes", "answer OK")).ToArray());
+            Assert.DoesNotContain("Centrale", After(output, "pick pFilterDate This month")); // no confirmed date yet
+            static bool InOrder(string screen, params string[] names) => names.Select(n => screen.IndexOf(n)).SequenceEqual(names.Select(n => screen.IndexOf(n)).Where(i => i > 0).OrderBy(i => i));
+            Assert.True(InOrder(After(output, "pick pFilterDate All"), "Monza", "Navigli", "Centrale"));
+            Assert.True(InOrder(After(output, "tap iOrderArrow", 1), "Centrale", "Navigli", "Monza"));
+            Assert.DoesNotContain("Monza", After(output, "type eSearch nav"));
+            Assert.Contains("message=\"6 products downloaded\"", After(output, "answer Yes", 1));
+            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Navigli\"", Phone.Last(output));
+            using var db = phone.Db();
+            var visit = db.Find<Visit>(1002L);
+            Assert.InRange(visit.dateCheckIn.Value, before, DateTime.UtcNow);
+            Assert.Equal((45.45, 9.17), (visit.latCheckIn, visit.lngCheckIn));
+            Assert.Equal(File.ReadAllBytes(Photo), db.Table<Photo>().Single(p => p.idVisit == 1002 && p.checkIn).byteArrayImage);
+            Assert.Equal(6, db.Table<InventoryProductLastVisit>().Count());
+            Assert.Contains(backend.Db["events"], e => (long)e["posId"] == 2 && (long)e["type"] == (int)NotificationType.checkin);
+        }
+
+        [Fact]
+        public void CheckInIsRefusedWithoutGpsWithAShopsUnsentVisitAndWithTooManyUnsentVisits()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps off", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales 0", "answer Yes",
+                "answer OK", "gps 45.48 9.2", "tap lvPointOfSales 0", "answer Yes", "answer No")).Concat(CheckOut)
+                .Concat(Do("tap lvVisits 1", "tap lvPointOfSales 1", "tap bChangeDate")).ToArray());
+            Assert.Contains("message=\"Your position could not be found. Turn on the GPS and try again.\"", After(output, "answer Yes"));
+            Assert.Contains("message=\"The last visit to this point of sale is not synchronized yet. Synchronize it before starting a new one.\"", Phone.Last(output));
+            using (var db = phone.Db())
+                for (int i = 1; i <= 4; i++) db.Insert(new Visit { id = 8000 + i, type = 1, state = 4, idPos = 99 });
+            var full = phone.Run(SessionTests.LogIn.Concat(Do("tap lvVisits 0", "type eSearch monza", "tap lvPointOfSales 0")).ToArray());
+            Assert.Contains("message=\"Too many visits are waiting to be synchronized. Synchronize them before starting a new visit.\"", Phone.Last(full));
+            using var after = phone.Db();
+            Assert.Null(after.Find<Visit>(1003L).dateCheckIn);
+            Assert.Empty(after.Table<Photo>().Where(p => p.idVisit == 1003));
+        }
+
+        [Fact]
+        public void ReschedulingMovesTheVisitOnServerAndPhoneAndAddsACalendarEvent()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("calendar Personal", "calendar Work", "tap Settings", "tap lCalendar", "tap lvPicker 1",
+                "tap Confirm", "answer OK", "tap Home", "tap lvVisits 0", "swipe lvPointOfSales 2", "tap settings.png", "pick dpDate " + Day(14), "tap bChangeDate",
+                "answer No", "swipe lvPointOfSales 2", "tap settings.png", "pick dpDate " + Day(4), "pick tpDate 14:30", "check cbSaveCalendar", "tap bChangeDate",
+                "calendar Work")).ToArray());
+            Assert.Contains("message=\"The chosen date is outside the requested period. Do you want to continue?\"", After(output, "tap bChangeDate"));
+            Assert.Contains($"EVENT Work {Day(4)} 14:30-15:30 \"TecnoCasa Store Monza\" at=\"Via Italia 12 Monza\"", Phone.Last(output));
+            Assert.Equal(Day(4) + "T14:30:00.000Z", (string)backend.Db["visits"].Single(v => (long)v["id"] == 1003)["dateConfirmedForExec"]);
+            using var db = phone.Db();
+            Assert.Equal(DateTime.Parse(Day(4) + " 14:30"), db.Find<Visit>(1003L).dateConfirmedForExec);
+        }
+
+        [Fact]
+        public void SelfSchedulingGetsANewVisitWithItsShopsDataAndTodayChecksInAtOnce()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.48 9.2", "camera " + Photo, "tap lvVisits 1", "tap lvPointOfSales 0",
+                "pick dpDate " + Day(3), "pick tpDate 10:30", "check cbSaveCalendar", "answer OK", "tap bChangeDate", "tap lvPointOfSales 0", "tap bChangeDate",
+                "answer Yes", "answer No")).ToArray());
+            Assert.Contains("message=\"No default calendar is set. Choose one in Settings to save visits to the calendar.\"", After(output, "check cbSaveCalendar"));
+            Assert.DoesNotContain("Sesto", After(output, "tap bChangeDate"));
+            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Centrale\"", Phone.Last(output));
+            var made = backend.Db["visits"].Where(v => (long)v["id"] > 2002).ToDictionary(v => (long)v["idPos"], v => (long)v["id"]);
+            Assert.Equal(Day(3) + "T00:00:00.000Z", (string)backend.Db["visits"].Single(v => (long)v["id"] == made[4])["dateConfirmedForExec"]);
+            using var db = phone.Db();
+            Assert.Equal(1, db.Find<Visit>(made[4]).type);
+            Assert.Null(db.Find<Visit>(made[4]).dateCheckIn);
+            Assert.NotNull(db.Find<Visit>(made[1]).dateCheckIn);
+            Assert.Contains(db.Table<InventorySpace>(), s => s.idPos == 4);
+        }
+
+        [Fact]
+        public void TheMapGoesToTheShopAndIsDisabledWithoutCoordinates()
+        {
+            using var backend = new Backend();
+            var monza = backend.Db["pos"].Single(p => (long)p["Id"] == 3);
+            monza["Lat"] = 0;
+            monza["Lng"] = 0;
+            using var phone = new Phone(backend);
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("tap lvVisits 0", "swipe lvPointOfSales 1", "tap maps.png", "tap bGoto", "tap closeButton.png",
+                "swipe lvPointOfSales 2", "tap maps.png")).ToArray());
+            Assert.Contains("Label text=\"ElectroMarket Milano Navigli (45.4505, 9.17)\"", After(output, "tap maps.png"));
+            Assert.Contains("OPEN http://maps.google.com/maps?q=45.4505,9.17", After(output, "tap bGoto"));
+            Assert.Contains("Button bGoto text=\"Go to\" disabled", Phone.Last(output));
+        }
+
+        [Fact]
+        public void TheReportOfASentVisitGoesToValidAddressesOnly()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(In(1, CheckOut, Do("tap lvVisits 2", "tap lvPointOfSales 0", "answer OK", "back"), Sync, Do("tap lvVisits 2",
+                "tap lvPointOfSales 0", "type eEmailSubject Navigli visit", "type eEmailText See the report", "tap Confirm", "answer OK",
+                "type Email 1 area.manager@mivolix", "tap Confirm", "answer OK", "type Email 1 area.manager@mivolix.it", "tap plus.png",
+                "type Email 2 store@electromarket.it", "tap Confirm")));
+            Assert.Contains("message=\"The visit is not synchronized yet, so its report cannot be sent.\"", After(output, "tap lvPointOfSales 0"));
+            Assert.Contains("message=\"Enter at least one email address.\"", After(output, "tap Confirm"));
+            Assert.Contains("message=\"One or more email addresses are not valid.\"", After(output, "tap Confirm", 1));
+            Assert.Contains("message=\"The email has been sent.\"", Phone.Last(output));
+            var report = backend.Db["visitReports"].Single();
+            Assert.Equal((1002, "Navigli visit", "See the report"), ((long)report["idVisit"], (string)report["subject"], (string)report["emailText"]));
+            Assert.Equal(new[] { "area.manager@mivolix.it", "store@electromarket.it" }, report["emailAddresses"].Select(a => (string)a));
+        }
+
+        [Fact]
+        public void TheNotesHistoryShowsTheShopsNotesNewestFirstAndIsSearchable()
+        {
+            using var backend = new Backend();
+            var day = DateTime.UtcNow.Date.AddDays(-7).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+            ((JArray)backend.Db["visits"]).Add(new JObject { ["id"] = 901, ["idPos"] = 2, ["state"] = 4 });
+            ((JArray)backend.Db["visitNotes"]).Add(new JObject { ["id"] = 2, ["visitId"] = 901, ["note"] = "Display moved to the entrance.", ["type"] = 1, ["dateIns"] = day });
+            ((JArray)backend.Db["visitRatings"]).Add(new JObject { ["id"] = 2, ["visitId"] = 901, ["rating"] = 5, ["type"] = 1, ["dateIns"] = day });
+            using var phone = new Phone(backend);
+            var output = phone.Run(In(1, Do("tap iconNotes.png", "type eInputSearch refill")));
+            var all = After(output, "tap iconNotes.png");
+            Assert.Contains("#0 \"5 | ", all);
+            Assert.Contains("| Display moved to the entrance.\"", all);
+            Assert.Contains("#1 \"4 | ", all);
+            Assert.Contains("| Shelf refilled; colour cartridges out of stock, order placed.\"", all);
+            Assert.Contains("#0 \"4 | ", Phone.Last(output));
+            Assert.DoesNotContain("#1", Phone.Last(output));
+        }
+
+        [Fact]
+        public void CheckingOutFinishesTheVisitWithServerTimeNoteRatingAndPhoto()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var before = DateTime.UtcNow;
+            var output = phone.Run(In(1, Do("tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "tap bConfirm", "gps 45.4506 9.1702",
+                "camera " + Photo, "tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "tap bConfirm")));
+            Assert.Contains("SCREEN VisitHomeScreen", After(output, "tap bConfirm")); // no photo taken: the visit stays open
+            Assert.Contains("#2 \"Closed visits | 1\"", Phone.Last(output));
+            Assert.Contains("Toolbar text=\"Visits to synchronize: 1\"", Phone.Last(output));
+            using var db = phone.Db();
+            var visit = db.Find<Visit>(1002L);
+            Assert.Equal(4, visit.state);
+            Assert.InRange(visit.dateCheckOut.Value, before, DateTime.UtcNow);
+            Assert.Equal((45.4506, 9.1702), (visit.latCheckOut, visit.lngCheckOut));
+            Assert.Single(db.Table<Photo>().Where(p => p.idVisit == 1002 && p.checkOut));
+            Assert.Equal("Two facings missing", db.Table<VisitNote>().Single().note);
+            Assert.Equal(3.5m, db.Table<VisitRating>().Single().rating);
+            Assert.Contains(backend.Db["events"], e => (long)e["posId"] == 2 && (long)e["type"] == (int)NotificationType.checkout);
+        }
+
+        [Fact]
+        public void SuspendingKeepsTheVisitOpenAndTappingItResumes()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            Assert.Contains("SCREEN HomeScreen", Phone.Last(phone.Run(In(1, Do("tap Suspend visit")))));
+            DateTime? checkIn;
+            using (var db = phone.Db()) checkIn = db.Find<Visit>(1002L).dateCheckIn;
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("tap lvVisits 0", "tap lvPointOfSales 1")).ToArray());
+            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Navigli\"", Phone.Last(output));
+            Assert.DoesNotContain("ALERT", Phone.Last(output));
+            using var after = phone.Db();
+            Assert.NotNull(checkIn);
+            Assert.Equal(checkIn, after.Find<Visit>(1002L).dateCheckIn);
+        }
+
+        [Fact]
+        public void QuittingAsksFirstThenDropsWhatTheVisitGatheredAndResetsTheCheckIn()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes",
+                "answer Yes", "answer OK", "tap Contacts", "tap lvContacts 1", "type eName Paolo", "tap Confirm", "answer OK", "tap Confirm",
+                "tap Quit visit", "answer No", "back", "answer Yes")).ToArray());
+            Assert.Contains("message=\"Do you want to quit the visit? The data entered in this visit will be lost.\"", After(output, "tap Quit visit"));
+            Assert.Contains("SCREEN VisitHomeScreen", After(output, "answer No"));
+            Assert.Contains("SCREEN HomeScreen", Phone.Last(output));
+            using var db = phone.Db();
+            var visit = db.Find<Visit>(1002L);
+            Assert.Equal((null, 0.0), (visit.dateCheckIn, visit.latCheckIn));
+            Assert.Empty(db.Table<Photo>());
+            Assert.Empty(db.Table<InventoryProductLastVisit>());
+            Assert.Equal("Luca", db.Table<Contact>().Single(c => c.idPos == 2).name);
+        }
+
+        [Fact]
+        public void ContactsAreAddedEditedCalledDisabledAndUploadedAtTheNextSync()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            var output = phone.Run(In(1, Do("tap Contacts", "tap lvContacts 1", "type eName Paolo", "type eSurname Gialli", "type eEmail paolo@@shop",
+                "type eEmail paolo.gialli@shop.it", "tap Confirm", "answer OK", "tap lvContacts 0", "type eEmail luca.verdi@electromarket.it",
+                "type ePhoneNumber 025550102", "tap phone.png", "tap email.png", "tap Confirm", "answer OK", "tap deleteIcon.png", "tap Confirm"), CheckOut, Sync));
+            Assert.Contains("Button text=\"Confirm\" disabled", After(output, "type eEmail paolo@@shop"));
+            Assert.Contains("#1 \"Name | Paolo | Surname | Gialli\"", After(output, "answer OK"));
+            Assert.Contains("OPEN tel:025550102", After(output, "tap phone.png"));
+            Assert.Contains("OPEN mailto:luca.verdi@electromarket.it", After(output, "tap email.png"));
+            var onServer = backend.Db["contacts"].Where(c => (long)c["idPos"] == 2).ToDictionary(c => (string)c["name"]);
+            Assert.Equal(("025550102", false), ((string)onServer["Luca"]["phoneNumber"], (bool)onServer["Luca"]["isEnabled"]));
+            Assert.Equal(("Gialli", "paolo.gialli@shop.it", true), ((string)onServer["Paolo"]["surname"], (string)onServer["Paolo"]["emailAddress"], (bool)onServer["Paolo"]["isEnabled"]));
+            using var db = phone.Db();
+            Assert.DoesNotContain(db.Table<Contact>(), c => c.toBeInserted || c.toBeUpdated);
+        }
+    }
+}
