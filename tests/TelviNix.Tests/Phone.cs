@@ -8,6 +8,9 @@ using Newtonsoft.Json.Linq;
 using SQLite;
 using TelviNix.Server;
 
+// One phone at a time: the device settles on timing, which parallel runs on two cores would disturb.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TelviNix.Tests
 {
     /// <summary>The replacement backend, in this process on a free loopback port.</summary>
