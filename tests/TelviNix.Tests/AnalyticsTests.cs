@@ -7,27 +7,20 @@ using TelviNix.Model;
 using TelviNix.Server;
 using Xunit;
 
+using static TelviNix.Tests.Phone;
+
 namespace TelviNix.Tests
 {
     // The server's data file holds visit 900 of shop 2 (ElectroMarket Milano Navigli), uploaded with products,
     // promotions, photos and a planogram result; shop 1 (Milano Centrale) has no uploaded visit.
     public class AnalyticsTests
     {
-        static readonly string Photo = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-i1bk.png");
 
         // Check in at shop 2 (or shop 1), its photo taken and the phone at the shop.
-        static string[] CheckIn(int shop) => new[] { shop == 2 ? "gps 45.45 9.17" : "gps 45.481 9.202", "camera " + Photo, "tap lvVisits 0", $"tap lvPointOfSales {shop - 1}", "answer Yes", "answer Yes", "answer OK" };
+        static string[] CheckIn(int shop) => new[] { shop == 2 ? "gps 45.45 9.17" : "gps 45.481 9.202", "camera " + PhotoFile, "tap lvVisits 0", $"tap lvPointOfSales {shop - 1}", "answer Yes", "answer Yes", "answer OK" };
 
         // Log in, check in and open the analytics menu.
         static string[] Analytics(int shop, params string[] then) => SessionTests.LogIn.Concat(CheckIn(shop)).Append("tap iconAnalytics.png").Concat(then).ToArray();
-
-        // The screen printed after the nth (from 0) run of the command.
-        static string Screen(string output, string command, int nth = 0)
-        {
-            int at = -1;
-            for (int i = 0; i <= nth; i++) at = output.IndexOf("\n> " + command + "\n", at + 1);
-            return output.Substring(at + 1, output.IndexOf("\n> ", at + 1) - at);
-        }
 
         // The weeks of the feed rows dated 21, 14 and 7 days ago.
         static readonly int[] Weeks = new[] { -21, -14, -7 }.Select(d => ISOWeek.GetWeekOfYear(DateTime.UtcNow.Date.AddDays(d))).ToArray();
@@ -39,12 +32,12 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(Analytics(2, "tap bStockSellout", "tap lSelectedSku", "tap MVX-I1BK Mivolix I1 black ink cartridge", "back",
                 "tap lSelectedSku", "check CheckBox#1", "back"));
-            var all = Screen(output, "tap bStockSellout");
+            var all = After(output, "tap bStockSellout");
             Assert.Contains($"Label text=\"Stock: {Weeks[0]} = 22, {Weeks[1]} = 11, {Weeks[2]} = 6\"", all);
             Assert.Contains($"Label text=\"Sellout: {Weeks[0]} = 9, {Weeks[1]} = 13, {Weeks[2]} = 5\"", all);
             Assert.Contains("Label lSelectedSku text=\"Look for SKUs\"", all);
-            Assert.Contains("CheckBox checked=true\n  Label text=\"MVX-I1CL Mivolix I1 colour ink cartridge\"", Screen(output, "tap lSelectedSku"));
-            var colour = Screen(output, "back");
+            Assert.Contains("CheckBox checked=true\n  Label text=\"MVX-I1CL Mivolix I1 colour ink cartridge\"", After(output, "tap lSelectedSku"));
+            var colour = After(output, "back");
             Assert.Contains($"Label text=\"Stock: {Weeks[0]} = 8, {Weeks[1]} = 2, {Weeks[2]} = 0\"", colour);
             Assert.Contains($"Label text=\"Sellout: {Weeks[0]} = 4, {Weeks[1]} = 6, {Weeks[2]} = 2\"", colour);
             Assert.Contains("Label lSelectedSku text=\"1 SKU selected\"", colour);
@@ -121,11 +114,11 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(Analytics(1, "tap bStockSellout", "back", "tap bShare", "back", "tap bOOS", "back", "tap bPromotions", "back", "tap bPlanogramCompliance", "back", "tap bPhotos"));
-            Assert.Contains("Label text=\"Stock: \"", Screen(output, "tap bStockSellout"));
-            Assert.Contains("Label text=\"Peg share in the point of sale\"\n  Label text=\"PieSeries: \"", Screen(output, "tap bShare"));
-            Assert.Contains("lMessage text=\"There are no out-of-stock products to show.\"", Screen(output, "tap bOOS"));
-            Assert.Contains("lMessage text=\"There are no promotions to show.\"", Screen(output, "tap bPromotions"));
-            Assert.Contains("lMessage text=\"There are no planogram compliance data to show.\"", Screen(output, "tap bPlanogramCompliance"));
+            Assert.Contains("Label text=\"Stock: \"", After(output, "tap bStockSellout"));
+            Assert.Contains("Label text=\"Peg share in the point of sale\"\n  Label text=\"PieSeries: \"", After(output, "tap bShare"));
+            Assert.Contains("lMessage text=\"There are no out-of-stock products to show.\"", After(output, "tap bOOS"));
+            Assert.Contains("lMessage text=\"There are no promotions to show.\"", After(output, "tap bPromotions"));
+            Assert.Contains("lMessage text=\"There are no planogram compliance data to show.\"", After(output, "tap bPlanogramCompliance"));
             Assert.Contains("lMessage text=\"There are no photos to show.\"", Phone.Last(output));
         }
 
@@ -135,7 +128,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(Analytics(2, "tap bStockSellout", "back", "network off", "tap bStockSellout", "back", "tap bOOS"));
-            Assert.Contains($"Stock: {Weeks[0]} = 22", Screen(output, "tap bStockSellout", 1));
+            Assert.Contains($"Stock: {Weeks[0]} = 22", After(output, "tap bStockSellout", 1));
             Assert.Contains("lMessage text=\"There are no out-of-stock products to show.\"", Phone.Last(output));
             backend.Db["stock"][0]["stockVolume"] = 40;
             var screen = Phone.Last(phone.Run(SessionTests.LogIn.Concat(new[] { "tap lvVisits 0", "tap lvPointOfSales 1", "tap iconAnalytics.png", "tap bStockSellout" }).ToArray()));
@@ -154,7 +147,7 @@ namespace TelviNix.Tests
             // A post-visit inventory with the P200 out of stock, check-out and synchronize; then the next visit's analytics.
             var screen = Phone.Last(phone.Run(SessionTests.LogIn.Concat(CheckIn(2)).Concat(new[] { "tap Mivolix", "tap lvInventorySpaces 0", "tap Confirm",
                 "tap bPostInventory", "type eBarcode 8001234500023", "type eQuantity 0", "type ePrice 199", "tap bInsertProduct", "tap bCompleteInventory", "answer OK", "back", "back",
-                "camera " + Photo, "tap Check-out", "type eNotes P200 sold out", "pick rVisitRate 4", "tap bConfirm", "tap Visits to synchronize: 1", "answer Yes", "answer OK" })
+                "camera " + PhotoFile, "tap Check-out", "type eNotes P200 sold out", "pick rVisitRate 4", "tap bConfirm", "tap Visits to synchronize: 1", "answer Yes", "answer OK" })
                 .Concat(CheckIn(2)).Concat(new[] { "tap iconAnalytics.png", "tap bOOS" }).ToArray()));
             Assert.Contains("Label text=\"PieSeries: Main Units = 1\"", screen);
             Assert.Contains("SfListView lvOutOfStock\n    #0 \"MVX-P200 | Mivolix P200 laser printer\"\n  ", screen);

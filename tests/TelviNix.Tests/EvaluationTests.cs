@@ -6,27 +6,20 @@ using Newtonsoft.Json.Linq;
 using TelviNix.Model;
 using Xunit;
 
+using static TelviNix.Tests.Phone;
+
 namespace TelviNix.Tests
 {
     // Jobs 22-25 in visit 1002 at shop 2 (ElectroMarket Milano Navigli, chain 10): promotion 31 with SKUs MVX-I1BK and
     // MVX-I1CL, surveys 1 (chain 10) and 2 (any chain), planograms 101 (bound to the shop) and 102.
     public class EvaluationTests
     {
-        static readonly string Photo = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-i1bk.png");
 
         static string[] Visit(params string[] then) => SessionTests.LogIn
-            .Concat(new[] { "gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes", "answer Yes", "answer OK" })
+            .Concat(new[] { "gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes", "answer Yes", "answer OK" })
             .Concat(then).ToArray();
 
         static readonly string[] Promo = { "tap Mivolix", "tap lvInventorySpaces 0", "tap bAddSpace", "tap btnPromo", "tap Give feedback" };
-
-        // The screen printed after the nth (from 0) run of the command.
-        static string Screen(string output, string command, int nth = 0)
-        {
-            int at = -1;
-            for (int i = 0; i <= nth; i++) at = output.IndexOf("\n> " + command + "\n", at + 1);
-            return output.Substring(at + 1, output.IndexOf("\n> ", at + 1) - at);
-        }
 
         [Fact]
         public void AGreenEvaluationStoresThePromotionsProductsAtTheirPlaces()
@@ -36,8 +29,8 @@ namespace TelviNix.Tests
             var output = phone.Run(Visit(Promo.Concat(new[] { "tap imgGreenTick", "tap btnEvaluate", "type eNotes Endcap with signs",
                 "type Entry#1 15,90", "type Entry#2 6", "type Entry#3 1", "type Entry#4 2", "type Entry#7 4", "type Entry#8 1", "type Entry#9 2",
                 "tap btnConfirm", "answer OK", "type Entry#1 14.9", "tap btnConfirm", "answer OK", "type Entry#9 3", "tap btnConfirm", "back" }).ToArray()));
-            Assert.Contains("message=\"Fill in the fields correctly.\"", Screen(output, "tap btnConfirm"));
-            Assert.Contains("message=\"Another product is already in this position.\"", Screen(output, "tap btnConfirm", 1));
+            Assert.Contains("message=\"Fill in the fields correctly.\"", After(output, "tap btnConfirm"));
+            Assert.Contains("message=\"Another product is already in this position.\"", After(output, "tap btnConfirm", 1));
             Assert.Contains("Button btnPromotionsCount text=\"0\"", Phone.Last(output));
             using var db = phone.Db();
             var evaluation = db.Table<ExternalPromotionEvaluation>().Single();
@@ -56,7 +49,7 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(Visit(Promo.Concat(new[] { "tap imgRedTick", "tap btnEvaluate", "type eNotesPromoNotPresent  ",
                 "tap btnConfirmPromoNotPresent", "answer OK", "type eNotesPromoNotPresent Not on the shelf", "tap btnConfirmPromoNotPresent", "tap Give feedback" }).ToArray()));
-            Assert.Contains("message=\"Fill in the fields correctly.\"", Screen(output, "tap btnConfirmPromoNotPresent"));
+            Assert.Contains("message=\"Fill in the fields correctly.\"", After(output, "tap btnConfirmPromoNotPresent"));
             Assert.Contains("message=\"This promotion has already been evaluated.\"", Phone.Last(output));
             using var db = phone.Db();
             var evaluation = db.Table<ExternalPromotionEvaluation>().Single();
@@ -72,9 +65,9 @@ namespace TelviNix.Tests
             var output = phone.Run(Visit("tap Questionnaires", "tap lvSurveys 0", "check No", "type Answer#0 Removed by the store",
                 "check Window", "check Counter", "check Endcap", "tap Confirm", "answer OK", "check Endcap", "pick SfComboBox Yes",
                 "tap Confirm", "answer Yes", "tap lvSurveys 0", "back"));
-            Assert.Contains("Label text=\"* Why is the display missing?\"\n  Entry placeholder=\"Answer\"", Screen(output, "check No"));
-            Assert.Contains("message=\"Some answers are missing or not valid. Check the questions marked in red.\"", Screen(output, "tap Confirm"));
-            Assert.StartsWith("> tap lvSurveys 0\nSCREEN SurveyChooseSurveyScreen", Screen(output, "tap lvSurveys 0", 1));
+            Assert.Contains("Label text=\"* Why is the display missing?\"\n  Entry placeholder=\"Answer\"", After(output, "check No"));
+            Assert.Contains("message=\"Some answers are missing or not valid. Check the questions marked in red.\"", After(output, "tap Confirm"));
+            Assert.StartsWith("SCREEN SurveyChooseSurveyScreen", After(output, "tap lvSurveys 0", 1));
             Assert.Contains("Button bQuestionnairesCount text=\"1\"", Phone.Last(output));
             using var db = phone.Db();
             Assert.Equal(new[] { (111L, 1112L, ""), (112L, 0L, "Removed by the store"), (113L, 1131L, ""), (113L, 1132L, ""), (121L, 1211L, ""), (122L, 0L, null) },
@@ -88,10 +81,10 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(Visit("tap Questionnaires", "tap lvSurveys 1", "tap Confirm", "answer OK", "back",
                 "tap lvSurveys 0", "check No", "type Answer#0 Removed", "check Yes", "check No", "tap Confirm", "answer OK"));
-            Assert.Contains("message=\"Some answers are missing or not valid. Check the questions marked in red.\"", Screen(output, "tap Confirm"));
-            Assert.DoesNotContain("Why is the display missing?", Screen(output, "check Yes"));
-            Assert.Contains("Entry text=\"\" placeholder=\"Answer\"", Screen(output, "check No", 1));
-            Assert.Contains("message=\"Some answers are missing or not valid.", Screen(output, "tap Confirm", 1));
+            Assert.Contains("message=\"Some answers are missing or not valid. Check the questions marked in red.\"", After(output, "tap Confirm"));
+            Assert.DoesNotContain("Why is the display missing?", After(output, "check Yes"));
+            Assert.Contains("Entry text=\"\" placeholder=\"Answer\"", After(output, "check No", 1));
+            Assert.Contains("message=\"Some answers are missing or not valid.", After(output, "tap Confirm", 1));
             using var db = phone.Db();
             Assert.Empty(db.Table<SurveyAnswer>());
         }
@@ -106,8 +99,8 @@ namespace TelviNix.Tests
                 "tap lSku", "type eInput cartridge", "wait 1500", "tap lvPriceListProducts 1", "type eQty 10", "type ePrice 18.5", "pick pPriceTypes Total cost",
                 "pick pFulfillmentType Direct delivery", "type eNote ", "tap bInsertProductOrder", "swipe lvOrder 0", "tap deleteIcon.png", "answer Yes"));
             var currency = Currency();
-            Assert.Contains($"#0 \"MVX-P100 | 3 | Through distributor | 129.9 {currency} | Cost per unit | first order\"", Screen(output, "tap bInsertProductOrder"));
-            Assert.Contains("message=\"Do you want to delete this row?\" buttons=\"Yes|No\"", Screen(output, "tap deleteIcon.png"));
+            Assert.Contains($"#0 \"MVX-P100 | 3 | Through distributor | 129.9 {currency} | Cost per unit | first order\"", After(output, "tap bInsertProductOrder"));
+            Assert.Contains("message=\"Do you want to delete this row?\" buttons=\"Yes|No\"", After(output, "tap deleteIcon.png"));
             Assert.Contains($"SfListView lvOrder\n    #0 \"MVX-I1CL | 10 | Direct delivery | 18.5 {currency} | Total cost\"\n  Menu", Phone.Last(output));
             using var db = phone.Db();
             var order = db.Table<Order>().Single();
@@ -124,9 +117,9 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(Visit("tap Orders", "type eQty 2", "tap lSku", "type eInput T10", "wait 1500", "tap lvPriceListProducts 0",
                 "type eQty 2x", "type eQty 2", "type ePrice 12,50", "type ePrice ", "tap bInsertProductOrder", "swipe lvOrder 0", "tap deleteIcon.png", "answer No"));
-            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", Screen(output, "type eQty 2"));
-            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", Screen(output, "type eQty 2x"));
-            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", Screen(output, "type ePrice 12,50"));
+            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, "type eQty 2"));
+            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, "type eQty 2x"));
+            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, "type ePrice 12,50"));
             Assert.Contains("#0 \"MVX-T10 | 2 | Direct delivery | 0 ", Phone.Last(output));
             using var db = phone.Db();
             Assert.Equal(("MVX-T10", 0m), db.Table<Order>().ToList().Select(o => (o.Sku, o.Price)).Single());
@@ -140,9 +133,9 @@ namespace TelviNix.Tests
             var output = phone.Run(Visit("tap iconPlanogram.png", "tap PDFicon.png#1", "tap Close", "tap Confirm", "answer OK",
                 "tap planogramGreenTick.png", "type Note Complete", "check SfCheckBox#1", "tap Confirm", "answer OK",
                 "tap planogramRedTick.png#1", "type Note#1 Island removed", "tap Confirm"));
-            Assert.Contains("Label pageCountLabel text=\"1\"", Screen(output, "tap PDFicon.png#1"));
-            Assert.Contains("message=\"Give a compliance level for every planogram.\"", Screen(output, "tap Confirm"));
-            Assert.Contains("message=\"Give a compliance level for every planogram.\"", Screen(output, "tap Confirm", 1));
+            Assert.Contains("Label pageCountLabel text=\"1\"", After(output, "tap PDFicon.png#1"));
+            Assert.Contains("message=\"Give a compliance level for every planogram.\"", After(output, "tap Confirm"));
+            Assert.Contains("message=\"Give a compliance level for every planogram.\"", After(output, "tap Confirm", 1));
             Assert.Contains("SCREEN VisitHomeScreen", Phone.Last(output));
             foreach (var id in new[] { 101, 102 })
                 Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files", $"pl-{id}.pdf")),
@@ -161,7 +154,7 @@ namespace TelviNix.Tests
                 "tap btnConfirmPromoNotPresent", "back", "back", "back", "tap Questionnaires", "tap lvSurveys 1", "type Answer Photo paper",
                 "tap Confirm", "answer Yes", "back", "tap Orders", "tap lSku", "type eInput P200", "wait 1500", "tap lvPriceListProducts 0",
                 "type eQty 2", "type ePrice 79", "tap bInsertProductOrder", "back", "tap iconPlanogram.png", "tap planogramYellowTick.png",
-                "type Note Top shelf half empty", "tap Confirm", "tap Check-out", "type eNotes Done", "pick rVisitRate 4", "camera " + Photo,
+                "type Note Top shelf half empty", "tap Confirm", "tap Check-out", "type eNotes Done", "pick rVisitRate 4", "camera " + PhotoFile,
                 "tap bConfirm", "tap Visits to synchronize: 1", "answer Yes" }).ToArray()));
             JObject Held(string table, string key, object value) => backend.Db[table].OfType<JObject>().Single(r => r[key]?.ToString() == value.ToString() && (long?)(r["IdVisit"] ?? r["VisitId"]) == 1002);
             Assert.Equal((3, "Not on the shelf"), ((int)Held("evaluations", "IdExternalPromotion", 31)["EvaluationLevel"], (string)Held("evaluations", "IdExternalPromotion", 31)["Notes"]));

@@ -5,6 +5,8 @@ using Newtonsoft.Json.Linq;
 using TelviNix.Model;
 using Xunit;
 
+using static TelviNix.Tests.Phone;
+
 namespace TelviNix.Tests
 {
     public class HomeTests
@@ -12,7 +14,6 @@ namespace TelviNix.Tests
         const string Anna = "3f2504e0-4f89-41d3-9a0c-0305e82c3301";
 
         // The screen printed after the first command `cmd`.
-        static string After(string output, string cmd) { var i = output.IndexOf("\n> " + cmd + "\n"); var j = output.IndexOf("\n> ", i + 3); return output.Substring(i, (j < 0 ? output.Length : j) - i); }
 
         static string[] Login(string user, string password) => new[] { "type eUsername " + user, "type ePassword " + password, "tap Login" };
 

@@ -58,6 +58,19 @@ namespace TelviNix.Tests
             return output + err.Result;
         }
 
+        /// <summary>A small picture for the camera and the gallery.</summary>
+        public static readonly string PhotoFile = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-i1bk.png");
+
+        /// <summary>The screen printed after the nth (from 0) run of the command.</summary>
+        public static string After(string output, string command, int nth = 0)
+        {
+            int at = -1;
+            for (int i = 0; i <= nth; i++) at = output.IndexOf("\n> " + command + "\n", at + 1);
+            at = output.IndexOf('\n', at + 1) + 1;
+            var end = output.IndexOf("\n> ", at);
+            return output.Substring(at, (end < 0 ? output.Length : end) - at);
+        }
+
         /// <summary>The screen printed after the last command.</summary>
         public static string Last(string output) => output.Substring(output.LastIndexOf("\n> ", output.LastIndexOf("\n> quit") - 1) + 1);
 

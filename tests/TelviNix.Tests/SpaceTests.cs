@@ -5,32 +5,23 @@ using Newtonsoft.Json.Linq;
 using TelviNix.Model;
 using Xunit;
 
+using static TelviNix.Tests.Phone;
+
 namespace TelviNix.Tests
 {
     // Jobs 12-21 and 33 in visit 1002 at shop 2 (ElectroMarket Milano Navigli): own spaces 501 "Mivolix ink shelf"
     // (shelf 3x4, 12 slots) and 503 "Mivolix pegboard" (20 pegs), competitor spaces 502 (Printeco) and 504 (Inkora).
     public class SpaceTests
     {
-        static readonly string Photo = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-i1bk.png");
         static readonly string[] Shelf = { "tap Mivolix", "tap lvInventorySpaces 0", "tap bAddSpace" };
         static readonly string[] Inventory = { "tap bPostInventory", "type eBarcode 8001234500016", "type eQuantity 4", "type ePrice 129.90", "tap Insert" };
         static readonly string[] AddBay = { "tap bAdd", "type eName Printer bay", "pick cbSpaceType Pegboard", "type ePegs 4", "type eColumns 3", "type eRows 2", "tap bAddSpace" };
 
         static string[] Visit(params string[][] then) => SessionTests.LogIn
-            .Concat(new[] { "gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes", "answer Yes", "answer OK" })
+            .Concat(new[] { "gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes", "answer Yes", "answer OK" })
             .Concat(then.SelectMany(t => t)).ToArray();
 
-        // The screen printed after the nth (from 0) run of the command.
-        static string After(string output, string command, int nth = 0)
-        {
-            int at = -1;
-            for (int i = 0; i <= nth; i++) at = output.IndexOf("\n> " + command + "\n", at + 1);
-            at = output.IndexOf('\n', at + 1) + 1;
-            var end = output.IndexOf("\n> ", at);
-            return output.Substring(at, (end < 0 ? output.Length : end) - at);
-        }
-
-        static string[] Shots(int n, params string[] each) => Enumerable.Repeat(new[] { "camera " + Photo }.Concat(each), n).SelectMany(s => s).ToArray();
+        static string[] Shots(int n, params string[] each) => Enumerable.Repeat(new[] { "camera " + PhotoFile }.Concat(each), n).SelectMany(s => s).ToArray();
 
         [Fact]
         public void AddingASpaceListsItAtOnceAndPegsNeedColumns()
@@ -78,7 +69,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(Visit(Shelf, Inventory, new[] { "tap bCompleteInventory", "answer OK", "camera " + Photo, "tap buttonCamera.png", "tap ieImage",
+            var output = phone.Run(Visit(Shelf, Inventory, new[] { "tap bCompleteInventory", "answer OK", "camera " + PhotoFile, "tap buttonCamera.png", "tap ieImage",
                 "back", "tap settings.png", "type eRows 4", "tap bAddSpace" }, AddBay, new[] { "tap lvInventorySpaces 2", "tap bAddSpace", "back",
                 "tap settings.png#1", "type eName Printer bay left", "tap bAddSpace" }));
             Assert.Contains("#2 \"Pegboard | Mivolix | Printer bay left\"", Phone.Last(output));
@@ -103,7 +94,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(Visit(Shelf, Inventory, new[] { "back", "back" }, AddBay, new[] { "tap deleteIcon.png#0", "answer No",
-                "tap deleteIcon.png#0", "answer Yes", "tap deleteIcon.png#1", "answer Yes", "back", "camera " + Photo, "tap Check-out",
+                "tap deleteIcon.png#0", "answer Yes", "tap deleteIcon.png#1", "answer Yes", "back", "camera " + PhotoFile, "tap Check-out",
                 "pick rVisitRate 4", "tap bConfirm", "tap Visits to synchronize: 1", "answer Yes", "answer OK" }));
             Assert.Contains("message=\"Do you want to delete this space?\"", After(output, "tap deleteIcon.png#0"));
             var list = After(output, "answer Yes", 3);

@@ -5,32 +5,23 @@ using Newtonsoft.Json.Linq;
 using TelviNix.Model;
 using Xunit;
 
+using static TelviNix.Tests.Phone;
+
 namespace TelviNix.Tests
 {
     // Jobs 7-11, 26, 34-36 and 40. Confirmed visits sort as 0 = 1001 Centrale (no date yet), 1 = 1002 Navigli (today),
     // 2 = 1003 Monza (in 2 days); self-schedulable: 0 = 2001 Sesto, 1 = 2002 Centrale.
     public class VisitTests
     {
-        static readonly string Photo = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-i1bk.png");
-        static readonly string[] CheckOut = { "camera " + Photo, "tap Check-out", "pick rVisitRate 4", "tap bConfirm" };
+        static readonly string[] CheckOut = { "camera " + PhotoFile, "tap Check-out", "pick rVisitRate 4", "tap bConfirm" };
         static readonly string[] Sync = { "tap Visits to synchronize: 1", "answer Yes", "answer OK" };
 
         // Logs in and checks in at confirmed row `row` without downloading the last inventories.
         static string[] In(int row, params string[][] then) => SessionTests.LogIn
-            .Concat(new[] { "gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales " + row, "answer Yes", "answer No" })
+            .Concat(new[] { "gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales " + row, "answer Yes", "answer No" })
             .Concat(then.SelectMany(t => t)).ToArray();
 
         static string[] Do(params string[] commands) => commands;
-
-        // The screen printed after the nth (from 0) run of the command.
-        static string After(string output, string command, int nth = 0)
-        {
-            int at = -1;
-            for (int i = 0; i <= nth; i++) at = output.IndexOf("\n> " + command + "\n", at + 1);
-            at++;
-            var end = output.IndexOf("\n> ", at);
-            return output.Substring(at, (end < 0 ? output.Length : end) - at);
-        }
 
         static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
 
@@ -40,7 +31,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var before = DateTime.UtcNow;
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "pick pFilterDate This month",
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "pick pFilterDate This month",
                 "pick pFilterDate All", "tap iOrderArrow", "tap iOrderArrow", "type eSearch nav", "tap lvPointOfSales 0", "answer Yes", "answer Yes", "answer OK")).ToArray());
             Assert.DoesNotContain("Centrale", After(output, "pick pFilterDate This month")); // no confirmed date yet
             static bool InOrder(string screen, params string[] names) => names.Select(n => screen.IndexOf(n)).SequenceEqual(names.Select(n => screen.IndexOf(n)).Where(i => i > 0).OrderBy(i => i));
@@ -53,7 +44,7 @@ namespace TelviNix.Tests
             var visit = db.Find<Visit>(1002L);
             Assert.InRange(visit.dateCheckIn.Value, before, DateTime.UtcNow);
             Assert.Equal((45.45, 9.17), (visit.latCheckIn, visit.lngCheckIn));
-            Assert.Equal(File.ReadAllBytes(Photo), db.Table<Photo>().Single(p => p.idVisit == 1002 && p.checkIn).byteArrayImage);
+            Assert.Equal(File.ReadAllBytes(PhotoFile), db.Table<Photo>().Single(p => p.idVisit == 1002 && p.checkIn).byteArrayImage);
             Assert.Equal(6, db.Table<InventoryProductLastVisit>().Count());
             Assert.Contains(backend.Db["events"], e => (long)e["posId"] == 2 && (long)e["type"] == (int)NotificationType.checkin);
         }
@@ -63,7 +54,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps off", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales 0", "answer Yes",
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps off", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 0", "answer Yes",
                 "answer OK", "gps 45.48 9.2", "tap lvPointOfSales 0", "answer Yes", "answer No")).Concat(CheckOut)
                 .Concat(Do("tap lvVisits 1", "tap lvPointOfSales 1", "tap bChangeDate")).ToArray());
             Assert.Contains("message=\"Your position could not be found. Turn on the GPS and try again.\"", After(output, "answer Yes"));
@@ -98,7 +89,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.48 9.2", "camera " + Photo, "tap lvVisits 1", "tap lvPointOfSales 0",
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.48 9.2", "camera " + PhotoFile, "tap lvVisits 1", "tap lvPointOfSales 0",
                 "pick dpDate " + Day(3), "pick tpDate 10:30", "check cbSaveCalendar", "answer OK", "tap bChangeDate", "tap lvPointOfSales 0", "tap bChangeDate",
                 "answer Yes", "answer No")).ToArray());
             Assert.Contains("message=\"No default calendar is set. Choose one in Settings to save visits to the calendar.\"", After(output, "check cbSaveCalendar"));
@@ -172,7 +163,7 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var before = DateTime.UtcNow;
             var output = phone.Run(In(1, Do("tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "tap bConfirm", "gps 45.4506 9.1702",
-                "camera " + Photo, "tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "tap bConfirm")));
+                "camera " + PhotoFile, "tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "tap bConfirm")));
             Assert.Contains("SCREEN VisitHomeScreen", After(output, "tap bConfirm")); // no photo taken: the visit stays open
             Assert.Contains("#2 \"Closed visits | 1\"", Phone.Last(output));
             Assert.Contains("Toolbar text=\"Visits to synchronize: 1\"", Phone.Last(output));
@@ -208,7 +199,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + Photo, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes",
+            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes",
                 "answer Yes", "answer OK", "tap Contacts", "tap lvContacts 1", "type eName Paolo", "tap Confirm", "answer OK", "tap Confirm",
                 "tap Quit visit", "answer No", "back", "answer Yes")).ToArray());
             Assert.Contains("message=\"Do you want to quit the visit? The data entered in this visit will be lost.\"", After(output, "tap Quit visit"));
