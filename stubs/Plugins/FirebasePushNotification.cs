@@ -1,4 +1,9 @@
-// Stand-in for Plugin.FirebasePushNotification: the stand-in device has no Firebase registration, so no token.
+// Stand-in for Plugin.FirebasePushNotification: the stand-in phone's registration token, made once per phone and
+// kept in its storage beside the secure storage.
+using System;
+using System.IO;
+using Android.StandIn;
+
 namespace Plugin.FirebasePushNotification
 {
     public interface IFirebasePushNotification { string Token { get; } }
@@ -6,6 +11,18 @@ namespace Plugin.FirebasePushNotification
     public static class CrossFirebasePushNotification
     {
         public static IFirebasePushNotification Current { get; } = new Device();
-        class Device : IFirebasePushNotification { public string Token => null; }
+
+        class Device : IFirebasePushNotification
+        {
+            public string Token
+            {
+                get
+                {
+                    var file = Path.Combine(DeviceState.Storage, "firebase-token");
+                    if (!File.Exists(file)) File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+                    return File.ReadAllText(file);
+                }
+            }
+        }
     }
 }

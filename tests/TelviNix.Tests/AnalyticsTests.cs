@@ -15,12 +15,9 @@ namespace TelviNix.Tests
     // promotions, photos and a planogram result; shop 1 (Milano Centrale) has no uploaded visit.
     public class AnalyticsTests
     {
-
-        // Check in at shop 2 (or shop 1), its photo taken and the phone at the shop.
-        static string[] CheckIn(int shop) => new[] { shop == 2 ? "gps 45.45 9.17" : "gps 45.481 9.202", "camera " + PhotoFile, "tap lvVisits 0", $"tap lvPointOfSales {shop - 1}", "answer Yes", "answer Yes", "answer OK" };
-
-        // Log in, check in and open the analytics menu.
-        static string[] Analytics(int shop, params string[] then) => SessionTests.LogIn.Concat(CheckIn(shop)).Append("tap iconAnalytics.png").Concat(then).ToArray();
+        // Log in, check in at shop 2 (or shop 1), the phone at the shop, and open the analytics menu.
+        static string[] Analytics(int shop, params string[] then) =>
+            LogIn().Concat(shop == 2 ? CheckIn(1) : CheckIn(0, gps: "45.481 9.202")).Append("tap iconAnalytics.png").Concat(then).ToArray();
 
         // The weeks of the feed rows dated 21, 14 and 7 days ago.
         static readonly int[] Weeks = new[] { -21, -14, -7 }.Select(d => ISOWeek.GetWeekOfYear(DateTime.UtcNow.Date.AddDays(d))).ToArray();
@@ -131,7 +128,7 @@ namespace TelviNix.Tests
             Assert.Contains($"Stock: {Weeks[0]} = 22", After(output, "tap bStockSellout", 1));
             Assert.Contains("lMessage text=\"There are no out-of-stock products to show.\"", Phone.Last(output));
             backend.Db["stock"][0]["stockVolume"] = 40;
-            var screen = Phone.Last(phone.Run(SessionTests.LogIn.Concat(new[] { "tap lvVisits 0", "tap lvPointOfSales 1", "tap iconAnalytics.png", "tap bStockSellout" }).ToArray()));
+            var screen = Phone.Last(phone.Run(LogIn().Concat(new[] { "tap lvVisits 0", "tap lvPointOfSales 1", "tap iconAnalytics.png", "tap bStockSellout" }).ToArray()));
             Assert.Contains($"Stock: {Weeks[0]} = 48", screen);
         }
 
@@ -145,10 +142,10 @@ namespace TelviNix.Tests
             ((JArray)backend.Db["visits"]).Add(next);
             using var phone = new Phone(backend);
             // A post-visit inventory with the P200 out of stock, check-out and synchronize; then the next visit's analytics.
-            var screen = Phone.Last(phone.Run(SessionTests.LogIn.Concat(CheckIn(2)).Concat(new[] { "tap Mivolix", "tap lvInventorySpaces 0", "tap Confirm",
+            var screen = Phone.Last(phone.Run(LogIn().Concat(CheckIn(1)).Concat(new[] { "tap Mivolix", "tap lvInventorySpaces 0", "tap Confirm",
                 "tap bPostInventory", "type eBarcode 8001234500023", "type eQuantity 0", "type ePrice 199", "tap bInsertProduct", "tap bCompleteInventory", "answer OK", "back", "back",
                 "camera " + PhotoFile, "tap Check-out", "type eNotes P200 sold out", "pick rVisitRate 4", "tap bConfirm", "tap Visits to synchronize: 1", "answer Yes", "answer OK" })
-                .Concat(CheckIn(2)).Concat(new[] { "tap iconAnalytics.png", "tap bOOS" }).ToArray()));
+                .Concat(CheckIn(1)).Concat(new[] { "tap iconAnalytics.png", "tap bOOS" }).ToArray()));
             Assert.Contains("Label text=\"PieSeries: Main Units = 1\"", screen);
             Assert.Contains("SfListView lvOutOfStock\n    #0 \"MVX-P200 | Mivolix P200 laser printer\"\n  ", screen);
         }

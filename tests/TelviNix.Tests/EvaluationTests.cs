@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -14,10 +13,7 @@ namespace TelviNix.Tests
     // MVX-I1CL, surveys 1 (chain 10) and 2 (any chain), planograms 101 (bound to the shop) and 102.
     public class EvaluationTests
     {
-
-        static string[] Visit(params string[] then) => SessionTests.LogIn
-            .Concat(new[] { "gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes", "answer Yes", "answer OK" })
-            .Concat(then).ToArray();
+        static string[] Visit(params string[] then) => LogIn().Concat(CheckIn(1)).Concat(then).ToArray();
 
         static readonly string[] Promo = { "tap Mivolix", "tap lvInventorySpaces 0", "tap bAddSpace", "tap btnPromo", "tap Give feedback" };
 
@@ -94,35 +90,19 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(Visit("tap Orders", "tap lSku", "type eInput P100", "wait 1500", "tap lvPriceListProducts 0", "type eQty 3",
-                "type ePrice 129.90", "pick pFulfillmentType Through distributor", "type eNote first order", "tap bInsertProductOrder",
-                "tap lSku", "type eInput cartridge", "wait 1500", "tap lvPriceListProducts 1", "type eQty 10", "type ePrice 18.5", "pick pPriceTypes Total cost",
+            var output = phone.Run(Visit("tap Orders", "type eQty 3", "tap lSku", "type eInput P100", "wait 1500", "tap lvPriceListProducts 0", "type eQty 3x",
+                "type eQty 3", "type ePrice 129,90", "type ePrice 129.90", "pick pFulfillmentType Through distributor", "type eNote first order", "tap bInsertProductOrder",
+                "tap lSku", "type eInput cartridge", "wait 1500", "tap lvPriceListProducts 1", "type eQty 10", "type ePrice ", "pick pPriceTypes Total cost",
                 "pick pFulfillmentType Direct delivery", "type eNote ", "tap bInsertProductOrder", "swipe lvOrder 0", "tap deleteIcon.png", "answer Yes"));
             var currency = Currency();
+            foreach (var typed in new[] { "type eQty 3", "type eQty 3x", "type ePrice 129,90" })
+                Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, typed));
             Assert.Contains($"#0 \"MVX-P100 | 3 | Through distributor | 129.9 {currency} | Cost per unit | first order\"", After(output, "tap bInsertProductOrder"));
             Assert.Contains("message=\"Do you want to delete this row?\" buttons=\"Yes|No\"", After(output, "tap deleteIcon.png"));
-            Assert.Contains($"SfListView lvOrder\n    #0 \"MVX-I1CL | 10 | Direct delivery | 18.5 {currency} | Total cost\"\n  Menu", Phone.Last(output));
+            Assert.Contains($"SfListView lvOrder\n    #0 \"MVX-I1CL | 10 | Direct delivery | 0 {currency} | Total cost\"\n  Menu", Phone.Last(output));
             using var db = phone.Db();
             var order = db.Table<Order>().Single();
-            Assert.Equal((1002L, "MVX-I1CL", 10, 18.5m, 2, 1L, ""), (order.IdVisit, order.Sku, order.Qty, order.Price, order.PriceType, order.FulFillmentId, order.Note));
-        }
-
-        // The phone's currency: its region's, US on a phone without one.
-        static string Currency() => new RegionInfo(CultureInfo.CurrentCulture.Name.Contains("-") ? CultureInfo.CurrentCulture.Name : "en-US").ISOCurrencySymbol;
-
-        [Fact]
-        public void InsertWaitsForASkuAQuantityAndAPriceAndAnEmptyPriceIsZero()
-        {
-            using var backend = new Backend();
-            using var phone = new Phone(backend);
-            var output = phone.Run(Visit("tap Orders", "type eQty 2", "tap lSku", "type eInput T10", "wait 1500", "tap lvPriceListProducts 0",
-                "type eQty 2x", "type eQty 2", "type ePrice 12,50", "type ePrice ", "tap bInsertProductOrder", "swipe lvOrder 0", "tap deleteIcon.png", "answer No"));
-            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, "type eQty 2"));
-            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, "type eQty 2x"));
-            Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, "type ePrice 12,50"));
-            Assert.Contains("#0 \"MVX-T10 | 2 | Direct delivery | 0 ", Phone.Last(output));
-            using var db = phone.Db();
-            Assert.Equal(("MVX-T10", 0m), db.Table<Order>().ToList().Select(o => (o.Sku, o.Price)).Single());
+            Assert.Equal((1002L, "MVX-I1CL", 10, 0m, 2, 1L, ""), (order.IdVisit, order.Sku, order.Qty, order.Price, order.PriceType, order.FulFillmentId, order.Note));
         }
 
         [Fact]
@@ -130,10 +110,9 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(Visit("tap iconPlanogram.png", "tap PDFicon.png#1", "tap Close", "tap Confirm", "answer OK",
+            var output = phone.Run(Visit("tap iconPlanogram.png", "tap Confirm", "answer OK",
                 "tap planogramGreenTick.png", "type Note Complete", "check SfCheckBox#1", "tap Confirm", "answer OK",
                 "tap planogramRedTick.png#1", "type Note#1 Island removed", "tap Confirm"));
-            Assert.Contains("Label pageCountLabel text=\"1\"", After(output, "tap PDFicon.png#1"));
             Assert.Contains("message=\"Give a compliance level for every planogram.\"", After(output, "tap Confirm"));
             Assert.Contains("message=\"Give a compliance level for every planogram.\"", After(output, "tap Confirm", 1));
             Assert.Contains("SCREEN VisitHomeScreen", Phone.Last(output));

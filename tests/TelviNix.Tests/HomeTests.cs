@@ -13,10 +13,6 @@ namespace TelviNix.Tests
     {
         const string Anna = "3f2504e0-4f89-41d3-9a0c-0305e82c3301";
 
-        // The screen printed after the first command `cmd`.
-
-        static string[] Login(string user, string password) => new[] { "type eUsername " + user, "type ePassword " + password, "tap Login" };
-
         [Fact]
         public void ASecondUserIsAskedBeforeTheDeviceIsReset()
         {
@@ -25,8 +21,8 @@ namespace TelviNix.Tests
             paolo["Id"] = "paolo"; paolo["UserName"] = "paolo.gallo@mivolix.example"; paolo["_password"] = "Print-2024"; paolo["Name"] = "Paolo";
             ((JArray)backend.Db["users"]).Add(paolo);
             using var phone = new Phone(backend);
-            phone.Run(SessionTests.LogIn);
-            var output = phone.Run(Login("paolo.gallo@mivolix.example", "Print-2024").Concat(new[] { "answer No", "tap Login", "answer Yes", "tap slPromo" }).ToArray());
+            phone.Run(LogIn());
+            var output = phone.Run(LogIn("paolo.gallo@mivolix.example", "Print-2024").Concat(new[] { "answer No", "tap Login", "answer Yes", "tap slPromo" }).ToArray());
             Assert.Contains("message=\"Another user's data is stored on this device and will be deleted. Do you want to continue?\"", output);
             Assert.Contains("SCREEN LoginScreen", After(output, "answer No"));
             Assert.Contains("Label lTitle text=\"Welcome, Paolo\"", Phone.Last(output)); // no promotion stored: the row opens nothing
@@ -41,11 +37,11 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var none = phone.Run(new[] { "network off" }.Concat(SessionTests.LogIn).Append("answer Yes").ToArray());
+            var none = phone.Run(new[] { "network off" }.Concat(LogIn()).Append("answer Yes").ToArray());
             Assert.Contains("message=\"There is no internet connection. Do you want to log in offline?\"", none);
             Assert.Contains("message=\"No account is stored on this device. Log in once with an internet connection.\"", Phone.Last(none));
-            phone.Run(SessionTests.LogIn);
-            var output = phone.Run(new[] { "network off" }.Concat(Login("anna.rossi@mivolix.example", "Shelf-2025"))
+            phone.Run(LogIn());
+            var output = phone.Run(new[] { "network off" }.Concat(LogIn("anna.rossi@mivolix.example", "Shelf-2025"))
                 .Concat(new[] { "answer Yes", "answer OK", "type ePassword Shelf-2024", "tap Login", "answer Yes" }).ToArray());
             Assert.Contains("message=\"The username or password is wrong.\"", After(output, "answer Yes"));
             Assert.Contains("Label lTitle text=\"Welcome, Anna\"", Phone.Last(output));
@@ -66,7 +62,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(SessionTests.LogIn));
+            var screen = Phone.Last(phone.Run(LogIn()));
             var mine = backend.Db["visits"].Where(v => (string)v["userAccepted"] == Anna).ToList();
             var mandatory = mine.Where(v => (int)v["type"] == 1 && (int)v["state"] != 4).ToList();
             var shops = mandatory.Select(v => (int)v["idPos"]).ToList();
@@ -101,10 +97,10 @@ namespace TelviNix.Tests
             foreach (var (at, v) in new[] { (2, bmp.Length), (10, 54), (14, 40), (18, w), (22, h), (26, 1 | 24 << 16), (30, 0), (34, w * h * 3), (6, 0), (38, 0), (42, 0), (46, 0), (50, 0) }) BitConverter.GetBytes(v).CopyTo(bmp, at);
             File.WriteAllBytes(big, bmp);
             var small = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-p100.png");
-            var output = phone.Run(SessionTests.LogIn.Concat(new[] {
+            var output = phone.Run(LogIn().Concat(new[] {
                 "tap lvVisits 0", "gps 45.46 9.19", "camera " + big, "tap lvPointOfSales 1", "answer Yes", "answer No",
-                "tap Mivolix", "tap bAdd", "type eName Promo endcap", "type eColumns 2", "type eRows 3", "tap bAddSpace", "back",
-                "tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "camera " + big, "tap Confirm",
+                "tap Mivolix", "tap bAdd", "type eName Promo endcap", "type eColumns 2", "type eRows 3", "tap bAddSpace",
+                "tap lvInventorySpaces 2", "type eRows 4", "tap bAddSpace", "back", "back", "tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "camera " + big, "tap Confirm",
                 "tap lvVisits 0", "camera " + small, "tap lvPointOfSales 1", "answer Yes", "answer No",
                 "tap Check-out", "pick rVisitRate 5", "camera " + small, "tap Confirm",
                 "tap Visits to synchronize: 2", "answer Yes", "answer OK" }).ToArray());
@@ -114,9 +110,13 @@ namespace TelviNix.Tests
             var sent = db.Table<Visit>().Where(v => v.state == 4).ToList();
             Assert.Equal(2, sent.Count);
             Assert.All(sent, v => Assert.NotNull(v.dateSynchroUpload));
-            var space = db.Table<InventorySpace>().Single(s => s.name == "Promo endcap");
+            var space = db.Table<InventorySpace>().Single(s => s.name == "Promo endcap" && s.parentId == 0);
             Assert.NotNull(space.dateSynchro);
             Assert.Equal("Promo endcap", (string)backend.Db["spaces"].Single(s => (int)s["Id"] == space.Id)["name"]);
+            // The new version of the space, made before either was sent, points at its parent's server id on both sides.
+            var version = db.Table<InventorySpace>().Single(s => s.parentId != 0 && s.idPos == 2);
+            Assert.Equal((space.Id, 4L), (version.parentId, version.rows));
+            Assert.Equal(space.Id, (int)backend.Db["spaces"].Single(s => (int)s["Id"] == version.Id)["parentId"]);
             var server = sent.Select(v => backend.Db["visits"].Single(x => (int)x["id"] == v.id)).ToList();
             Assert.All(server, v => { Assert.Equal(4, (int)v["state"]); Assert.NotNull((string)v["_synced"]); });
             Assert.Contains(backend.Db["visitNotes"], n => (int)n["visitId"] == sent[0].id && (string)n["note"] == "Two facings missing");
@@ -131,7 +131,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(new[] { "tap Visits to synchronize: 0", "answer OK", "network off", "tap Visits to synchronize: 0" }).ToArray());
+            var output = phone.Run(LogIn().Concat(new[] { "tap Visits to synchronize: 0", "answer OK", "network off", "tap Visits to synchronize: 0" }).ToArray());
             Assert.Contains("message=\"There are no visits to synchronize.\"", After(output, "tap Visits to synchronize: 0"));
             Assert.Contains("message=\"An internet connection is needed.\"", Phone.Last(output));
         }
@@ -141,7 +141,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(new[] {
+            var output = phone.Run(LogIn().Concat(new[] {
                 "tap slPromo", "type eSearch tecno", "wait 1200", "type eSearch t", "wait 1200", "pick pFilterDate This week", "pick pFilterDate All",
                 "pick pOrderMethods Name", "tap iOrderArrow", "tap lvExternalPromotions 1", "tap Orders" }).ToArray());
             var found = After(output, "wait 1200");

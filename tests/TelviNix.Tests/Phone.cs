@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -60,6 +61,18 @@ namespace TelviNix.Tests
 
         /// <summary>A small picture for the camera and the gallery.</summary>
         public static readonly string PhotoFile = Path.Combine(AppContext.BaseDirectory, "files", "p-mvx-i1bk.png");
+
+        /// <summary>Logs in, as the data file's user unless another is given.</summary>
+        public static string[] LogIn(string user = "anna.rossi@mivolix.example", string password = "Shelf-2024") =>
+            new[] { "type eUsername " + user, "type ePassword " + password, "tap Login" };
+
+        /// <summary>Checks in at row `row` of the mandatory visits, the phone at `gps` with its photo, downloading the shop's last inventories or not.</summary>
+        public static string[] CheckIn(int row, bool download = true, string gps = "45.45 9.17") =>
+            new[] { "gps " + gps, "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales " + row, "answer Yes" }
+                .Concat(download ? new[] { "answer Yes", "answer OK" } : new[] { "answer No" }).ToArray();
+
+        /// <summary>The phone's currency: its region's, US on a phone without one.</summary>
+        public static string Currency() => new RegionInfo(CultureInfo.CurrentCulture.Name.Contains("-") ? CultureInfo.CurrentCulture.Name : "en-US").ISOCurrencySymbol;
 
         /// <summary>The screen printed after the nth (from 0) run of the command.</summary>
         public static string After(string output, string command, int nth = 0)

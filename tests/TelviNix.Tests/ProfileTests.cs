@@ -3,12 +3,13 @@ using System.Linq;
 using TelviNix.Model;
 using Xunit;
 
+using static TelviNix.Tests.Phone;
+
 namespace TelviNix.Tests
 {
     public class ProfileTests
     {
         static readonly string[] Calendars = { "calendar Work", "calendar Personal", "calendar Team visits" };
-        static readonly string[] Reschedule = { "tap Home", "tap lvVisits 0", "swipe lvPointOfSales 0", "tap settings.png", "check cbSaveCalendar", "tap bChangeDate" };
 
         static string Photo(Phone phone)
         {
@@ -23,7 +24,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var photo = Photo(phone);
-            var output = phone.Run(SessionTests.LogIn.Concat(new[] { "tap Profile", "tap iPhoto", "camera " + photo, "tap Camera",
+            var output = phone.Run(LogIn().Concat(new[] { "tap Profile", "tap iPhoto", "camera " + photo, "tap Camera",
                 "type eName Annamaria", "type eSurname Rossi-Bianchi", "pick pCountry United Kingdom", "pick pCulture eng", "tap Confirm" }).ToArray());
             var shown = output.Substring(output.IndexOf("> tap Profile"));
             Assert.Contains("Entry eEmail text=\"anna.rossi@example.com\" disabled", shown);
@@ -45,7 +46,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(new[] { "tap Profile", "type eName ", "type eName Anna2", "type eName Annamaria",
+            var output = phone.Run(LogIn().Concat(new[] { "tap Profile", "type eName ", "type eName Anna2", "type eName Annamaria",
                 "tap iPhoto", "gallery " + Photo(phone), "tap Gallery", "network off", "tap Confirm", "answer OK", "network on" }).ToArray());
             var screens = output.Split("\n> ");
             Assert.Contains("Button text=\"Confirm\" disabled", screens.Single(s => s.StartsWith("type eName\n")));
@@ -63,30 +64,13 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(Calendars.Concat(SessionTests.LogIn).Concat(new[] { "tap Settings", "tap lCalendar",
+            var output = phone.Run(Calendars.Concat(LogIn()).Concat(new[] { "tap Settings", "tap lCalendar",
                 "type eInputSearch visit", "wait 1500", "tap lvPicker 0", "tap Confirm" }).ToArray());
             Assert.Contains("#0 \" Team visits\"\n  Button text=\"Cancel\"", output);
             Assert.Contains("Label lCalendar text=\" Team visits\"", Phone.Last(output));
             Assert.Contains("message=\"The settings have been saved.\"", Phone.Last(output));
             using var db = phone.Db();
             Assert.Equal("3", db.Table<SettingConstant>().Single(s => s.SettingName == "DefaultCalendar").Value);
-        }
-
-        [Fact]
-        public void ReschedulingSavesToTheStoredCalendarOnlyWhileTheDeviceHasItAndCancelClearsIt()
-        {
-            using var backend = new Backend();
-            using var phone = new Phone(backend);
-            var output = phone.Run(Calendars.Concat(SessionTests.LogIn).Concat(new[] { "tap Settings", "tap lCalendar", "tap lvPicker 1", "tap Confirm", "answer OK" })
-                .Concat(Reschedule).ToArray());
-            Assert.Contains("SCREEN ChoosePosScreen", Phone.Last(output));
-            Assert.DoesNotContain("calendar.\"", output);
-            output = phone.Run(new[] { "calendar Work" }.Concat(SessionTests.LogIn).Concat(Reschedule)
-                .Concat(new[] { "answer OK", "tap Settings", "tap lCalendar", "tap Cancel", "tap Confirm" }).ToArray());
-            Assert.Contains("ALERT title=\"Warning\" message=\"The visit could not be saved to the calendar.\"", output);
-            Assert.Contains("Label lCalendar text=\"Choose a calendar\"", Phone.Last(output));
-            using var db = phone.Db();
-            Assert.Empty(db.Table<SettingConstant>().Where(s => s.SettingName == "DefaultCalendar"));
         }
     }
 }

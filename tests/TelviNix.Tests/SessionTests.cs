@@ -1,13 +1,14 @@
+using System.IO;
 using System.Linq;
 using TelviNix.Model;
 using Xunit;
+
+using static TelviNix.Tests.Phone;
 
 namespace TelviNix.Tests
 {
     public class SessionTests
     {
-        internal static readonly string[] LogIn = { "type eUsername anna.rossi@mivolix.example", "type ePassword Shelf-2024", "tap Login" };
-
         [Fact]
         public void TheDeviceStartsOnTheLoginScreen()
         {
@@ -27,9 +28,24 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(LogIn));
+            var screen = Phone.Last(phone.Run(LogIn().Prepend("check cbRememberMe").ToArray()));
             Assert.Contains("SCREEN HomeScreen", screen);
             Assert.Contains("Label lTitle text=\"Welcome, Anna\"", screen);
+            // The phone's push token is registered at its first login only; Remember me fills the login of the next start.
+            var anna = backend.Db["users"][0];
+            var registered = (string)anna["DateUpd"];
+            Assert.Equal(File.ReadAllText(Path.Combine(phone.Data, "firebase-token")), (string)anna["PushNotificationsToken"]);
+            var again = phone.Run("tap Login");
+            var start = again.Split("\n> ")[0];
+            Assert.Contains("Entry eUsername text=\"anna.rossi@mivolix.example\"", start);
+            Assert.Contains("Entry ePassword text=\"••••••••••\"", start);
+            Assert.Contains("SfCheckBox cbRememberMe text=\"Remember me\" checked=true", start);
+            Assert.Contains("SCREEN HomeScreen", After(again, "tap Login"));
+            Assert.Equal(registered, (string)anna["DateUpd"]);
+            phone.Run("check cbRememberMe", "tap Login");
+            var unticked = phone.Run();
+            Assert.Contains("Entry eUsername placeholder=\"Username\"", unticked);
+            Assert.Contains("Entry ePassword placeholder=\"Password\"", unticked);
             using var db = phone.Db();
             var user = db.Table<AspNetUser>().Single();
             Assert.Equal("Anna", user.Name);

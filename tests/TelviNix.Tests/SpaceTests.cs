@@ -17,9 +17,7 @@ namespace TelviNix.Tests
         static readonly string[] Inventory = { "tap bPostInventory", "type eBarcode 8001234500016", "type eQuantity 4", "type ePrice 129.90", "tap Insert" };
         static readonly string[] AddBay = { "tap bAdd", "type eName Printer bay", "pick cbSpaceType Pegboard", "type ePegs 4", "type eColumns 3", "type eRows 2", "tap bAddSpace" };
 
-        static string[] Visit(params string[][] then) => SessionTests.LogIn
-            .Concat(new[] { "gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes", "answer Yes", "answer OK" })
-            .Concat(then.SelectMany(t => t)).ToArray();
+        static string[] Visit(params string[][] then) => LogIn().Concat(CheckIn(1)).Concat(then.SelectMany(t => t)).ToArray();
 
         static string[] Shots(int n, params string[] each) => Enumerable.Repeat(new[] { "camera " + PhotoFile }.Concat(each), n).SelectMany(s => s).ToArray();
 
@@ -28,9 +26,10 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(Visit(new[] { "tap Mivolix", "tap bAdd", "type eName Printer bay", "type ePegs 4", "pick cbSpaceType Pegboard",
+            var output = phone.Run(Visit(new[] { "tap Mivolix", "tap bAdd", "type eName Printer bay", "pick cbSpaceType Pegboard",
                 "type ePegs 4", "tap bAddSpace", "answer OK", "type eColumns 3", "type eRows 2", "tap bAddSpace" }));
-            Assert.Contains("ERROR no control ePegs", After(output, "type ePegs 4"));
+            Assert.DoesNotContain("ePegs", After(output, "type eName Printer bay"));
+            Assert.Contains("Entry ePegs", After(output, "pick cbSpaceType Pegboard"));
             Assert.Contains("message=\"A space with pegs needs at least one column.\"", After(output, "tap bAddSpace"));
             Assert.Contains("#2 \"Pegboard | Mivolix | Printer bay\"", Phone.Last(output));
             using var db = phone.Db();
@@ -114,7 +113,7 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(Visit(Shelf, Inventory, new[] { "tap camera.png", "scan 8001234500023", "type eQuantity 2", "type ePrice 249", "tap Insert",
                 "tap magnifier.png", "tap lvPriceListProducts 0", "check sOutStock", "type ePrice 19.5", "tap Insert", "tap bCompleteInventory", "answer OK" }));
-            Assert.Contains("#2 \"R 1\\nC 3 | 8001234500047 | 0 | 19.5 USD | [x] | [ ] | Mivolix I1 black ink cartridge\"", After(output, "tap Insert", 2));
+            Assert.Contains($"#2 \"R 1\\nC 3 | 8001234500047 | 0 | 19.5 {Currency()} | [x] | [ ] | Mivolix I1 black ink cartridge\"", After(output, "tap Insert", 2));
             Assert.Contains("message=\"The inventory has been saved.\"", After(output, "tap bCompleteInventory"));
             Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Phone.Last(output));
             using var db = phone.Db();
@@ -161,7 +160,7 @@ namespace TelviNix.Tests
                 "tap lvInventoryProducts 1", "type ePrice abc", "type ePrice 239.5", "type eQuantity 5", "tap Confirm",
                 "swipe lvInventoryProducts 0", "tap deleteIcon.png", "answer No", "tap deleteIcon.png", "answer Yes" }));
             Assert.Contains("Button text=\"Confirm\" disabled", After(output, "type ePrice abc"));
-            Assert.Contains("#1 \"R 1\\nC 2 | 8001234500023 | 5 | 239.5 USD |", After(output, "tap Confirm"));
+            Assert.Contains($"#1 \"R 1\\nC 2 | 8001234500023 | 5 | 239.5 {Currency()} |", After(output, "tap Confirm"));
             Assert.Contains("message=\"Do you want to delete this row?\"", After(output, "tap deleteIcon.png"));
             Assert.Contains("#0 \"R 1\\nC 2 | 8001234500023", Phone.Last(output));
             using var db = phone.Db();
@@ -194,10 +193,11 @@ namespace TelviNix.Tests
             var output = phone.Run(Visit(Shelf, new[] { "tap bPostInventory", "type eBarcode 8001234500054", "type eQuantity 6", "type ePrice 24.90",
                 "check sPromotion", "pick cbPromotionRange 1", "pick cbPromotionType Bundle", "type eName Ink week", "type eDescription Two for one",
                 "pick dpDateFrom 2026-12-10", "pick dpDateTo 2026-12-24", "type ePrice 19.90", "type eOriginalPrice 24.90" },
-                Shots(2, "tap camera.png"), new[] { "tap Confirm" }));
+                Shots(2, "tap camera.png"), new[] { "tap Confirm", "check sPromotion", "back" }));
             Assert.Contains("Entry eBarcode text=\"8001234500054\"", After(output, "check sPromotion"));
-            Assert.Contains("#0 \"R 1\\nC 1 | 8001234500054 | 6 | 19.90 USD | [ ] | [x] | Mivolix I1 colour ink cartridge\"", Phone.Last(output));
-            Assert.Contains("Switch sPromotion toggled=false", Phone.Last(output));
+            Assert.Contains($"#0 \"R 1\\nC 1 | 8001234500054 | 6 | 19.90 {Currency()} | [ ] | [x] | Mivolix I1 colour ink cartridge\"", After(output, "tap Confirm"));
+            Assert.Contains("Switch sPromotion toggled=false", After(output, "tap Confirm"));
+            Assert.StartsWith("> back\nSCREEN ProductsInsertProductScreen", Phone.Last(output)); // back closes the promotion popup
             using var db = phone.Db();
             var promo = db.Table<InventoryPromotion>().Single();
             Assert.Equal((1002L, 1L, 2, 2, "Ink week", "Two for one", "8001234500054", 19.90m, 24.90m),
@@ -277,7 +277,7 @@ namespace TelviNix.Tests
             Assert.Contains("#2 \"Shelf | Other brand - Canonix | Canonix corner\"", After(output, "tap bAddSpace"));
             Assert.StartsWith("SCREEN ProductsHomeSpaceScreen title=\"Shelf Printeco\"", After(output, "tap bAddSpace", 1));
             Assert.Contains("#1 \"4007654300025 - Printeco C5 black cartridge\"", After(output, "wait 1200"));
-            Assert.Contains("#1 \"R 1\\nC 2 | 5901123400010 | 2 | 12.5 USD | [ ] | [x] | Inkora 44XL\"", After(output, "tap Confirm"));
+            Assert.Contains($"#1 \"R 1\\nC 2 | 5901123400010 | 2 | 12.5 {Currency()} | [ ] | [x] | Inkora 44XL\"", After(output, "tap Confirm"));
             Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Phone.Last(output));
             using var db = phone.Db();
             var corner = db.Table<InventorySpace>().Single(s => s.name == "Canonix corner");

@@ -17,9 +17,7 @@ namespace TelviNix.Tests
         static readonly string[] Sync = { "tap Visits to synchronize: 1", "answer Yes", "answer OK" };
 
         // Logs in and checks in at confirmed row `row` without downloading the last inventories.
-        static string[] In(int row, params string[][] then) => SessionTests.LogIn
-            .Concat(new[] { "gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales " + row, "answer Yes", "answer No" })
-            .Concat(then.SelectMany(t => t)).ToArray();
+        static string[] In(int row, params string[][] then) => LogIn().Concat(CheckIn(row, false)).Concat(then.SelectMany(t => t)).ToArray();
 
         static string[] Do(params string[] commands) => commands;
 
@@ -31,7 +29,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var before = DateTime.UtcNow;
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "pick pFilterDate This month",
+            var output = phone.Run(LogIn().Concat(Do("gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "pick pFilterDate This month",
                 "pick pFilterDate All", "tap iOrderArrow", "tap iOrderArrow", "type eSearch nav", "tap lvPointOfSales 0", "answer Yes", "answer Yes", "answer OK")).ToArray());
             Assert.DoesNotContain("Centrale", After(output, "pick pFilterDate This month")); // no confirmed date yet
             static bool InOrder(string screen, params string[] names) => names.Select(n => screen.IndexOf(n)).SequenceEqual(names.Select(n => screen.IndexOf(n)).Where(i => i > 0).OrderBy(i => i));
@@ -54,14 +52,14 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps off", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 0", "answer Yes",
+            var output = phone.Run(LogIn().Concat(Do("gps off", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 0", "answer Yes",
                 "answer OK", "gps 45.48 9.2", "tap lvPointOfSales 0", "answer Yes", "answer No")).Concat(CheckOut)
                 .Concat(Do("tap lvVisits 1", "tap lvPointOfSales 1", "tap bChangeDate")).ToArray());
             Assert.Contains("message=\"Your position could not be found. Turn on the GPS and try again.\"", After(output, "answer Yes"));
             Assert.Contains("message=\"The last visit to this point of sale is not synchronized yet. Synchronize it before starting a new one.\"", Phone.Last(output));
             using (var db = phone.Db())
                 for (int i = 1; i <= 4; i++) db.Insert(new Visit { id = 8000 + i, type = 1, state = 4, idPos = 99 });
-            var full = phone.Run(SessionTests.LogIn.Concat(Do("tap lvVisits 0", "type eSearch monza", "tap lvPointOfSales 0")).ToArray());
+            var full = phone.Run(LogIn().Concat(Do("tap lvVisits 0", "type eSearch monza", "tap lvPointOfSales 0")).ToArray());
             Assert.Contains("message=\"Too many visits are waiting to be synchronized. Synchronize them before starting a new visit.\"", Phone.Last(full));
             using var after = phone.Db();
             Assert.Null(after.Find<Visit>(1003L).dateCheckIn);
@@ -73,15 +71,21 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("calendar Personal", "calendar Work", "tap Settings", "tap lCalendar", "tap lvPicker 1",
+            var output = phone.Run(LogIn().Concat(Do("calendar Personal", "calendar Work", "tap Settings", "tap lCalendar", "tap lvPicker 1",
                 "tap Confirm", "answer OK", "tap Home", "tap lvVisits 0", "swipe lvPointOfSales 2", "tap settings.png", "pick dpDate " + Day(14), "tap bChangeDate",
                 "answer No", "swipe lvPointOfSales 2", "tap settings.png", "pick dpDate " + Day(4), "pick tpDate 14:30", "check cbSaveCalendar", "tap bChangeDate",
                 "calendar Work")).ToArray());
             Assert.Contains("message=\"The chosen date is outside the requested period. Do you want to continue?\"", After(output, "tap bChangeDate"));
             Assert.Contains($"EVENT Work {Day(4)} 14:30-15:30 \"TecnoCasa Store Monza\" at=\"Via Italia 12 Monza\"", Phone.Last(output));
             Assert.Equal(Day(4) + "T14:30:00.000Z", (string)backend.Db["visits"].Single(v => (long)v["id"] == 1003)["dateConfirmedForExec"]);
-            using var db = phone.Db();
-            Assert.Equal(DateTime.Parse(Day(4) + " 14:30"), db.Find<Visit>(1003L).dateConfirmedForExec);
+            using (var db = phone.Db()) Assert.Equal(DateTime.Parse(Day(4) + " 14:30"), db.Find<Visit>(1003L).dateConfirmedForExec);
+            // On a phone without the stored calendar the event is refused; Cancel in Settings clears the stored one.
+            output = phone.Run(new[] { "calendar Personal" }.Concat(LogIn()).Concat(Do("tap lvVisits 0", "swipe lvPointOfSales 0", "tap settings.png",
+                "check cbSaveCalendar", "tap bChangeDate", "answer OK", "tap Settings", "tap lCalendar", "tap Cancel", "tap Confirm")).ToArray());
+            Assert.Contains("ALERT title=\"Warning\" message=\"The visit could not be saved to the calendar.\"", After(output, "tap bChangeDate"));
+            Assert.Contains("Label lCalendar text=\"Choose a calendar\"", Phone.Last(output));
+            using var after = phone.Db();
+            Assert.Empty(after.Table<SettingConstant>().Where(s => s.SettingName == "DefaultCalendar"));
         }
 
         [Fact]
@@ -89,7 +93,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.48 9.2", "camera " + PhotoFile, "tap lvVisits 1", "tap lvPointOfSales 0",
+            var output = phone.Run(LogIn().Concat(Do("gps 45.48 9.2", "camera " + PhotoFile, "tap lvVisits 1", "tap lvPointOfSales 0",
                 "pick dpDate " + Day(3), "pick tpDate 10:30", "check cbSaveCalendar", "answer OK", "tap bChangeDate", "tap lvPointOfSales 0", "tap bChangeDate",
                 "answer Yes", "answer No")).ToArray());
             Assert.Contains("message=\"No default calendar is set. Choose one in Settings to save visits to the calendar.\"", After(output, "check cbSaveCalendar"));
@@ -112,7 +116,7 @@ namespace TelviNix.Tests
             monza["Lat"] = 0;
             monza["Lng"] = 0;
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("tap lvVisits 0", "swipe lvPointOfSales 1", "tap maps.png", "tap bGoto", "tap closeButton.png",
+            var output = phone.Run(LogIn().Concat(Do("tap lvVisits 0", "swipe lvPointOfSales 1", "tap maps.png", "tap bGoto", "tap closeButton.png",
                 "swipe lvPointOfSales 2", "tap maps.png")).ToArray());
             Assert.Contains("Label text=\"ElectroMarket Milano Navigli (45.4505, 9.17)\"", After(output, "tap maps.png"));
             Assert.Contains("OPEN http://maps.google.com/maps?q=45.4505,9.17", After(output, "tap bGoto"));
@@ -186,7 +190,7 @@ namespace TelviNix.Tests
             Assert.Contains("SCREEN HomeScreen", Phone.Last(phone.Run(In(1, Do("tap Suspend visit")))));
             DateTime? checkIn;
             using (var db = phone.Db()) checkIn = db.Find<Visit>(1002L).dateCheckIn;
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("tap lvVisits 0", "tap lvPointOfSales 1")).ToArray());
+            var output = phone.Run(LogIn().Concat(Do("tap lvVisits 0", "tap lvPointOfSales 1")).ToArray());
             Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Navigli\"", Phone.Last(output));
             Assert.DoesNotContain("ALERT", Phone.Last(output));
             using var after = phone.Db();
@@ -199,8 +203,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(SessionTests.LogIn.Concat(Do("gps 45.45 9.17", "camera " + PhotoFile, "tap lvVisits 0", "tap lvPointOfSales 1", "answer Yes",
-                "answer Yes", "answer OK", "tap Contacts", "tap lvContacts 1", "type eName Paolo", "tap Confirm", "answer OK", "tap Confirm",
+            var output = phone.Run(LogIn().Concat(CheckIn(1)).Concat(Do("tap Contacts", "tap lvContacts 1", "type eName Paolo", "tap Confirm", "answer OK", "tap Confirm",
                 "tap Quit visit", "answer No", "back", "answer Yes")).ToArray());
             Assert.Contains("message=\"Do you want to quit the visit? The data entered in this visit will be lost.\"", After(output, "tap Quit visit"));
             Assert.Contains("SCREEN VisitHomeScreen", After(output, "answer No"));

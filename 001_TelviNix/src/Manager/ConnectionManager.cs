@@ -1430,7 +1430,7 @@ namespace TelviNix.Manager
                                                     countDateUpd++;
                                                 }
 
-                                                foreach (InventorySpace invChildren in inventorySpaces.FindAll(child => child.parentId == oldId))
+                                                foreach (InventorySpace invChildren in singleInventorySpaces.FindAll(child => child.parentId == oldId))
                                                 {
                                                     invChildren.parentId = inv.Id;
                                                 }

@@ -1,5 +1,5 @@
 // Stand-in: the state of the phone. The device program of stubs/Android sets it from the user's
-// typed commands (network, gps, camera, gallery, scan, calendar); the plugin stand-ins read it.
+// typed commands (network, gps, camera, gallery, scan, calendar) and its --data folder; the stand-ins read it.
 using System;
 using System.Collections.Generic;
 
@@ -22,6 +22,9 @@ namespace Android.StandIn
 
     public static class DeviceState
     {
+        /// <summary>The phone's storage: the device's --data folder, which is the app's home.</summary>
+        public static string Storage { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+
         public static bool NetworkOn { get; set; } = true;
 
         /// <summary>The GPS fix; null while the GPS is off.</summary>

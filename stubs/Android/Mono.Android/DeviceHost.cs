@@ -57,6 +57,7 @@ namespace Android.Device
             var data = Path.GetFullPath(i >= 0 && i + 1 < args.Length ? args[i + 1] : "device-data");
             Directory.CreateDirectory(Path.Combine(data, "Documents")); // the app's personal folder: HOME/Documents
             Environment.SetEnvironmentVariable("HOME", data);
+            DeviceState.Storage = data;
             DeviceHost.output = output;
             DeviceState.Open = uri => output.WriteLine("OPEN " + uri);
             UiThread = Thread.CurrentThread;
@@ -459,20 +460,14 @@ namespace Android.Device
             else throw new DeviceError(open == null ? "no dialog is open" : "the dialog has no button " + button);
         }
 
-        // The hardware back button: a dialog is cancelled; else the top popup or page is asked, then popped.
+        // The hardware back button: a dialog is cancelled; else the top popup or page is asked, then removed.
         static void Back()
         {
             var open = dialog;
             dialog = null;
             if (open is AlertArguments alert) alert.SetResult(false);
             else if (open is ActionSheetArguments sheet) sheet.SetResult(sheet.Cancel);
-            else if (Popups().LastOrDefault() is Page popup)
-            {
-                if (popup.SendBackButtonPressed()) return;
-                var nav = Type.GetType("Rg.Plugins.Popup.Services.PopupNavigation, Rg.Plugins.Popup").GetProperty("Instance").GetValue(null);
-                var pop = new[] { nav.GetType() }.Concat(nav.GetType().GetInterfaces()).SelectMany(t => t.GetMethods()).First(m => m.Name == "PopAsync");
-                pop.Invoke(nav, pop.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray());
-            }
+            else if (Popups().LastOrDefault() is Page popup) Call(popup, "DeviceBack"); // removes that popup unless it is gone
             else if (app.MainPage.Navigation.ModalStack.LastOrDefault() is Page modal)
             {
                 if (!modal.SendBackButtonPressed()) app.MainPage.Navigation.PopModalAsync();
