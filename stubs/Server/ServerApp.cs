@@ -17,6 +17,7 @@ public static class ServerApp
         b.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
         var s = new Store(dataFile ?? b.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json"));
         b.Services.AddSingleton(s);
+        var outbox = Path.GetFullPath(b.Configuration["outbox"] ?? "outbox");
         var app = b.Build();
 
         // Every api/ call but CheckVisit carries the key pair (the login carries none).
@@ -31,7 +32,7 @@ public static class ServerApp
             }
             await next();
         });
-        Map(app, s);
+        Map(app, s, outbox);
         return app;
     }
 
@@ -40,7 +41,7 @@ public static class ServerApp
     static long N(HttpRequest r, string k) => long.TryParse(Q(r, k), out var n) ? n : 0;
     static JArray A(IEnumerable<JObject> rows) => new(rows);
 
-    static void Map(WebApplication app, Store s)
+    static void Map(WebApplication app, Store s, string outbox)
     {
         void Get(string p, Func<HttpRequest, object> f) => app.MapGet(p, (HttpRequest r) => { lock (s) return Json(f(r)); });
         void Post(string p, Func<HttpRequest, JObject, object> f) => app.MapPost(p, async (HttpRequest r) =>
@@ -127,7 +128,13 @@ public static class ServerApp
             return true;
         });
         // The e-mail of a visit report goes to an outbox; only an uploaded visit has a report.
-        Post("/api/visit/reportVisit", (r, b) => s.Visit((long?)b["idVisit"] ?? 0)?["_synced"] == null ? Results.NotFound() : Record("visitReports", b));
+        Post("/api/visit/reportVisit", (r, b) =>
+        {
+            var v = s.Visit((long?)b["idVisit"] ?? 0);
+            if (v?["_synced"] == null) return Results.NotFound();
+            Report.Send(s, v, b, outbox);
+            return true;
+        });
         Get("/api/visit/getUtcNow", r => Store.Now);
 
         // What the app downloads for the shops of its visits.

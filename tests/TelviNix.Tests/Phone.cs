@@ -19,15 +19,20 @@ namespace TelviNix.Tests
         readonly WebApplication app;
         public string Url { get; }
         public JObject Db => app.Services.GetRequiredService<Store>().Db;
+        public string Outbox { get; } = Directory.CreateTempSubdirectory("telvinix-outbox-").FullName;
 
         public Backend()
         {
-            app = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            app = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0", "--outbox", Outbox });
             app.StartAsync().GetAwaiter().GetResult();
             Url = app.Urls.First() + "/";
         }
 
-        public void Dispose() => app.StopAsync().GetAwaiter().GetResult();
+        public void Dispose()
+        {
+            app.StopAsync().GetAwaiter().GetResult();
+            Directory.Delete(Outbox, true);
+        }
     }
 
     /// <summary>The stand-in phone: the device program, run as the README starts it, on its own data folder.</summary>

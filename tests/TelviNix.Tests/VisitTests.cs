@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using TelviNix.Model;
 using Xunit;
@@ -124,17 +126,20 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(In(1, CheckOut, Do("tap lvVisits 2", "tap lvPointOfSales 0", "answer OK", "back"), Sync, Do("tap lvVisits 2",
-                "tap lvPointOfSales 0", "type eEmailSubject Navigli visit", "type eEmailText See the report", "tap Confirm", "answer OK",
+            var output = phone.Run(In(1, Do("tap Mivolix", "tap lvInventorySpaces 0", "tap bAddSpace", "tap bPostInventory", "type eBarcode 8001234500016",
+                "type eQuantity 4", "type ePrice 129.90", "tap Insert", "back", "back", "back"), CheckOut, Do("tap lvVisits 2", "tap lvPointOfSales 0", "answer OK",
+                "back"), Sync, Do("tap lvVisits 2", "tap lvPointOfSales 0", "type eEmailSubject Navigli visit", "type eEmailText See the report", "tap Confirm", "answer OK",
                 "type Email 1 area.manager@mivolix", "tap Confirm", "answer OK", "type Email 1 area.manager@mivolix.it", "tap plus.png",
                 "type Email 2 store@electromarket.it", "tap Confirm")));
             Assert.Contains("message=\"The visit is not synchronized yet, so its report cannot be sent.\"", After(output, "tap lvPointOfSales 0"));
             Assert.Contains("message=\"Enter at least one email address.\"", After(output, "tap Confirm"));
             Assert.Contains("message=\"One or more email addresses are not valid.\"", After(output, "tap Confirm", 1));
             Assert.Contains("message=\"The email has been sent.\"", Phone.Last(output));
-            var report = backend.Db["visitReports"].Single();
-            Assert.Equal((1002, "Navigli visit", "See the report"), ((long)report["idVisit"], (string)report["subject"], (string)report["emailText"]));
-            Assert.Equal(new[] { "area.manager@mivolix.it", "store@electromarket.it" }, report["emailAddresses"].Select(a => (string)a));
+            var mail = File.ReadAllText(Directory.GetFiles(backend.Outbox).Single());
+            Assert.Contains("\r\nTo: area.manager@mivolix.it, store@electromarket.it\r\nSubject: Navigli visit\r\n", mail);
+            var pdf = Encoding.Latin1.GetString(Convert.FromBase64String(Regex.Match(mail, @"application/pdf[\s\S]*?\r\n\r\n([^-]+)").Groups[1].Value));
+            Assert.Contains("(Shop: ElectroMarket Milano Navigli) Tj", pdf);
+            Assert.Contains("(8001234500016 Mivolix P100 inkjet printer: 4) Tj", pdf);
         }
 
         [Fact]
