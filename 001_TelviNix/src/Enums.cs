@@ -10,5 +10,5 @@ namespace TelviNix
     public enum VisitType { Mandatory = 1 }
 
     /// <summary>SurveyInputType ids of the survey questions.</summary>
-    public enum SurveyInputTypes { Text = 1, Checkbox = 2, Dropdown = 3, RadioButton = 4 }
+    public enum SurveyInputTypes { Text = 1 }
 }

@@ -12,7 +12,6 @@ namespace Microsoft.WindowsAzure.MobileServices
     {
         public MobileServiceUser(string userId) => UserId = userId;
         public string UserId { get; }
-        public string MobileServiceAuthenticationToken { get; set; }
     }
 
     public class MobileServiceClient
@@ -31,10 +30,7 @@ namespace Microsoft.WindowsAzure.MobileServices
                 if (!response.IsSuccessStatusCode)
                     throw new InvalidOperationException("Login failed: " + (int)response.StatusCode + " " + body);
                 var answer = JObject.Parse(body);
-                return new MobileServiceUser((string)answer["user"]?["userId"])
-                {
-                    MobileServiceAuthenticationToken = (string)answer["authenticationToken"]
-                };
+                return new MobileServiceUser((string)answer["user"]?["userId"]);
             }
         }
     }

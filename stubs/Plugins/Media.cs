@@ -22,9 +22,6 @@ namespace Plugin.Media.Abstractions
 
     public interface IMedia
     {
-        Task<bool> Initialize();
-        bool IsCameraAvailable { get; }
-        bool IsTakePhotoSupported { get; }
         /// <summary>The photo, or null when the user cancels.</summary>
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
     }
@@ -40,9 +37,6 @@ namespace Plugin.Media
 
         class Device : IMedia
         {
-            public Task<bool> Initialize() => Task.FromResult(true);
-            public bool IsCameraAvailable => true;
-            public bool IsTakePhotoSupported => true;
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
             {
                 var file = DeviceState.TakePhoto();

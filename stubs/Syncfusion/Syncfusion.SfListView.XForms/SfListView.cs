@@ -22,7 +22,6 @@ namespace Syncfusion.ListView.XForms
     public class SwipeStartedEventArgs : EventArgs
     {
         public object ItemData { get; internal set; }
-        public int ItemIndex { get; internal set; }
     }
 
     public class SwipeEndedEventArgs : EventArgs
@@ -114,7 +113,7 @@ namespace Syncfusion.ListView.XForms
             if (!AllowSwiping) return;
             var item = shown[index];
             ResetSwipe(false);
-            SwipeStarted?.Invoke(this, new SwipeStartedEventArgs { ItemData = item, ItemIndex = index });
+            SwipeStarted?.Invoke(this, new SwipeStartedEventArgs { ItemData = item });
             if (RightSwipeTemplate != null && itemTemplate != null)
                 rows.Children.Insert(index + 1, swipeView = Build(RightSwipeTemplate, item));
             SwipeEnded?.Invoke(this, new SwipeEndedEventArgs { ItemIndex = index });
