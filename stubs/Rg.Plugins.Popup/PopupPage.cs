@@ -18,5 +18,7 @@ namespace Rg.Plugins.Popup.Pages
 
         /// <summary>The device: a finger taps the dimmed background around the popup.</summary>
         public void DeviceTap() { if (OnBackgroundClicked()) PopupNavigation.Instance.RemovePageAsync(this); }
+        /// <summary>The device: the hardware back button while this popup is on top.</summary>
+        public void DeviceBack() { if (!SendBackButtonPressed()) PopupNavigation.Instance.RemovePageAsync(this); }
     }
 }

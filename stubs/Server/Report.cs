@@ -30,22 +30,17 @@ public static class Report
             return $"{p["barcode"]} {name?["ProductName"]}: {p["qty"]}{((int)p["inventoryType"] == 1 ? " (pre-visit)" : "")}";
         }));
 
-        // The PDF: Helvetica, 10 pt, lines of up to 80 characters, 60 lines a page; strings in WinAnsi with ( ) \ escaped.
-        var pages = text.Select(l => Regex.Replace(l, @"\s+", " ").Trim())
-            .SelectMany(l => l == "" ? new[] { "" } : Regex.Matches(l, @".{1,80}(?= |$)|.{80}").Select(m => m.Value.Trim())).Chunk(60).ToList();
+        // The PDF: one page, Helvetica 10 pt; strings in WinAnsi with ( ) \ escaped.
+        var content = "BT\n/F1 10 Tf\n50 800 Td\n" + string.Concat(text.Select((l, i) =>
+            $"{(i == 0 ? "" : "0 -13 Td\n")}({Regex.Replace(Regex.Replace(l, @"[^\x20-\x7E\xA0-\xFF]", "?"), @"[()\\]", @"\$0")}) Tj\n")) + "ET";
         var objs = new List<string>
         {
             "<< /Type /Catalog /Pages 2 0 R >>",
-            $"<< /Type /Pages /Kids [{string.Join(" ", pages.Select((_, i) => $"{4 + 2 * i} 0 R"))}] /Count {pages.Count} >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>"
+            "<< /Type /Pages /Kids [4 0 R] /Count 1 >>",
+            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 3 0 R >> >> /Contents 5 0 R >>",
+            $"<< /Length {content.Length} >>\nstream\n{content}\nendstream"
         };
-        foreach (var page in pages)
-        {
-            var content = "BT\n/F1 10 Tf\n50 800 Td\n" + string.Concat(page.Select((l, i) =>
-                $"{(i == 0 ? "" : "0 -13 Td\n")}({Regex.Replace(Regex.Replace(l, @"[^\x20-\x7E\xA0-\xFF]", "?"), @"[()\\]", @"\$0")}) Tj\n")) + "ET";
-            objs.Add($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 3 0 R >> >> /Contents {objs.Count + 2} 0 R >>");
-            objs.Add($"<< /Length {content.Length} >>\nstream\n{content}\nendstream");
-        }
         var pdf = new StringBuilder("%PDF-1.4\n");
         var at = new List<int>();
         foreach (var o in objs) { at.Add(pdf.Length); pdf.Append($"{at.Count} 0 obj\n{o}\nendobj\n"); }
