@@ -39,7 +39,7 @@ namespace TelviNix.Tests
             Assert.Contains($"Label text=\"Sellout: {Weeks[0]} = 4, {Weeks[1]} = 6, {Weeks[2]} = 2\"", colour);
             Assert.Contains("Label lSelectedSku text=\"1 SKU selected\"", colour);
             Assert.Contains($"Label text=\"{Weeks[2]}\"\n  Label text=\"0\"\n  Label text=\"2\"", colour);
-            var none = Phone.Last(output);
+            var none = Last(output);
             Assert.Contains("Label text=\"Stock: \"", none);
             Assert.Contains("Label lSelectedSku text=\"Look for SKUs\"", none);
             using var db = phone.Db();
@@ -52,7 +52,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(Analytics(2, "tap bShare")));
+            var screen = Last(phone.Run(Analytics(2, "tap bShare")));
             Assert.Contains("Label text=\"Peg share in the point of sale\"\n  Label text=\"PieSeries: Mivolix = 20, Inkora = 12\"", screen);
             Assert.Contains("Label text=\"Peg share in the chain\"\n  Label text=\"PieSeries: Mivolix = 20, Inkora = 12\"", screen);
             Assert.Contains("Label text=\"Shelf share in the point of sale\"\n  Label text=\"PieSeries: Mivolix = 12, Printeco = 9\"", screen);
@@ -66,7 +66,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(Analytics(2, "tap bOOS")));
+            var screen = Last(phone.Run(Analytics(2, "tap bOOS")));
             Assert.Contains("Label text=\"PieSeries: Consumables = 1, N/A = 1\"", screen);
             Assert.Contains("#0 \"MVX-I1CL | Mivolix I1 colour ink cartridge\"", screen);
             Assert.Contains("#1 \"4007654300018\"", screen);
@@ -78,7 +78,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(Analytics(2, "tap bPromotions")));
+            var screen = Last(phone.Run(Analytics(2, "tap bPromotions")));
             Assert.Contains($"Label lPromotionsDate text=\"{DateTime.UtcNow.Date.AddDays(-14).ToString("M/d/yyyy", CultureInfo.InvariantCulture)}\"", screen);
             Assert.Contains("#0 \"Mivolix P100 inkjet printer | Printer spring offer | Mivolix | Price cut | From 89.00", screen);
             Assert.Contains("#1 \"4007654300018 | Printeco J5 + cartridge | Printeco | Bundle | From 79.00", screen);
@@ -89,7 +89,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(Analytics(2, "tap bPlanogramCompliance", "tap lvPlanogramCompliance 0")));
+            var screen = Last(phone.Run(Analytics(2, "tap bPlanogramCompliance", "tap lvPlanogramCompliance 0")));
             Assert.StartsWith("> tap lvPlanogramCompliance 0\nPOPUP ViewPdfPopupPage", screen);
             Assert.Contains("Label pageCountLabel text=\"1\"", screen);
             Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files", "pl-101.pdf")),
@@ -101,7 +101,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(Analytics(2, "tap bPhotos")));
+            var screen = Last(phone.Run(Analytics(2, "tap bPhotos")));
             Assert.Contains("SfListView lvLastVisitPhotos\n    #0 \"Inventory\"\n    #1 \"Promotion\"\n  ", screen);
         }
 
@@ -116,7 +116,7 @@ namespace TelviNix.Tests
             Assert.Contains("lMessage text=\"There are no out-of-stock products to show.\"", After(output, "tap bOOS"));
             Assert.Contains("lMessage text=\"There are no promotions to show.\"", After(output, "tap bPromotions"));
             Assert.Contains("lMessage text=\"There are no planogram compliance data to show.\"", After(output, "tap bPlanogramCompliance"));
-            Assert.Contains("lMessage text=\"There are no photos to show.\"", Phone.Last(output));
+            Assert.Contains("lMessage text=\"There are no photos to show.\"", Last(output));
         }
 
         [Fact]
@@ -126,9 +126,9 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(Analytics(2, "tap bStockSellout", "back", "network off", "tap bStockSellout", "back", "tap bOOS"));
             Assert.Contains($"Stock: {Weeks[0]} = 22", After(output, "tap bStockSellout", 1));
-            Assert.Contains("lMessage text=\"There are no out-of-stock products to show.\"", Phone.Last(output));
+            Assert.Contains("lMessage text=\"There are no out-of-stock products to show.\"", Last(output));
             backend.Db["stock"][0]["stockVolume"] = 40;
-            var screen = Phone.Last(phone.Run(LogIn().Concat(new[] { "tap lvVisits 0", "tap lvPointOfSales 1", "tap iconAnalytics.png", "tap bStockSellout" }).ToArray()));
+            var screen = Last(phone.Run(LogIn().Concat(new[] { "tap lvVisits 0", "tap lvPointOfSales 1", "tap iconAnalytics.png", "tap bStockSellout" }).ToArray()));
             Assert.Contains($"Stock: {Weeks[0]} = 48", screen);
         }
 
@@ -142,7 +142,7 @@ namespace TelviNix.Tests
             ((JArray)backend.Db["visits"]).Add(next);
             using var phone = new Phone(backend);
             // A post-visit inventory with the P200 out of stock, check-out and synchronize; then the next visit's analytics.
-            var screen = Phone.Last(phone.Run(LogIn().Concat(CheckIn(1)).Concat(new[] { "tap Mivolix", "tap lvInventorySpaces 0", "tap Confirm",
+            var screen = Last(phone.Run(LogIn().Concat(CheckIn(1)).Concat(new[] { "tap Mivolix", "tap lvInventorySpaces 0", "tap Confirm",
                 "tap bPostInventory", "type eBarcode 8001234500023", "type eQuantity 0", "type ePrice 199", "tap bInsertProduct", "tap bCompleteInventory", "answer OK", "back", "back",
                 "camera " + PhotoFile, "tap Check-out", "type eNotes P200 sold out", "pick rVisitRate 4", "tap bConfirm", "tap Visits to synchronize: 1", "answer Yes", "answer OK" })
                 .Concat(CheckIn(1)).Concat(new[] { "tap iconAnalytics.png", "tap bOOS" }).ToArray()));

@@ -27,7 +27,7 @@ namespace TelviNix.Tests
                 "tap btnConfirm", "answer OK", "type Entry#1 14.9", "tap btnConfirm", "answer OK", "type Entry#9 3", "tap btnConfirm", "back" }).ToArray()));
             Assert.Contains("message=\"Fill in the fields correctly.\"", After(output, "tap btnConfirm"));
             Assert.Contains("message=\"Another product is already in this position.\"", After(output, "tap btnConfirm", 1));
-            Assert.Contains("Button btnPromotionsCount text=\"0\"", Phone.Last(output));
+            Assert.Contains("Button btnPromotionsCount text=\"0\"", Last(output));
             using var db = phone.Db();
             var evaluation = db.Table<ExternalPromotionEvaluation>().Single();
             Assert.Equal((31, 1L, 2L, 10L, "IT", "Endcap with signs", false), (evaluation.IdExternalPromotion, evaluation.EvaluationLevel, evaluation.IdPos,
@@ -46,7 +46,7 @@ namespace TelviNix.Tests
             var output = phone.Run(Visit(Promo.Concat(new[] { "tap imgRedTick", "tap btnEvaluate", "type eNotesPromoNotPresent  ",
                 "tap btnConfirmPromoNotPresent", "answer OK", "type eNotesPromoNotPresent Not on the shelf", "tap btnConfirmPromoNotPresent", "tap Give feedback" }).ToArray()));
             Assert.Contains("message=\"Fill in the fields correctly.\"", After(output, "tap btnConfirmPromoNotPresent"));
-            Assert.Contains("message=\"This promotion has already been evaluated.\"", Phone.Last(output));
+            Assert.Contains("message=\"This promotion has already been evaluated.\"", Last(output));
             using var db = phone.Db();
             var evaluation = db.Table<ExternalPromotionEvaluation>().Single();
             Assert.Equal((31, 3L, "Not on the shelf"), (evaluation.IdExternalPromotion, evaluation.EvaluationLevel, evaluation.Notes));
@@ -64,7 +64,7 @@ namespace TelviNix.Tests
             Assert.Contains("Label text=\"* Why is the display missing?\"\n  Entry placeholder=\"Answer\"", After(output, "check No"));
             Assert.Contains("message=\"Some answers are missing or not valid. Check the questions marked in red.\"", After(output, "tap Confirm"));
             Assert.StartsWith("SCREEN SurveyChooseSurveyScreen", After(output, "tap lvSurveys 0", 1));
-            Assert.Contains("Button bQuestionnairesCount text=\"1\"", Phone.Last(output));
+            Assert.Contains("Button bQuestionnairesCount text=\"1\"", Last(output));
             using var db = phone.Db();
             Assert.Equal(new[] { (111L, 1112L, ""), (112L, 0L, "Removed by the store"), (113L, 1131L, ""), (113L, 1132L, ""), (121L, 1211L, ""), (122L, 0L, null) },
                 db.Table<SurveyAnswer>().OrderBy(a => a.Id).ToList().Select(a => (a.QuestionId, a.QuestionOptionId, a.AnswerText)));
@@ -99,7 +99,7 @@ namespace TelviNix.Tests
                 Assert.Contains("Button bInsertProductOrder text=\"Insert\" disabled", After(output, typed));
             Assert.Contains($"#0 \"MVX-P100 | 3 | Through distributor | 129.9 {currency} | Cost per unit | first order\"", After(output, "tap bInsertProductOrder"));
             Assert.Contains("message=\"Do you want to delete this row?\" buttons=\"Yes|No\"", After(output, "tap deleteIcon.png"));
-            Assert.Contains($"SfListView lvOrder\n    #0 \"MVX-I1CL | 10 | Direct delivery | 0 {currency} | Total cost\"\n  Menu", Phone.Last(output));
+            Assert.Contains($"SfListView lvOrder\n    #0 \"MVX-I1CL | 10 | Direct delivery | 0 {currency} | Total cost\"\n  Menu", Last(output));
             using var db = phone.Db();
             var order = db.Table<Order>().Single();
             Assert.Equal((1002L, "MVX-I1CL", 10, 0m, 2, 1L, ""), (order.IdVisit, order.Sku, order.Qty, order.Price, order.PriceType, order.FulFillmentId, order.Note));
@@ -115,7 +115,7 @@ namespace TelviNix.Tests
                 "tap planogramRedTick.png#1", "type Note#1 Island removed", "tap Confirm"));
             Assert.Contains("message=\"Give a compliance level for every planogram.\"", After(output, "tap Confirm"));
             Assert.Contains("message=\"Give a compliance level for every planogram.\"", After(output, "tap Confirm", 1));
-            Assert.Contains("SCREEN VisitHomeScreen", Phone.Last(output));
+            Assert.Contains("SCREEN VisitHomeScreen", Last(output));
             foreach (var id in new[] { 101, 102 })
                 Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files", $"pl-{id}.pdf")),
                     File.ReadAllBytes(Directory.GetFiles(phone.Data, $"planogram_{id}.pdf", SearchOption.AllDirectories).Single()));

@@ -25,7 +25,7 @@ namespace TelviNix.Tests
             var output = phone.Run(LogIn("paolo.gallo@mivolix.example", "Print-2024").Concat(new[] { "answer No", "tap Login", "answer Yes", "tap slPromo" }).ToArray());
             Assert.Contains("message=\"Another user's data is stored on this device and will be deleted. Do you want to continue?\"", output);
             Assert.Contains("SCREEN LoginScreen", After(output, "answer No"));
-            Assert.Contains("Label lTitle text=\"Welcome, Paolo\"", Phone.Last(output)); // no promotion stored: the row opens nothing
+            Assert.Contains("Label lTitle text=\"Welcome, Paolo\"", Last(output)); // no promotion stored: the row opens nothing
             using var db = phone.Db();
             Assert.Equal("paolo", db.Table<AspNetUser>().Single().Id);
             Assert.Empty(db.Table<Visit>());
@@ -39,12 +39,12 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var none = phone.Run(new[] { "network off" }.Concat(LogIn()).Append("answer Yes").ToArray());
             Assert.Contains("message=\"There is no internet connection. Do you want to log in offline?\"", none);
-            Assert.Contains("message=\"No account is stored on this device. Log in once with an internet connection.\"", Phone.Last(none));
+            Assert.Contains("message=\"No account is stored on this device. Log in once with an internet connection.\"", Last(none));
             phone.Run(LogIn());
             var output = phone.Run(new[] { "network off" }.Concat(LogIn("anna.rossi@mivolix.example", "Shelf-2025"))
                 .Concat(new[] { "answer Yes", "answer OK", "type ePassword Shelf-2024", "tap Login", "answer Yes" }).ToArray());
             Assert.Contains("message=\"The username or password is wrong.\"", After(output, "answer Yes"));
-            Assert.Contains("Label lTitle text=\"Welcome, Anna\"", Phone.Last(output));
+            Assert.Contains("Label lTitle text=\"Welcome, Anna\"", Last(output));
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run("tap Forgot your password?"));
+            var screen = Last(phone.Run("tap Forgot your password?"));
             Assert.Contains("OPEN https://salesportal.example/Account/Forgot", screen);
             Assert.Contains("SCREEN LoginScreen", screen);
         }
@@ -62,7 +62,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(LogIn()));
+            var screen = Last(phone.Run(LogIn()));
             var mine = backend.Db["visits"].Where(v => (string)v["userAccepted"] == Anna).ToList();
             var mandatory = mine.Where(v => (int)v["type"] == 1 && (int)v["state"] != 4).ToList();
             var shops = mandatory.Select(v => (int)v["idPos"]).ToList();
@@ -105,7 +105,7 @@ namespace TelviNix.Tests
                 "tap Check-out", "pick rVisitRate 5", "camera " + small, "tap Confirm",
                 "tap Visits to synchronize: 2", "answer Yes", "answer OK" }).ToArray());
             Assert.Contains("message=\"The visits have been synchronized.\"", output);
-            Assert.Contains("Toolbar text=\"Visits to synchronize: 0\"", Phone.Last(output));
+            Assert.Contains("Toolbar text=\"Visits to synchronize: 0\"", Last(output));
             using var db = phone.Db();
             var sent = db.Table<Visit>().Where(v => v.state == 4).ToList();
             Assert.Equal(2, sent.Count);
@@ -133,7 +133,7 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(LogIn().Concat(new[] { "tap Visits to synchronize: 0", "answer OK", "network off", "tap Visits to synchronize: 0" }).ToArray());
             Assert.Contains("message=\"There are no visits to synchronize.\"", After(output, "tap Visits to synchronize: 0"));
-            Assert.Contains("message=\"An internet connection is needed.\"", Phone.Last(output));
+            Assert.Contains("message=\"An internet connection is needed.\"", Last(output));
         }
 
         [Fact]
@@ -154,7 +154,7 @@ namespace TelviNix.Tests
             var products = After(output, "tap lvExternalPromotions 1");
             Assert.Contains("#0 \"MVX-I1BK | Mivolix I1 black ink cartridge | Required quantity: 10", products);
             Assert.Contains("#1 \"MVX-I1CL", products);
-            var orders = Phone.Last(output);
+            var orders = Last(output);
             Assert.Contains("GROUP \"MVX-I1BK-Mivolix I1 black ink cartridge\"", orders);
             Assert.Contains("Ordered quantity: 10 | Distributor: Distrib Nord", orders);
         }

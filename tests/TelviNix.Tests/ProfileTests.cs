@@ -11,20 +11,12 @@ namespace TelviNix.Tests
     {
         static readonly string[] Calendars = { "calendar Work", "calendar Personal", "calendar Team visits" };
 
-        static string Photo(Phone phone)
-        {
-            var file = Path.Combine(phone.Data, "photo.png");
-            File.WriteAllBytes(file, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
-            return file;
-        }
-
         [Fact]
         public void TheProfileShowsTheUserAndAnEditReachesTheServerAndSqlite()
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var photo = Photo(phone);
-            var output = phone.Run(LogIn().Concat(new[] { "tap Profile", "tap iPhoto", "camera " + photo, "tap Camera",
+            var output = phone.Run(LogIn().Concat(new[] { "tap Profile", "tap iPhoto", "camera " + PhotoFile, "tap Camera",
                 "type eName Annamaria", "type eSurname Rossi-Bianchi", "pick pCountry United Kingdom", "pick pCulture eng", "tap Confirm" }).ToArray());
             var shown = output.Substring(output.IndexOf("> tap Profile"));
             Assert.Contains("Entry eEmail text=\"anna.rossi@example.com\" disabled", shown);
@@ -32,11 +24,11 @@ namespace TelviNix.Tests
             Assert.Contains("SfCheckBox cbCreate checked=true disabled", shown);
             Assert.Contains("SfCheckBox cbDelete checked=false disabled", shown);
             Assert.Contains("Picker pCountry selected=\"Italy\"", shown);
-            Assert.Contains("ALERT title=\"Confirm\" message=\"Your profile has been updated.\"", Phone.Last(output));
+            Assert.Contains("ALERT title=\"Confirm\" message=\"Your profile has been updated.\"", Last(output));
             using var db = phone.Db();
             var user = db.Table<AspNetUser>().Single();
             Assert.Equal(("Annamaria", "Rossi-Bianchi", "GB", "en-GB"), (user.Name, user.Surname, user.Country, user.MainCultureCode));
-            Assert.Equal(File.ReadAllBytes(photo), user.ProfileImage);
+            Assert.Equal(File.ReadAllBytes(PhotoFile), user.ProfileImage);
             var onServer = backend.Db["users"][0];
             Assert.Equal(("Annamaria", "GB", "en-GB"), ((string)onServer["Name"], (string)onServer["Country"], (string)onServer["MainCultureCode"]));
         }
@@ -47,7 +39,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(LogIn().Concat(new[] { "tap Profile", "type eName ", "type eName Anna2", "type eName Annamaria",
-                "tap iPhoto", "gallery " + Photo(phone), "tap Gallery", "network off", "tap Confirm", "answer OK", "network on" }).ToArray());
+                "tap iPhoto", "gallery " + PhotoFile, "tap Gallery", "network off", "tap Confirm", "answer OK", "network on" }).ToArray());
             var screens = output.Split("\n> ");
             Assert.Contains("Button text=\"Confirm\" disabled", screens.Single(s => s.StartsWith("type eName\n")));
             Assert.Contains("Button text=\"Confirm\" disabled", screens.Single(s => s.StartsWith("type eName Anna2")));
@@ -67,8 +59,8 @@ namespace TelviNix.Tests
             var output = phone.Run(Calendars.Concat(LogIn()).Concat(new[] { "tap Settings", "tap lCalendar",
                 "type eInputSearch visit", "wait 1500", "tap lvPicker 0", "tap Confirm" }).ToArray());
             Assert.Contains("#0 \" Team visits\"\n  Button text=\"Cancel\"", output);
-            Assert.Contains("Label lCalendar text=\" Team visits\"", Phone.Last(output));
-            Assert.Contains("message=\"The settings have been saved.\"", Phone.Last(output));
+            Assert.Contains("Label lCalendar text=\" Team visits\"", Last(output));
+            Assert.Contains("message=\"The settings have been saved.\"", Last(output));
             using var db = phone.Db();
             Assert.Equal("3", db.Table<SettingConstant>().Single(s => s.SettingName == "DefaultCalendar").Value);
         }

@@ -14,7 +14,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run("type eUsername ana@example.com"));
+            var screen = Last(phone.Run("type eUsername ana@example.com"));
             Assert.StartsWith("> type eUsername ana@example.com\nSCREEN LoginScreen", screen);
             Assert.Contains("Entry eUsername text=\"ana@example.com\"", screen);
             Assert.Contains("Entry ePassword", screen);
@@ -28,7 +28,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var screen = Phone.Last(phone.Run(LogIn().Prepend("check cbRememberMe").ToArray()));
+            var screen = Last(phone.Run(LogIn().Prepend("check cbRememberMe").ToArray()));
             Assert.Contains("SCREEN HomeScreen", screen);
             Assert.Contains("Label lTitle text=\"Welcome, Anna\"", screen);
             // The phone's push token is registered at its first login only; Remember me fills the login of the next start.
@@ -64,7 +64,7 @@ namespace TelviNix.Tests
             var output = phone.Run("type eUsername anna.rossi@mivolix.example", "type ePassword wrong", "tap Login", "answer OK",
                 "type eUsername marco.bianchi@mivolix.example", "type ePassword Locked-2024", "tap Login");
             Assert.Contains("ALERT title=\"Login\" message=\"The login failed. Try again.\"", output);
-            Assert.Contains("message=\"Your account is locked. Contact your administrator.\"", Phone.Last(output));
+            Assert.Contains("message=\"Your account is locked. Contact your administrator.\"", Last(output));
             Assert.DoesNotContain("SCREEN HomeScreen", output);
         }
     }

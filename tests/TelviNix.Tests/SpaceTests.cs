@@ -31,7 +31,7 @@ namespace TelviNix.Tests
             Assert.DoesNotContain("ePegs", After(output, "type eName Printer bay"));
             Assert.Contains("Entry ePegs", After(output, "pick cbSpaceType Pegboard"));
             Assert.Contains("message=\"A space with pegs needs at least one column.\"", After(output, "tap bAddSpace"));
-            Assert.Contains("#2 \"Pegboard | Mivolix | Printer bay\"", Phone.Last(output));
+            Assert.Contains("#2 \"Pegboard | Mivolix | Printer bay\"", Last(output));
             using var db = phone.Db();
             var bay = db.Table<InventorySpace>().Single(s => s.name == "Printer bay");
             Assert.Equal((0, 2L, 4L, 3L, 2L, 1L), (bay.Id, bay.idPos, bay.pegs, bay.columns, bay.rows, bay.idBrand));
@@ -51,7 +51,7 @@ namespace TelviNix.Tests
             Assert.Contains("Label lPhotosPostInventory text=\"0/3\"", home);
             Assert.Contains("Button btnPromotionsCount text=\"1\"", home);
             Assert.DoesNotContain("bPreInventory", home);
-            Assert.StartsWith("SCREEN ProductsHomeSpaceScreen title=\"Pegboard Mivolix\"", Phone.Last(output).Split('\n', 2)[1]);
+            Assert.StartsWith("SCREEN ProductsHomeSpaceScreen title=\"Pegboard Mivolix\"", Last(output).Split('\n', 2)[1]);
             using var db = phone.Db();
             var spaces = db.Table<InventorySpace>().Where(s => s.idPos == 2 && s.idBrand == 1).ToList();
             Assert.True(spaces.Single(s => s.Id == 501).isEnabled);
@@ -71,7 +71,7 @@ namespace TelviNix.Tests
             var output = phone.Run(Visit(Shelf, Inventory, new[] { "tap bCompleteInventory", "answer OK", "camera " + PhotoFile, "tap buttonCamera.png", "tap ieImage",
                 "back", "tap settings.png", "type eRows 4", "tap bAddSpace" }, AddBay, new[] { "tap lvInventorySpaces 2", "tap bAddSpace", "back",
                 "tap settings.png#1", "type eName Printer bay left", "tap bAddSpace" }));
-            Assert.Contains("#2 \"Pegboard | Mivolix | Printer bay left\"", Phone.Last(output));
+            Assert.Contains("#2 \"Pegboard | Mivolix | Printer bay left\"", Last(output));
             using var db = phone.Db();
             var spaces = db.Table<InventorySpace>().Where(s => s.idPos == 2 && s.idBrand == 1).ToList();
             var old = spaces.Single(s => s.Id == 501);
@@ -115,7 +115,7 @@ namespace TelviNix.Tests
                 "tap magnifier.png", "tap lvPriceListProducts 0", "check sOutStock", "type ePrice 19.5", "tap Insert", "tap bCompleteInventory", "answer OK" }));
             Assert.Contains($"#2 \"R 1\\nC 3 | 8001234500047 | 0 | 19.5 {Currency()} | [x] | [ ] | Mivolix I1 black ink cartridge\"", After(output, "tap Insert", 2));
             Assert.Contains("message=\"The inventory has been saved.\"", After(output, "tap bCompleteInventory"));
-            Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Phone.Last(output));
+            Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Last(output));
             using var db = phone.Db();
             Assert.Equal(new[] { ("8001234500016", 1L, 4L, 129.90m), ("8001234500023", 2L, 2L, 249m), ("8001234500047", 3L, 0L, 19.5m) },
                 db.Table<InventoryProduct>().ToList().Select(p => (p.barcode, p.column, p.qty, p.price)));
@@ -146,7 +146,7 @@ namespace TelviNix.Tests
             Assert.Contains("message=\"Fewer products than pegs have been entered. Do you want to continue?\"", After(output, "tap bCompleteInventory"));
             Assert.StartsWith("SCREEN ProductsHomeSpaceScreen title=\"Pegboard Mivolix\"", After(output, "back"));
             Assert.Contains("message=\"No products have been entered. Do you want to complete the inventory anyway?\"", After(output, "tap bCompleteInventory", 1));
-            Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Phone.Last(output));
+            Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Last(output));
             using var db = phone.Db();
             Assert.Equal(new[] { ("8001234500016", 4L), ("123456789", -9999L) }, db.Table<InventoryProduct>().ToList().Select(p => (p.barcode, p.qty)));
         }
@@ -162,7 +162,7 @@ namespace TelviNix.Tests
             Assert.Contains("Button text=\"Confirm\" disabled", After(output, "type ePrice abc"));
             Assert.Contains($"#1 \"R 1\\nC 2 | 8001234500023 | 5 | 239.5 {Currency()} |", After(output, "tap Confirm"));
             Assert.Contains("message=\"Do you want to delete this row?\"", After(output, "tap deleteIcon.png"));
-            Assert.Contains("#0 \"R 1\\nC 2 | 8001234500023", Phone.Last(output));
+            Assert.Contains("#0 \"R 1\\nC 2 | 8001234500023", Last(output));
             using var db = phone.Db();
             var p = db.Table<InventoryProduct>().Single();
             Assert.Equal(("8001234500023", 5L, 239.5m), (p.barcode, p.qty, p.price));
@@ -197,7 +197,7 @@ namespace TelviNix.Tests
             Assert.Contains("Entry eBarcode text=\"8001234500054\"", After(output, "check sPromotion"));
             Assert.Contains($"#0 \"R 1\\nC 1 | 8001234500054 | 6 | 19.90 {Currency()} | [ ] | [x] | Mivolix I1 colour ink cartridge\"", After(output, "tap Confirm"));
             Assert.Contains("Switch sPromotion toggled=false", After(output, "tap Confirm"));
-            Assert.StartsWith("> back\nSCREEN ProductsInsertProductScreen", Phone.Last(output)); // back closes the promotion popup
+            Assert.StartsWith("> back\nSCREEN ProductsInsertProductScreen", Last(output)); // back closes the promotion popup
             using var db = phone.Db();
             var promo = db.Table<InventoryPromotion>().Single();
             Assert.Equal((1002L, 1L, 2, 2, "Ink week", "Two for one", "8001234500054", 19.90m, 24.90m),
@@ -218,7 +218,7 @@ namespace TelviNix.Tests
             Assert.Contains("Switch sPromotion toggled=false", After(output, "tap closeButton.png"));
             Assert.Contains("#0 \"Cashback | [ ] | [x] | National - Spring cashback 20\"", After(output, "tap Confirm", 1));
             Assert.Contains("message=\"Do you want to delete this promotion?\"", After(output, "tap deleteIcon.png"));
-            Assert.DoesNotContain("Summer", Phone.Last(output));
+            Assert.DoesNotContain("Summer", Last(output));
             using var db = phone.Db();
             var promo = db.Table<InventoryPromotion>().Single();
             Assert.Equal(("Spring cashback 20", "", 3), (promo.name, promo.barcode, promo.promotionTypeId));
@@ -237,7 +237,7 @@ namespace TelviNix.Tests
             Assert.Contains("Label lPhotosPostInventory text=\"3/3\"", After(output, "tap ieImage", 2));
             Assert.StartsWith("SCREEN ProductsHomeSpaceScreen", After(output, "tap buttonCamera.png", 3));
             Assert.Contains("Label lPhotosPostInventory text=\"0/3\"", After(output, "tap deleteIcon.png"));
-            Assert.Contains("Label lPhotosPostInventory text=\"1/3\"", Phone.Last(output));
+            Assert.Contains("Label lPhotosPostInventory text=\"1/3\"", Last(output));
             using var db = phone.Db();
             var photos = db.Table<Photo>().Where(p => p.idSpaceVisit > 0).ToList();
             Assert.Equal(2, photos.Count);
@@ -256,7 +256,7 @@ namespace TelviNix.Tests
             Assert.Contains("Button text=\"Insert\" disabled", After(output, "back"));
             Assert.Contains("#0 \"Mivolix I1 black ink cartridge | Ink week poster | 3/3 | Poster, Leaflet\"", After(output, "tap ieImage", 2));
             Assert.Contains("message=\"The maximum number of photos has been reached.\"", After(output, "tap ieImage", 3));
-            Assert.DoesNotContain("Price tag", Phone.Last(output));
+            Assert.DoesNotContain("Price tag", Last(output));
             using var db = phone.Db();
             var material = db.Table<InventoryMktgMaterial>().Single();
             Assert.Equal(("8001234500047", "Ink week poster"), (material.barcode, material.description));
@@ -278,7 +278,7 @@ namespace TelviNix.Tests
             Assert.StartsWith("SCREEN ProductsHomeSpaceScreen title=\"Shelf Printeco\"", After(output, "tap bAddSpace", 1));
             Assert.Contains("#1 \"4007654300025 - Printeco C5 black cartridge\"", After(output, "wait 1200"));
             Assert.Contains($"#1 \"R 1\\nC 2 | 5901123400010 | 2 | 12.5 {Currency()} | [ ] | [x] | Inkora 44XL\"", After(output, "tap Confirm"));
-            Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Phone.Last(output));
+            Assert.Contains("bPostInventory source=\"buttonPostInventaryCompleted.png\"", Last(output));
             using var db = phone.Db();
             var corner = db.Table<InventorySpace>().Single(s => s.name == "Canonix corner");
             Assert.Equal((9L, "Canonix"), (corner.idBrand, corner.note));
@@ -300,7 +300,7 @@ namespace TelviNix.Tests
             Assert.Contains($"CachedImage image source=\"{backend.Url}files/p-mvx-i1bk.png\"", photo);
             Assert.Contains("#0 \"New product: 9999999999999\"", After(output, "wait 1200", 1));
             Assert.Contains("Entry eBarcode text=\"9999999999999\"", After(output, "tap lvPriceListProducts 0"));
-            Assert.Contains("Entry eBarcode text=\"\"", Phone.Last(output));
+            Assert.Contains("Entry eBarcode text=\"\"", Last(output));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace TelviNix.Tests
             Assert.True(InOrder(After(output, "tap iOrderArrow", 1), "Centrale", "Navigli", "Monza"));
             Assert.DoesNotContain("Monza", After(output, "type eSearch nav"));
             Assert.Contains("message=\"6 products downloaded\"", After(output, "answer Yes", 1));
-            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Navigli\"", Phone.Last(output));
+            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Navigli\"", Last(output));
             using var db = phone.Db();
             var visit = db.Find<Visit>(1002L);
             Assert.InRange(visit.dateCheckIn.Value, before, DateTime.UtcNow);
@@ -58,11 +58,11 @@ namespace TelviNix.Tests
                 "answer OK", "gps 45.48 9.2", "tap lvPointOfSales 0", "answer Yes", "answer No")).Concat(CheckOut)
                 .Concat(Do("tap lvVisits 1", "tap lvPointOfSales 1", "tap bChangeDate")).ToArray());
             Assert.Contains("message=\"Your position could not be found. Turn on the GPS and try again.\"", After(output, "answer Yes"));
-            Assert.Contains("message=\"The last visit to this point of sale is not synchronized yet. Synchronize it before starting a new one.\"", Phone.Last(output));
+            Assert.Contains("message=\"The last visit to this point of sale is not synchronized yet. Synchronize it before starting a new one.\"", Last(output));
             using (var db = phone.Db())
                 for (int i = 1; i <= 4; i++) db.Insert(new Visit { id = 8000 + i, type = 1, state = 4, idPos = 99 });
             var full = phone.Run(LogIn().Concat(Do("tap lvVisits 0", "type eSearch monza", "tap lvPointOfSales 0")).ToArray());
-            Assert.Contains("message=\"Too many visits are waiting to be synchronized. Synchronize them before starting a new visit.\"", Phone.Last(full));
+            Assert.Contains("message=\"Too many visits are waiting to be synchronized. Synchronize them before starting a new visit.\"", Last(full));
             using var after = phone.Db();
             Assert.Null(after.Find<Visit>(1003L).dateCheckIn);
             Assert.Empty(after.Table<Photo>().Where(p => p.idVisit == 1003));
@@ -78,14 +78,14 @@ namespace TelviNix.Tests
                 "answer No", "swipe lvPointOfSales 2", "tap settings.png", "pick dpDate " + Day(4), "pick tpDate 14:30", "check cbSaveCalendar", "tap bChangeDate",
                 "calendar Work")).ToArray());
             Assert.Contains("message=\"The chosen date is outside the requested period. Do you want to continue?\"", After(output, "tap bChangeDate"));
-            Assert.Contains($"EVENT Work {Day(4)} 14:30-15:30 \"TecnoCasa Store Monza\" at=\"Via Italia 12 Monza\"", Phone.Last(output));
+            Assert.Contains($"EVENT Work {Day(4)} 14:30-15:30 \"TecnoCasa Store Monza\" at=\"Via Italia 12 Monza\"", Last(output));
             Assert.Equal(Day(4) + "T14:30:00.000Z", (string)backend.Db["visits"].Single(v => (long)v["id"] == 1003)["dateConfirmedForExec"]);
             using (var db = phone.Db()) Assert.Equal(DateTime.Parse(Day(4) + " 14:30"), db.Find<Visit>(1003L).dateConfirmedForExec);
             // On a phone without the stored calendar the event is refused; Cancel in Settings clears the stored one.
             output = phone.Run(new[] { "calendar Personal" }.Concat(LogIn()).Concat(Do("tap lvVisits 0", "swipe lvPointOfSales 0", "tap settings.png",
                 "check cbSaveCalendar", "tap bChangeDate", "answer OK", "tap Settings", "tap lCalendar", "tap Cancel", "tap Confirm")).ToArray());
             Assert.Contains("ALERT title=\"Warning\" message=\"The visit could not be saved to the calendar.\"", After(output, "tap bChangeDate"));
-            Assert.Contains("Label lCalendar text=\"Choose a calendar\"", Phone.Last(output));
+            Assert.Contains("Label lCalendar text=\"Choose a calendar\"", Last(output));
             using var after = phone.Db();
             Assert.Empty(after.Table<SettingConstant>().Where(s => s.SettingName == "DefaultCalendar"));
         }
@@ -100,7 +100,7 @@ namespace TelviNix.Tests
                 "answer Yes", "answer No")).ToArray());
             Assert.Contains("message=\"No default calendar is set. Choose one in Settings to save visits to the calendar.\"", After(output, "check cbSaveCalendar"));
             Assert.DoesNotContain("Sesto", After(output, "tap bChangeDate"));
-            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Centrale\"", Phone.Last(output));
+            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Centrale\"", Last(output));
             var made = backend.Db["visits"].Where(v => (long)v["id"] > 2002).ToDictionary(v => (long)v["idPos"], v => (long)v["id"]);
             Assert.Equal(Day(3) + "T00:00:00.000Z", (string)backend.Db["visits"].Single(v => (long)v["id"] == made[4])["dateConfirmedForExec"]);
             using var db = phone.Db();
@@ -122,7 +122,7 @@ namespace TelviNix.Tests
                 "swipe lvPointOfSales 2", "tap maps.png")).ToArray());
             Assert.Contains("Label text=\"ElectroMarket Milano Navigli (45.4505, 9.17)\"", After(output, "tap maps.png"));
             Assert.Contains("OPEN http://maps.google.com/maps?q=45.4505,9.17", After(output, "tap bGoto"));
-            Assert.Contains("Button bGoto text=\"Go to\" disabled", Phone.Last(output));
+            Assert.Contains("Button bGoto text=\"Go to\" disabled", Last(output));
         }
 
         [Fact]
@@ -138,7 +138,7 @@ namespace TelviNix.Tests
             Assert.Contains("message=\"The visit is not synchronized yet, so its report cannot be sent.\"", After(output, "tap lvPointOfSales 0"));
             Assert.Contains("message=\"Enter at least one email address.\"", After(output, "tap Confirm"));
             Assert.Contains("message=\"One or more email addresses are not valid.\"", After(output, "tap Confirm", 1));
-            Assert.Contains("message=\"The email has been sent.\"", Phone.Last(output));
+            Assert.Contains("message=\"The email has been sent.\"", Last(output));
             var mail = File.ReadAllText(Directory.GetFiles(backend.Outbox).Single());
             Assert.Contains("\r\nTo: area.manager@mivolix.it, store@electromarket.it\r\nSubject: Navigli visit\r\n", mail);
             var pdf = Encoding.Latin1.GetString(Convert.FromBase64String(Regex.Match(mail, @"application/pdf[\s\S]*?\r\n\r\n([^-]+)").Groups[1].Value));
@@ -161,8 +161,8 @@ namespace TelviNix.Tests
             Assert.Contains("| Display moved to the entrance.\"", all);
             Assert.Contains("#1 \"4 | ", all);
             Assert.Contains("| Shelf refilled; colour cartridges out of stock, order placed.\"", all);
-            Assert.Contains("#0 \"4 | ", Phone.Last(output));
-            Assert.DoesNotContain("#1", Phone.Last(output));
+            Assert.Contains("#0 \"4 | ", Last(output));
+            Assert.DoesNotContain("#1", Last(output));
         }
 
         [Fact]
@@ -174,8 +174,8 @@ namespace TelviNix.Tests
             var output = phone.Run(In(1, Do("tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "tap bConfirm", "gps 45.4506 9.1702",
                 "camera " + PhotoFile, "tap Check-out", "type eNotes Two facings missing", "pick rVisitRate 3.5", "tap bConfirm")));
             Assert.Contains("SCREEN VisitHomeScreen", After(output, "tap bConfirm")); // no photo taken: the visit stays open
-            Assert.Contains("#2 \"Closed visits | 1\"", Phone.Last(output));
-            Assert.Contains("Toolbar text=\"Visits to synchronize: 1\"", Phone.Last(output));
+            Assert.Contains("#2 \"Closed visits | 1\"", Last(output));
+            Assert.Contains("Toolbar text=\"Visits to synchronize: 1\"", Last(output));
             using var db = phone.Db();
             var visit = db.Find<Visit>(1002L);
             Assert.Equal(4, visit.state);
@@ -192,12 +192,12 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            Assert.Contains("SCREEN HomeScreen", Phone.Last(phone.Run(In(1, Do("tap Suspend visit")))));
+            Assert.Contains("SCREEN HomeScreen", Last(phone.Run(In(1, Do("tap Suspend visit")))));
             DateTime? checkIn;
             using (var db = phone.Db()) checkIn = db.Find<Visit>(1002L).dateCheckIn;
             var output = phone.Run(LogIn().Concat(Do("tap lvVisits 0", "tap lvPointOfSales 1")).ToArray());
-            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Navigli\"", Phone.Last(output));
-            Assert.DoesNotContain("ALERT", Phone.Last(output));
+            Assert.Contains("SCREEN VisitHomeScreen title=\"ElectroMarket Milano Navigli\"", Last(output));
+            Assert.DoesNotContain("ALERT", Last(output));
             using var after = phone.Db();
             Assert.NotNull(checkIn);
             Assert.Equal(checkIn, after.Find<Visit>(1002L).dateCheckIn);
@@ -212,7 +212,7 @@ namespace TelviNix.Tests
                 "tap Quit visit", "answer No", "back", "answer Yes")).ToArray());
             Assert.Contains("message=\"Do you want to quit the visit? The data entered in this visit will be lost.\"", After(output, "tap Quit visit"));
             Assert.Contains("SCREEN VisitHomeScreen", After(output, "answer No"));
-            Assert.Contains("SCREEN HomeScreen", Phone.Last(output));
+            Assert.Contains("SCREEN HomeScreen", Last(output));
             using var db = phone.Db();
             var visit = db.Find<Visit>(1002L);
             Assert.Equal((null, 0.0), (visit.dateCheckIn, visit.latCheckIn));
