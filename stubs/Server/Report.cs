@@ -23,12 +23,8 @@ public static class Report
         text.AddRange(s.Rows("visitNotes", "visitId", vid).Select(n => $"Note: {n["note"]}"));
         text.AddRange(new[] { "", "Products counted:" });
         // A quantity of -9999 marks an inventory completed without products.
-        text.AddRange(s.Rows("inventoryProducts", "_visit", vid).Where(p => (long)p["qty"] != -9999).OrderBy(p => (int)p["inventoryType"]).Select(p =>
-        {
-            var name = new[] { "products", "competitorProducts" }.SelectMany(n => s.Rows(n))
-                .FirstOrDefault(d => (string)d["Sku"] == (string)p["sku"] || (string)d["Ean"] == (string)p["barcode"]);
-            return $"{p["barcode"]} {name?["ProductName"]}: {p["qty"]}{((int)p["inventoryType"] == 1 ? " (pre-visit)" : "")}";
-        }));
+        text.AddRange(s.Rows("inventoryProducts", "_visit", vid).Where(p => (long)p["qty"] != -9999).OrderBy(p => (int)p["inventoryType"])
+            .Select(p => $"{p["barcode"]} {Sync.Product(s, p)?["ProductName"]}: {p["qty"]}{((int)p["inventoryType"] == 1 ? " (pre-visit)" : "")}"));
 
         // The PDF: one page, Helvetica 10 pt; strings in WinAnsi with ( ) \ escaped.
         var content = "BT\n/F1 10 Tf\n50 800 Td\n" + string.Concat(text.Select((l, i) =>

@@ -176,6 +176,10 @@ public static class Sync
     public static JArray Compliances(Store s, long idPos) =>
         new(Last(s, "planogramCompliances", idPos).Where(c => (int)c["ComplianceLevel"] != -1));
 
+    // The own or competitor product of an inventory row, by SKU or barcode.
+    public static JObject Product(Store s, JToken p) => new[] { "products", "competitorProducts" }.SelectMany(n => s.Rows(n))
+        .FirstOrDefault(d => (string)d["Sku"] == (string)p["sku"] || (string)d["Ean"] == (string)p["barcode"]);
+
     // The products of the shop's last synchronized visit other than idVisit, with their space and name.
     public static JArray LastInventory(Store s, long idPos, long idVisit)
     {
@@ -183,8 +187,7 @@ public static class Sync
         if (v == null) return new JArray();
         return new JArray(s.Rows("inventoryProducts", "_visit", (long)v["id"]).Select(p =>
         {
-            var name = new[] { "products", "competitorProducts" }.SelectMany(n => s.Rows(n))
-                .FirstOrDefault(d => (string)d["Sku"] == (string)p["sku"] || (string)d["Ean"] == (string)p["barcode"]);
+            var name = Product(s, p);
             return new JObject
             {
                 ["id"] = p["id"], ["idInvSpaceVisit"] = p["idInvSpaceVisit"], ["inventoryType"] = p["inventoryType"], ["barcode"] = p["barcode"],

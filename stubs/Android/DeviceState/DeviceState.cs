@@ -23,7 +23,7 @@ namespace Android.StandIn
     public static class DeviceState
     {
         /// <summary>The phone's storage: the device's --data folder, which is the app's home.</summary>
-        public static string Storage { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        public static string Storage { get; set; }
 
         public static bool NetworkOn { get; set; } = true;
 

@@ -61,8 +61,9 @@ namespace Android.Content
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public Intent(string action) => Action = action;
         public string Action { get; }
+        public string Type { get; private set; }
         public Net.Uri Data { get; set; }
-        public Intent SetType(string type) { return this; }
+        public Intent SetType(string type) { Type = type; return this; }
     }
 }
 
