@@ -79,7 +79,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var screen = Last(phone.Run(Analytics(2, "tap bPromotions")));
-            Assert.Contains($"Label lPromotionsDate text=\"{DateTime.UtcNow.Date.AddDays(-14).ToString("M/d/yyyy", CultureInfo.InvariantCulture)}\"", screen);
+            Assert.Contains($"Label lPromotionsDate text=\"{DateTime.UtcNow.Date.AddDays(-14).ToString("d", CultureInfo.CurrentCulture)}\"", screen);
             Assert.Contains("#0 \"Mivolix P100 inkjet printer | Printer spring offer | Mivolix | Price cut | From 89.00", screen);
             Assert.Contains("#1 \"4007654300018 | Printeco J5 + cartridge | Printeco | Bundle | From 79.00", screen);
         }
