@@ -77,11 +77,17 @@ namespace TelviNix.Tests
         public void PromotionsListTheLastVisitsPromotions()
         {
             using var backend = new Backend();
+            // A promotion of a brand the phone does not hold is listed without a brand name.
+            var unknown = (JObject)backend.Db["inventoryPromotions"][1].DeepClone();
+            unknown["id"] = 3;
+            unknown["idBrand"] = 77;
+            ((JArray)backend.Db["inventoryPromotions"]).Add(unknown);
             using var phone = new Phone(backend);
             var screen = Last(phone.Run(Analytics(2, "tap bPromotions")));
             Assert.Contains($"Label lPromotionsDate text=\"{DateTime.UtcNow.Date.AddDays(-14).ToString("d", CultureInfo.CurrentCulture)}\"", screen);
             Assert.Contains("#0 \"Mivolix P100 inkjet printer | Printer spring offer | Mivolix | Price cut | From 89.00", screen);
             Assert.Contains("#1 \"4007654300018 | Printeco J5 + cartridge | Printeco | Bundle | From 79.00", screen);
+            Assert.Contains("#2 \"4007654300018 | Printeco J5 + cartridge | Bundle | From 79.00", screen);
         }
 
         [Fact]

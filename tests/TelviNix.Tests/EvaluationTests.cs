@@ -54,6 +54,20 @@ namespace TelviNix.Tests
         }
 
         [Fact]
+        public void TheInfoOfAProductMissingFromThePriceListIsEmpty()
+        {
+            using var backend = new Backend();
+            var promoted = (JArray)backend.Db["externalPromotions"][0]["PromotionProducts"];
+            var product = (JObject)promoted[1].DeepClone();
+            (product["Id"], product["SkuProduct"]) = (313, "MVX-I9");
+            promoted.Add(product);
+            using var phone = new Phone(backend);
+            var output = phone.Run(Visit(Promo.Concat(new[] { "tap imgGreenTick", "tap btnEvaluate", "tap iconInfo.png#1", "answer Ok", "tap iconInfo.png#3" }).ToArray()));
+            Assert.Contains("ALERT title=\"MVX-I1BK\" message=\"Barcode: 8001234500047 - Mivolix I1 black ink cartridge\"", After(output, "tap iconInfo.png#1"));
+            Assert.Contains("ALERT title=\"MVX-I9\" message=\"\"", Last(output));
+        }
+
+        [Fact]
         public void ASurveyWithAFollowUpIsStoredTickedAndClosed()
         {
             using var backend = new Backend();
@@ -68,6 +82,18 @@ namespace TelviNix.Tests
             using var db = phone.Db();
             Assert.Equal(new[] { (111L, 1112L, ""), (112L, 0L, "Removed by the store"), (113L, 1131L, ""), (113L, 1132L, ""), (121L, 1211L, ""), (122L, 0L, null) },
                 db.Table<SurveyAnswer>().OrderBy(a => a.Id).ToList().Select(a => (a.QuestionId, a.QuestionOptionId, a.AnswerText)));
+        }
+
+        [Fact]
+        public void AnOptionalDropdownLeftEmptyStoresNoAnswer()
+        {
+            using var backend = new Backend();
+            backend.Db["surveyQuestions"].Single(q => (int)q["Id"] == 121)["AnswerRequired"] = false;
+            using var phone = new Phone(backend);
+            var output = phone.Run(Visit("tap Questionnaires", "tap lvSurveys 0", "check Yes", "check Window", "tap Confirm", "answer Yes"));
+            Assert.StartsWith("> answer Yes\nSCREEN SurveyChooseSurveyScreen", Last(output));
+            using var db = phone.Db();
+            Assert.Equal(new[] { (111L, 1111L), (113L, 1131L), (122L, 0L) }, db.Table<SurveyAnswer>().OrderBy(a => a.Id).ToList().Select(a => (a.QuestionId, a.QuestionOptionId)));
         }
 
         [Fact]

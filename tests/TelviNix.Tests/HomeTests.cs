@@ -137,21 +137,35 @@ namespace TelviNix.Tests
         }
 
         [Fact]
+        public void AVisitTheServerCannotCheckIsNotMarkedSent()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            phone.Run(LogIn().Concat(CheckIn(1, false)).Concat(new[] { "camera " + PhotoFile, "tap Check-out", "pick rVisitRate 4", "tap bConfirm" }).ToArray());
+            ((JArray)backend.Db["visits"]).Insert(0, new JObject { ["id"] = "unreadable" }); // the server now fails on every visit lookup
+            var output = phone.Run(LogIn().Concat(new[] { "tap Visits to synchronize: 1", "answer Yes", "answer OK" }).ToArray());
+            Assert.Contains("message=\"Some visits could not be synchronized. Try again later.\"", After(output, "answer Yes"));
+            Assert.Contains("Toolbar text=\"Visits to synchronize: 1\"", Last(output));
+            using var db = phone.Db();
+            Assert.Null(db.Find<Visit>(1002L).dateSynchroUpload);
+        }
+
+        [Fact]
         public void ActivePromotionsCanBeSearchedFilteredSortedAndOpened()
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(LogIn().Concat(new[] {
                 "tap slPromo", "type eSearch tecno", "wait 1200", "type eSearch t", "wait 1200", "pick pFilterDate This week", "pick pFilterDate All",
-                "pick pOrderMethods Name", "tap iOrderArrow", "tap lvExternalPromotions 1", "tap Orders" }).ToArray());
+                "pick pOrderMethods Name", "tap iOrderArrow", "tap lvExternalPromotions 0", "tap Orders" }).ToArray());
             var found = After(output, "wait 1200");
             Assert.Contains("#0 \"Name: Printer week | Chain: TecnoCasa Store IT", found);
             Assert.DoesNotContain("#1", found);
             Assert.Contains("#1 \"Name: ", After(output, "type eSearch t")); // one letter searches nothing
             Assert.DoesNotContain("#0", After(output, "pick pFilterDate This week"));
-            var sorted = After(output, "tap iOrderArrow");
-            Assert.True(sorted.IndexOf("Printer week") < sorted.IndexOf("Back to school"));
-            var products = After(output, "tap lvExternalPromotions 1");
+            var sorted = After(output, "tap iOrderArrow"); // the first tap sorts by name ascending
+            Assert.True(sorted.IndexOf("Back to school") < sorted.IndexOf("Printer week"));
+            var products = After(output, "tap lvExternalPromotions 0");
             Assert.Contains("#0 \"MVX-I1BK | Mivolix I1 black ink cartridge | Required quantity: 10", products);
             Assert.Contains("#1 \"MVX-I1CL", products);
             var orders = Last(output);

@@ -35,6 +35,7 @@ namespace TelviNix.Tests
             var anna = backend.Db["users"][0];
             var registered = (string)anna["DateUpd"];
             Assert.Equal(File.ReadAllText(Path.Combine(phone.Data, "firebase-token")), (string)anna["PushNotificationsToken"]);
+            Assert.DoesNotContain("Shelf-2024", File.ReadAllText(Path.Combine(phone.Data, "Documents", "PropertyStore.forms")));
             var again = phone.Run("tap Login");
             var start = again.Split("\n> ")[0];
             Assert.Contains("Entry eUsername text=\"anna.rossi@mivolix.example\"", start);

@@ -27,7 +27,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(Visit(new[] { "tap Mivolix", "tap bAdd", "type eName Printer bay", "pick cbSpaceType Pegboard",
-                "type ePegs 4", "tap bAddSpace", "answer OK", "type eColumns 3", "type eRows 2", "tap bAddSpace" }));
+                "type ePegs 4", "type eColumns ", "tap bAddSpace", "answer OK", "type eColumns 3", "type eRows 2", "tap bAddSpace" }));
             Assert.DoesNotContain("ePegs", After(output, "type eName Printer bay"));
             Assert.Contains("Entry ePegs", After(output, "pick cbSpaceType Pegboard"));
             Assert.Contains("message=\"A space with pegs needs at least one column.\"", After(output, "tap bAddSpace"));
@@ -190,7 +190,7 @@ namespace TelviNix.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            var output = phone.Run(Visit(Shelf, new[] { "tap bPostInventory", "type eBarcode 8001234500054", "type eQuantity 6", "type ePrice 24.90",
+            var output = phone.Run(Visit(Shelf, new[] { "tap bPostInventory", "type eBarcode 8001234500054", "type eQuantity 6", "type ePrice 24.90", "type eRows ",
                 "check sPromotion", "pick cbPromotionRange 1", "pick cbPromotionType Bundle", "type eName Ink week", "type eDescription Two for one",
                 "pick dpDateFrom 2026-12-10", "pick dpDateTo 2026-12-24", "type ePrice 19.90", "type eOriginalPrice 24.90" },
                 Shots(2, "tap camera.png"), new[] { "tap Confirm", "check sPromotion", "back" }));

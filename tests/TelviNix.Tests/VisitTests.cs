@@ -35,7 +35,7 @@ namespace TelviNix.Tests
                 "pick pFilterDate All", "tap iOrderArrow", "tap iOrderArrow", "type eSearch nav", "tap lvPointOfSales 0", "answer Yes", "answer Yes", "answer OK")).ToArray());
             Assert.DoesNotContain("Centrale", After(output, "pick pFilterDate This month")); // no confirmed date yet
             static bool InOrder(string screen, params string[] names) => names.Select(n => screen.IndexOf(n)).SequenceEqual(names.Select(n => screen.IndexOf(n)).Where(i => i > 0).OrderBy(i => i));
-            Assert.True(InOrder(After(output, "pick pFilterDate All"), "Monza", "Navigli", "Centrale"));
+            Assert.True(InOrder(After(output, "pick pFilterDate All"), "Centrale", "Navigli", "Monza"));
             Assert.True(InOrder(After(output, "tap iOrderArrow", 1), "Centrale", "Navigli", "Monza"));
             Assert.DoesNotContain("Monza", After(output, "type eSearch nav"));
             Assert.Contains("message=\"6 products downloaded\"", After(output, "answer Yes", 1));
@@ -134,13 +134,13 @@ namespace TelviNix.Tests
                 "type eQuantity 4", "type ePrice 129.90", "tap Insert", "back", "back", "back"), CheckOut, Do("tap lvVisits 2", "tap lvPointOfSales 0", "answer OK",
                 "back"), Sync, Do("tap lvVisits 2", "tap lvPointOfSales 0", "type eEmailSubject Navigli visit", "type eEmailText See the report", "tap Confirm", "answer OK",
                 "type Email 1 area.manager@mivolix", "tap Confirm", "answer OK", "type Email 1 area.manager@mivolix.it", "tap plus.png",
-                "type Email 2 store@electromarket.it", "tap Confirm")));
+                "type Email 2 store@electromarket.shop", "tap Confirm")));
             Assert.Contains("message=\"The visit is not synchronized yet, so its report cannot be sent.\"", After(output, "tap lvPointOfSales 0"));
             Assert.Contains("message=\"Enter at least one email address.\"", After(output, "tap Confirm"));
             Assert.Contains("message=\"One or more email addresses are not valid.\"", After(output, "tap Confirm", 1));
             Assert.Contains("message=\"The email has been sent.\"", Last(output));
             var mail = File.ReadAllText(Directory.GetFiles(backend.Outbox).Single());
-            Assert.Contains("\r\nTo: area.manager@mivolix.it, store@electromarket.it\r\nSubject: Navigli visit\r\n", mail);
+            Assert.Contains("\r\nTo: area.manager@mivolix.it, store@electromarket.shop\r\nSubject: Navigli visit\r\n", mail);
             var pdf = Encoding.Latin1.GetString(Convert.FromBase64String(Regex.Match(mail, @"application/pdf[\s\S]*?\r\n\r\n([^-]+)").Groups[1].Value));
             Assert.Contains("(Shop: ElectroMarket Milano Navigli) Tj", pdf);
             Assert.Contains("(8001234500016 Mivolix P100 inkjet printer: 4) Tj", pdf);
@@ -163,6 +163,17 @@ namespace TelviNix.Tests
             Assert.Contains("| Shelf refilled; colour cartridges out of stock, order placed.\"", all);
             Assert.Contains("#0 \"4 | ", Last(output));
             Assert.DoesNotContain("#1", Last(output));
+        }
+
+        [Fact]
+        public void ANotesLoadThatFailsStillListsTheRatings()
+        {
+            using var backend = new Backend();
+            ((JArray)backend.Db["visitNotes"]).Add(new JObject { ["visitId"] = "unreadable" }); // the server now fails on the shop's notes
+            using var phone = new Phone(backend);
+            var screen = Last(phone.Run(In(1, Do("tap iconNotes.png"))));
+            Assert.Contains("#0 \"4 | ", screen);
+            Assert.DoesNotContain("Shelf refilled", screen);
         }
 
         [Fact]
@@ -209,7 +220,8 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(LogIn().Concat(CheckIn(1)).Concat(Do("tap Contacts", "tap lvContacts 1", "type eName Paolo", "tap Confirm", "answer OK", "tap Confirm",
-                "tap Quit visit", "answer No", "back", "answer Yes")).ToArray());
+                "tap Competitors", "tap lvInventorySpaces 0", "tap bAddSpace", "tap bPostInventory", "type eBarcode 5901123400010", "type eQuantity 2",
+                "type ePrice 12.5", "check sPromotion", "tap Confirm", "back", "back", "back", "tap Quit visit", "answer No", "back", "answer Yes")).ToArray());
             Assert.Contains("message=\"Do you want to quit the visit? The data entered in this visit will be lost.\"", After(output, "tap Quit visit"));
             Assert.Contains("SCREEN VisitHomeScreen", After(output, "answer No"));
             Assert.Contains("SCREEN HomeScreen", Last(output));
@@ -218,6 +230,7 @@ namespace TelviNix.Tests
             Assert.Equal((null, 0.0), (visit.dateCheckIn, visit.latCheckIn));
             Assert.Empty(db.Table<Photo>());
             Assert.Empty(db.Table<InventoryProductLastVisit>());
+            Assert.Empty(db.Table<InventoryPromotion>()); // the competitor's promotion too
             Assert.Equal("Luca", db.Table<Contact>().Single(c => c.idPos == 2).name);
         }
 
@@ -227,7 +240,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(In(1, Do("tap Contacts", "tap lvContacts 1", "type eName Paolo", "type eSurname Gialli", "type eEmail paolo@@shop",
-                "type eEmail paolo.gialli@shop.it", "tap Confirm", "answer OK", "tap lvContacts 0", "type eEmail luca.verdi@electromarket.it",
+                "type eEmail paolo.gialli@gialli.shop", "tap Confirm", "answer OK", "tap lvContacts 0", "type eEmail luca.verdi@electromarket.it",
                 "type ePhoneNumber 025550102", "tap phone.png", "tap email.png", "tap Confirm", "answer OK", "tap deleteIcon.png", "tap Confirm"), CheckOut, Sync));
             Assert.Contains("Button text=\"Confirm\" disabled", After(output, "type eEmail paolo@@shop"));
             Assert.Contains("#1 \"Name | Paolo | Surname | Gialli\"", After(output, "answer OK"));
@@ -235,7 +248,7 @@ namespace TelviNix.Tests
             Assert.Contains("OPEN mailto:luca.verdi@electromarket.it", After(output, "tap email.png"));
             var onServer = backend.Db["contacts"].Where(c => (long)c["idPos"] == 2).ToDictionary(c => (string)c["name"]);
             Assert.Equal(("025550102", false), ((string)onServer["Luca"]["phoneNumber"], (bool)onServer["Luca"]["isEnabled"]));
-            Assert.Equal(("Gialli", "paolo.gialli@shop.it", true), ((string)onServer["Paolo"]["surname"], (string)onServer["Paolo"]["emailAddress"], (bool)onServer["Paolo"]["isEnabled"]));
+            Assert.Equal(("Gialli", "paolo.gialli@gialli.shop", true), ((string)onServer["Paolo"]["surname"], (string)onServer["Paolo"]["emailAddress"], (bool)onServer["Paolo"]["isEnabled"]));
             using var db = phone.Db();
             Assert.DoesNotContain(db.Table<Contact>(), c => c.toBeInserted || c.toBeUpdated);
         }

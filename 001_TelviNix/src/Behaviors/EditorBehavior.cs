@@ -10,7 +10,7 @@ namespace TelviNix.Behaviors
     class EditorBehavior : Behavior<Xamarin.Forms.Editor>
     {
         private const string numericRegex = @"^\d+$";
-        private const string floatRegex = @"[+-]?([0-9]*[.])?[0-9]+";
+        private const string floatRegex = @"^[+-]?([0-9]*[.])?[0-9]+$";
         private const string alphanumericRegex = "^[a-zA-Z0-9_]*$";
 
         public int maximumLength { set; get; }
@@ -52,7 +52,7 @@ namespace TelviNix.Behaviors
             Editor me = (Editor)sender;
             if (this.bFixedLength == true)
             {
-                if (me.Text.Length > this.fixedLength)
+                if ((me.Text != null) && (me.Text.Length > this.fixedLength))
                 {
                     string prova = me.Text;
                     // The handler is unhooked before the old text is restored so that the
@@ -65,16 +65,16 @@ namespace TelviNix.Behaviors
                 }
                 // This check runs after the revert, so text shorter than fixedLength is still
                 // marked invalid.
-                if (me.Text.Length != this.fixedLength)
+                if ((me.Text == null) || (me.Text.Length != this.fixedLength))
                 {
                     IsValid = false;                
                 }
             }
             if (this.bMaximumLength == true)
             {
-                // With >=, text that reaches maximumLength is reverted. For example, with
-                // maximumLength 10 the tenth character is dropped, so at most 9 characters remain.
-                if (me.Text.Length >= this.maximumLength)
+                // With >, text can reach exactly maximumLength. For example, with maximumLength 10
+                // the eleventh character is dropped, so at most 10 characters remain.
+                if ((me.Text != null) && (me.Text.Length > this.maximumLength))
                 {
                     string prova = me.Text;
                     me.TextChanged -= OnEntryTextChanged;
@@ -84,30 +84,30 @@ namespace TelviNix.Behaviors
             }
             if (this.bMinimumLength == true)
             {
-                if (me.Text.Length < this.minimumLength)
+                if ((me.Text == null) || (me.Text.Length < this.minimumLength))
                 {
                     IsValid = false;
                 }
             }
             if (this.intNumeric == true)
             {
-                // The pattern checks below test e.NewTextValue, which is the typed text before any
-                // revert above.
-                if (!Regex.IsMatch(e.NewTextValue, numericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                // The pattern checks below test the text left after any revert above; null text
+                // is tested as empty.
+                if (!Regex.IsMatch(me.Text ?? "", numericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
             }
             if (this.floatNumeric == true)
             {
-                if (!Regex.IsMatch(e.NewTextValue, floatRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text ?? "", floatRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
             }
             if (this.alphanumeric == true)
             {
-                if (!Regex.IsMatch(e.NewTextValue, alphanumericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text ?? "", alphanumericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }

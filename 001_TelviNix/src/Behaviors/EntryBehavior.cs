@@ -10,13 +10,13 @@ namespace TelviNix.Behaviors
     class EntryBehavior : Behavior<Entry>
     {
         private const string numericRegex = @"^\d+$";
-        private const string floatRegex = @"[+-]?([0-9]*[.])?[0-9]+";
+        private const string floatRegex = @"^[+-]?([0-9]*[.])?[0-9]+$";
         private const string decimalRegexWithThreeDecimals = @"^[0-9]+(\.[0-9]{1,3})?$";
         private const string alphanumericRegex = "^[a-zA-Z0-9_]*$";
         private const string alphaUnicodeRegex = @"^\p{L}+$";
         private const string alphaCustomUnicodeRegex = @"^[\p{L}\-\s]*$";
         private const string alphaNumericUnicodeWithSpaceRegex = @"^[\p{L}0-9\s]*$";
-        private const string emailRegex = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+        private const string emailRegex = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
 
         public int maximumLength { set; get; }
         public int fixedLength { set; get; }
@@ -113,7 +113,7 @@ namespace TelviNix.Behaviors
             }
             if (this.bMinimumLength == true)
             {
-                if (me.Text.Length < this.minimumLength)
+                if ((me.Text == null) || (me.Text.Length < this.minimumLength))
                 {
                     IsValid = false;
                 }
@@ -121,20 +121,21 @@ namespace TelviNix.Behaviors
             if (this.intNumeric == true)
             {
                 // Empty text passes the integer rule. Only non-empty text must be all digits.
-                if ((me.Text!=null) && (me.Text.Length>0) && (!Regex.IsMatch(e.NewTextValue, numericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250))))
+                if ((me.Text!=null) && (me.Text.Length>0) && (!Regex.IsMatch(me.Text, numericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250))))
                 {
                     IsValid = false;
                 }
             }
-            // The order of the && terms matters: Convert.ToInt32 runs only after the digits check
-            // has passed. For example, with minimumValueInt 10, "7" is invalid and "12" is valid.
-            if ((minimum==true) && (intNumeric==true) && (me.Text.Length > 0) && (Regex.IsMatch(e.NewTextValue, numericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250))) && (System.Convert.ToInt32(e.NewTextValue) < minimumValueInt))
+            // The order of the && terms matters: the value is read only after the digits check
+            // has passed. For example, with minimumValueInt 10, "7" is invalid and "12" is valid;
+            // digits beyond the int range are above any minimum.
+            if ((minimum==true) && (intNumeric==true) && (me.Text.Length > 0) && (Regex.IsMatch(me.Text, numericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250))) && int.TryParse(me.Text, out int value) && (value < minimumValueInt))
             {
                 IsValid = false;
             }
             if ((this.floatNumeric == true) && (me.Text.Length>0))
             {
-                if (!Regex.IsMatch(e.NewTextValue, floatRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text, floatRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
@@ -143,7 +144,7 @@ namespace TelviNix.Behaviors
             // "12.125" pass, while "12.1255" and ".5" fail.
             if ((this.decimalNumeric == true) && (me.Text.Length > 0))
             {
-                if (!Regex.IsMatch(e.NewTextValue, decimalRegexWithThreeDecimals, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text, decimalRegexWithThreeDecimals, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
@@ -151,7 +152,7 @@ namespace TelviNix.Behaviors
 
             if (this.alphanumeric == true)
             {
-                if (!Regex.IsMatch(e.NewTextValue, alphanumericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text, alphanumericRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
@@ -160,14 +161,14 @@ namespace TelviNix.Behaviors
             // rule below accepts letters, hyphens and whitespace and skips empty text.
             if (this.alphaUnicode == true)
             {
-                if (!Regex.IsMatch(e.NewTextValue, alphaUnicodeRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text, alphaUnicodeRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
             }
             if (this.email == true)
             {
-                if (!Regex.IsMatch(e.NewTextValue, emailRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text, emailRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
@@ -175,7 +176,7 @@ namespace TelviNix.Behaviors
 
             if (this.alphaNumericUnicodeWithSpace == true)
             {
-                if (!Regex.IsMatch(e.NewTextValue, alphaNumericUnicodeWithSpaceRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
+                if (!Regex.IsMatch(me.Text, alphaNumericUnicodeWithSpaceRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250)))
                 {
                     IsValid = false;
                 }
@@ -183,7 +184,7 @@ namespace TelviNix.Behaviors
 
             if (this.alphaCustomUnicode == true)
             {
-                if ((me.Text.Length > 0) && (!Regex.IsMatch(e.NewTextValue, alphaCustomUnicodeRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250))))
+                if ((me.Text.Length > 0) && (!Regex.IsMatch(me.Text, alphaCustomUnicodeRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250))))
                 {
                     IsValid = false;
                 }

@@ -267,7 +267,7 @@ namespace TelviNix.Manager
                         }
                         else
                         {
-                            return new List<Visit>();
+                            return await App.Database.GetMandatoryVisitsByState((int)VisitState.PLANNED);
                         }
                     }
                 }
@@ -338,7 +338,7 @@ namespace TelviNix.Manager
                         }
                         else
                         {
-                            return new List<Visit>();
+                            return await App.Database.GetMandatoryVisitsByState((int)VisitState.CONFIRMED);
                         }
                     }
                 }
@@ -533,7 +533,7 @@ namespace TelviNix.Manager
                     HttpContent inputContent = new ByteArrayContent(Encoding.UTF8.GetBytes(inputJson));
                     inputContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                    HttpResponseMessage response = client.PostAsync(uri, inputContent).Result;
+                    HttpResponseMessage response = await client.PostAsync(uri, inputContent);
 
                     if (response != null && response.IsSuccessStatusCode)
                     {
@@ -564,7 +564,7 @@ namespace TelviNix.Manager
                     HttpContent inputContent = new ByteArrayContent(Encoding.UTF8.GetBytes(inputJson));
                     inputContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                    HttpResponseMessage response = client.PostAsync(uri, inputContent).Result;
+                    HttpResponseMessage response = await client.PostAsync(uri, inputContent);
 
                     if (response != null && response.IsSuccessStatusCode)
                     {
@@ -1105,7 +1105,7 @@ namespace TelviNix.Manager
                         client.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
                         client.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
 
-                        var uriGet = Constants.ApplicationURL + "api/file/getFileBlobStorage" + "?uri=" + uri;
+                        var uriGet = Constants.ApplicationURL + "api/file/getFileBlobStorage" + "?uri=" + Uri.EscapeDataString(uri);
                         var response = await client.GetAsync(uriGet);
 
                         if (response.IsSuccessStatusCode)
@@ -1495,7 +1495,7 @@ namespace TelviNix.Manager
                                         if (response != null)
                                         {
                                             errorMessageReport = errorMessageReport + "Status code: " + response.StatusCode.ToString() + Environment.NewLine
-                                                                    + "content: " + response.Content?.ToString() + Environment.NewLine;
+                                                                    + "content: " + (response.Content != null ? await response.Content.ReadAsStringAsync() : null) + Environment.NewLine;
                                         }
                                         else
                                         {
@@ -1507,17 +1507,21 @@ namespace TelviNix.Manager
                                 {
                                     numberVisitsNotSynchronized++;
 
-                                    errorMessageReport = "Error: " + e.Message + Environment.NewLine + e.StackTrace + Environment.NewLine;
+                                    errorMessageReport += "Error: " + e.Message + Environment.NewLine + e.StackTrace + Environment.NewLine;
                                     errorMessageReport = errorMessageReport + e.ToString() + Environment.NewLine;
                                 }
                             }
                         }
-                        else
+                        else if (alreadySync)
                         {
                             visit.dateSynchroUpload = DateTime.UtcNow;
                             visit.dateUpd = DateTime.UtcNow;
 
                             await App.Database.SaveVisit(visit, false);
+                        }
+                        else
+                        {
+                            numberVisitsNotSynchronized++;
                         }
                     }
                 }
@@ -1526,7 +1530,7 @@ namespace TelviNix.Manager
             {
                 numberVisitsNotSynchronized++;
 
-                errorMessageReport = "Error: " + e.Message + Environment.NewLine + e.StackTrace + Environment.NewLine;
+                errorMessageReport += "Error: " + e.Message + Environment.NewLine + e.StackTrace + Environment.NewLine;
                 errorMessageReport = errorMessageReport + e.ToString() + Environment.NewLine;
             }
 
@@ -1942,6 +1946,7 @@ namespace TelviNix.Manager
                             contacts.ForEach(c => c.toBeInserted = false);
                             contacts.ForEach(c => c.toBeUpdated = false);
                             await App.Database.SaveContacts(contacts);
+                            return contacts;
                         }
                     }
                 }
@@ -2136,7 +2141,7 @@ namespace TelviNix.Manager
                             var listInvProducts = JsonConvert.DeserializeObject<List<InventoryProductLastVisit>>(await response.Content.ReadAsStringAsync());
                             await App.Database.DeleteLastInventoryProductsByIdPos(visit.idPos);
                             await App.Database.SaveLastInventoryProductsLastVisit(listInvProducts);
-                            return listInventory;
+                            return listInvProducts;
                         }
                     }
                 }

@@ -1027,7 +1027,7 @@ namespace TelviNix.Manager
                 var invSpaceVisit = await this.database.Table<InventorySpaceVisit>().Where(isv => isv.idInvSpace == inventorySpace.localId).OrderByDescending(isv => isv.id).FirstOrDefaultAsync();
 
                 if (invSpaceVisit != null &&
-                    (await this.database.Table<InventorySpaceVisit>().Where(isv => isv.idVisit == invSpaceVisit.idVisit).ToListAsync()).Count == 0)
+                    (await this.database.Table<Visit>().Where(v => v.id == invSpaceVisit.idVisit && v.dateSynchroUpload != null).ToListAsync()).Count == 0)
                 {
                     backupInventorySpaces.Remove(backupInventorySpaces.Find(sp => sp.localId == inventorySpace.localId));
                 }
@@ -1703,7 +1703,7 @@ namespace TelviNix.Manager
             }
 
             //Getting Promotion Inventory for POS
-            var InvPromotions = await this.GetInventoryPromotions(idVisit);
+            var InvPromotions = await this.GetSynchroInventoryPromotions(idVisit);
             foreach (var invPromo in InvPromotions)
             {
                 await this.DeleteInventoryPromotion(invPromo.id);
@@ -1814,7 +1814,7 @@ namespace TelviNix.Manager
             }
 
             //Getting Promotion Inventory for POS
-            foreach (var invPromo in await this.GetInventoryPromotions(idVisit))
+            foreach (var invPromo in await this.GetSynchroInventoryPromotions(idVisit))
             {
                 await this.DeleteInventoryPromotion(invPromo.id);
             }
@@ -2645,12 +2645,12 @@ namespace TelviNix.Manager
 
         public async Task<List<DataFeedProduct>> GetDataFeedProducts(string sku = "", string ean = "", string name = "", string inkFamily = "")
         {
-            // A product matches when any one of the four filters matches. Sku, name and ink family
-            // are compared case-insensitively, while the EAN comparison keeps its case.
-            return await this.database.Table<DataFeedProduct>().Where(p => p.Ean.Contains(ean) ||
-                                                                         p.Sku.ToLower().Contains(sku.ToLower()) ||
-                                                                         p.ProductName.ToLower().Contains(name.ToLower()) ||
-                                                                         p.InkFamily.ToLower().Contains(inkFamily.ToLower())).ToListAsync();
+            // A product matches when any one of the non-empty filters matches. Sku, name and ink
+            // family are compared case-insensitively, while the EAN comparison keeps its case.
+            return await this.database.Table<DataFeedProduct>().Where(p => (ean != "" && p.Ean.Contains(ean)) ||
+                                                                         (sku != "" && p.Sku.ToLower().Contains(sku.ToLower())) ||
+                                                                         (name != "" && p.ProductName.ToLower().Contains(name.ToLower())) ||
+                                                                         (inkFamily != "" && p.InkFamily.ToLower().Contains(inkFamily.ToLower()))).ToListAsync();
         }
 
         public async Task<DataFeedProduct> GetDataFeedProductBySku(string sku = "")
@@ -2736,7 +2736,7 @@ namespace TelviNix.Manager
         public async Task<List<DataFeedProductCompetitors>> GetDataFeedProductsCompetitors(int brand, string sku = "", string ean = "", string name = "")
         {
             var data = await this.database.Table<DataFeedProductCompetitors>().Where(p => p.MergedProductBrand == brand && p.MergedProductName != null
-                && (p.Ean.Contains(ean) || p.Sku.Contains(sku) || p.ProductName.ToLower().Contains(name.ToLower()))
+                && ((ean != "" && p.Ean.Contains(ean)) || (sku != "" && p.Sku.Contains(sku)) || (name != "" && p.ProductName.ToLower().Contains(name.ToLower())))
                 ).ToListAsync();
 
             // Only one product per MergedProductName is kept, the first one returned by the query.

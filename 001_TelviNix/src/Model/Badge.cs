@@ -12,12 +12,12 @@ namespace TelviNix.Model
     public class Badge
     {
         /// <summary>
-        /// Primary key value. Set as PrimaryKey and AutoIncremental because
+        /// Primary key value. Set as PrimaryKey, not AutoIncremental, because
         /// the id is provided by the external source, for example by a remote SQL database,
         /// and then stored in the local table.
         /// The Primary Key is indexed and has to be unique.
         /// </summary>
-        [SQLite.PrimaryKey, SQLite.AutoIncrement]
+        [SQLite.PrimaryKey]
         public int Id { get; set; }
 
         /// <summary>

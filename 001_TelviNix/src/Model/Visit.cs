@@ -66,9 +66,9 @@ namespace TelviNix.Model
         public DateTime? lastVisitDate { get; set; }
 
         /// <summary>
-        /// SQLiteNetExtensions relation to the point of sale, keyed through PosId and id.
+        /// SQLiteNetExtensions relation to the point of sale, keyed through idPos and id.
         /// </summary>
-        [ManyToOne("PosId", "id")]
+        [ManyToOne("idPos", "id")]
         public PointOfSale pos { get; set; }
         /// <summary>
         /// Cascaded one-to-many list; reads, inserts and deletes of the visit also carry these

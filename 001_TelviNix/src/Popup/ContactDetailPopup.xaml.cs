@@ -118,9 +118,9 @@ namespace TelviNix.Popup
             else
             {
                 // Reloads the stored row rather than building a new one, so fields this form does
-                // not edit keep their saved values. The sync flag and UTC timestamp mark it as
-                // changed.
-                contact = await App.Database.GetContact(this.localIdContact);
+                // not edit keep their saved values; a row no longer stored is inserted anew. The
+                // sync flag and UTC timestamp mark it as changed.
+                contact = await App.Database.GetContact(this.localIdContact) ?? new Contact { toBeInserted = true, dateIns = DateTime.UtcNow };
                 contact.toBeUpdated = true;
                 contact.dateUpd = DateTime.UtcNow;
             }

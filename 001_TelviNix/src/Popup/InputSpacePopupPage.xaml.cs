@@ -163,10 +163,9 @@ namespace TelviNix.Popup
             // Disabled to stop a double tap from saving twice; it is turned back on only on the
             // validation failure below, so every other path leaves it disabled.
             bAddSpace.IsEnabled = false;
-            // int.Parse throws on empty or non-numeric text, so this check runs before the
-            // empty-field defaults further down. Pegs without columns is rejected, for example
-            // pegs 4 with columns 0.
-            if (int.Parse(ePegs.Text) > 0 && int.Parse(eColumns.Text) == 0)
+            // An empty field counts as 0, as in the defaults further down. Pegs without columns is
+            // rejected, for example pegs 4 with columns 0 or empty.
+            if ((ePegs.Text != null && ePegs.Text != "" ? int.Parse(ePegs.Text) : 0) > 0 && (eColumns.Text != null && eColumns.Text != "" ? int.Parse(eColumns.Text) : 0) == 0)
             {
                 await DisplayAlert(AppResources.Warning, AppResources.InputSpacePopupPagePegsButNoColumns, AppResources.Ok);
                 bAddSpace.IsEnabled = true;

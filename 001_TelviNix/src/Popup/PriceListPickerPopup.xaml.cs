@@ -241,12 +241,12 @@ namespace TelviNix.Popup
         {
             switch (returnType) {
                 case 1:
-                    // The value is trimmed before being returned, and a row with a null Sku or
-                    // Barcode would throw here.
-                    InvokeCallback(((ProductDisplay)e.Item).Sku.Trim());
+                    // The value is trimmed before being returned; a row with a null Sku or Barcode
+                    // returns an empty string, as no selection.
+                    InvokeCallback((((ProductDisplay)e.Item).Sku ?? "").Trim());
                     break;
                 case 2:
-                    InvokeCallback(((ProductDisplay)e.Item).Barcode.Trim());
+                    InvokeCallback((((ProductDisplay)e.Item).Barcode ?? "").Trim());
                     break;
             }
         }
@@ -325,6 +325,7 @@ namespace TelviNix.Popup
         private async void ScanPageDisappearing(object sender, EventArgs e)
         {
             this.bCamera.IsEnabled = true;
+            isCameraOpened = false;
             scanPage.IsScanning = false;
             try
             {

@@ -73,14 +73,15 @@ namespace TelviNix.Popup
 			try
 			{
 				// Price is parsed with '.' as the decimal separator, matching how the constructor
-				// wrote it. If parsing fails newPrice is 0, which counts as a change.
-				decimal.TryParse(ePrice.Text, NumberStyles.Any, new NumberFormatInfo { NumberDecimalSeparator = "."}, out newPrice);
+				// wrote it; a typed ',' is read as that separator too. If parsing fails newPrice is
+				// 0, which counts as a change.
+				decimal.TryParse(ePrice.Text?.Replace(',', '.'), NumberStyles.Any, new NumberFormatInfo { NumberDecimalSeparator = "."}, out newPrice);
 			}
 			catch (Exception) { }
 
-			// Convert.ToInt32 throws on empty or non-numeric text and on values beyond Int32, even
-			// though the stored quantity is a long.
-			if (quantity != Convert.ToInt32(eQuantity.Text) || prodPrice != newPrice)
+			// Empty or non-numeric quantity text reads as 0, which counts as a change.
+			long.TryParse(eQuantity.Text, out long newQuantity);
+			if (quantity != newQuantity || prodPrice != newPrice)
 			{
 				isPromoProductModified = true;
 			}

@@ -45,8 +45,8 @@ namespace TelviNix.Popup
             gEmailAddresses.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             // The label number comes from the row count after adding, so the first row reads
             // "Email 1".
-            gEmailAddresses.Children.Add(new Label {Text = AppResources.Email + " " + gEmailAddresses.RowDefinitions.Count.ToString(), VerticalTextAlignment = TextAlignment.Center, TextColor = Color.Black, FontSize = 18},0, gEmailAddresses.RowDefinitions.Count);
-            gEmailAddresses.Children.Add(eString, 1, gEmailAddresses.RowDefinitions.Count);
+            gEmailAddresses.Children.Add(new Label {Text = AppResources.Email + " " + gEmailAddresses.RowDefinitions.Count.ToString(), VerticalTextAlignment = TextAlignment.Center, TextColor = Color.Black, FontSize = 18},0, gEmailAddresses.RowDefinitions.Count - 1);
+            gEmailAddresses.Children.Add(eString, 1, gEmailAddresses.RowDefinitions.Count - 1);
         }
 
         protected override void OnAppearing()
@@ -107,7 +107,7 @@ namespace TelviNix.Popup
                 // plus button do not block sending.
                 if (eAddresses.Text != null && eAddresses.Text.Length > 0)
                 {
-                    Regex rgx = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+                    Regex rgx = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
                     bool validEmailAddress = rgx.Match(eAddresses.Text).Success;
 
                     // One malformed address cancels the whole send. Nothing is sent to the valid

@@ -231,6 +231,7 @@ namespace TelviNix.Resx
         public static string ViewProfileConfirmChangeProfile => ResourceManager.GetString("ViewProfileConfirmChangeProfile", Culture);
         public static string ViewProfileErrorChangeProfile => ResourceManager.GetString("ViewProfileErrorChangeProfile", Culture);
         public static string VisitDate => ResourceManager.GetString("VisitDate", Culture);
+        public static string VisitHomeScreenCheckOutError => ResourceManager.GetString("VisitHomeScreenCheckOutError", Culture);
         public static string VisitHomeScreenCheckVisitBrandInventory => ResourceManager.GetString("VisitHomeScreenCheckVisitBrandInventory", Culture);
         public static string VisitHomeScreenCheckVisitBrandPostInventory => ResourceManager.GetString("VisitHomeScreenCheckVisitBrandPostInventory", Culture);
         public static string VisitHomeScreenCheckVisitBrandPreInventory => ResourceManager.GetString("VisitHomeScreenCheckVisitBrandPreInventory", Culture);

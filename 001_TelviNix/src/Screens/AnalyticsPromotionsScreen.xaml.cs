@@ -85,8 +85,8 @@ namespace TelviNix.Screens
                 var promotionDisplay = new ObservableCollection<PromotionDisplay>();
                 foreach (InventoryPromotion inventoryPromotion in promotions)
                 {
-                    // bSelected supplies the brand name and is dereferenced without a null check,
-                    // while the colour below comes from the cached brand list and falls back to
+                    // bSelected supplies the brand name, empty when the brand is not stored, while
+                    // the colour below comes from the cached brand list and falls back to
                     // #FFFFFF00 when missing.
                     Brand bSelected = await App.Database.GetBrand(inventoryPromotion.idBrand);
                     DataFeedProduct product = await App.Database.GetDataFeedProduct(inventoryPromotion.barcode);
@@ -98,7 +98,7 @@ namespace TelviNix.Screens
                     {
                         promotionName = inventoryPromotion.name,
                         promotionProduct = product != null ? product.ProductName : inventoryPromotion.barcode,
-                        brand = bSelected.Name + (bSelected.NoteField && inventoryPromotion.description != null ? " - " + inventoryPromotion.description.Split('_')[0] : ""),
+                        brand = bSelected == null ? "" : bSelected.Name + (bSelected.NoteField && inventoryPromotion.description != null ? " - " + inventoryPromotion.description.Split('_')[0] : ""),
                         brandColor = brand != null && brand.color != null ? brand.color : "#FFFFFF00",
                         promotionPrice = (inventoryPromotion.originalPrice != 0 ? AppResources.From + " " + inventoryPromotion.originalPrice.ToString() + currency  : "") + " " + (inventoryPromotion.price != 0 ? AppResources.To + " " + inventoryPromotion.price.ToString() + currency  : ""),
                         promotionType = promType != null ? promType.Description : ""

@@ -122,10 +122,10 @@ namespace TelviNix.Screens
             // and a selection.
             gOrdering.IsVisible = true;
 
-            // Sorted copy kept as the source for search and filtering; the first render uses the
-            // caller's list in its original order, not this sorted one.
+            // Sorted copy kept as the source for search and filtering, and shown first, as the
+            // order picker and arrow say.
             this.promotions = promotions.OrderByDescending(v => v.DateTo).ToList();
-            Populate(promotions);
+            Populate(this.promotions);
         }
 
         private void Populate(List<ExternalPromotion> promotions)
@@ -198,11 +198,11 @@ namespace TelviNix.Screens
         {
             try
             {
-                FilterOrderPromotions();
-                // The flag flips after the list is rebuilt, so a tap applies the state shown
-                // before the tap and then switches the arrow for the next one.
+                // The flag flips before the list is rebuilt, so a tap reverses the order shown and
+                // the arrow with it.
                 ascendingOrder = !ascendingOrder;
                 iOrderArrow.Rotation = ascendingOrder ? 180 : 0;
+                FilterOrderPromotions();
             }
             catch (Exception error)
             {
@@ -237,22 +237,22 @@ namespace TelviNix.Screens
             {
                 case FilterOrderMethod.IndexNumber.ThisWeek:
                     // Week runs Monday to Sunday from DayOfWeek, Sunday being 0: on a Wednesday
-                    // (3) the start is today - 2 days and the end today + 4. On a Sunday it gives
-                    // tomorrow to next Sunday.
-                    firstDayOfWeek = firstDayOfWeek.AddDays((int)firstDayOfWeek.DayOfWeek * -1 + 1);
-                    lastDayOfWeek = lastDayOfWeek.AddDays((int)lastDayOfWeek.DayOfWeek * -1 + 7);
-                    // Keeps only promotions lying wholly inside the window; one that started
-                    // before it or ends after it is dropped.
-                    filtered = promotions.Where(v => v.DateFrom >= firstDayOfWeek && v.DateTo <= lastDayOfWeek).ToList();
+                    // (3) the start is today - 2 days and the end today + 4; on a Sunday it is
+                    // today - 6 days to today.
+                    firstDayOfWeek = firstDayOfWeek.AddDays(-(((int)firstDayOfWeek.DayOfWeek + 6) % 7));
+                    lastDayOfWeek = firstDayOfWeek.AddDays(6);
+                    // Keeps only promotions lying wholly inside the window, up to the end of its
+                    // Sunday; one that started before it or ends after it is dropped.
+                    filtered = promotions.Where(v => v.DateFrom >= firstDayOfWeek && v.DateTo < lastDayOfWeek.AddDays(1)).ToList();
                     break;
                 case FilterOrderMethod.IndexNumber.ThisMonth:
                     // Month window: first day of the current UTC month through its last day, e.g.
-                    // February 2024 gives the 1st to the 29th at midnight.
+                    // February 2024 gives the 1st to the end of the 29th.
                     firstDayOfWeek = new DateTime(firstDayOfWeek.Year, firstDayOfWeek.Month, 1);
                     monthEnd = firstDayOfWeek.AddMonths(1).AddDays(-1);
-                    // Bounds are UTC midnight dates compared with the raw DateFrom/DateTo, so a
-                    // promotion ending later on the last day falls outside the window.
-                    filtered = promotions.Where(v => v.DateFrom >= firstDayOfWeek && v.DateTo <= monthEnd).ToList();
+                    // Bounds are UTC midnight dates compared with the raw DateFrom/DateTo; the
+                    // window runs to the end of the last day.
+                    filtered = promotions.Where(v => v.DateFrom >= firstDayOfWeek && v.DateTo < monthEnd.AddDays(1)).ToList();
                     break;
             }
             index = ((FilterOrderMethod)pOrderMethods.SelectedItem).Index;

@@ -390,7 +390,7 @@ namespace TelviNix.Screens
             autoSchedulableVisit.dateUpd = DateTime.UtcNow;
 
             //SHEDULE VISIT ON SERVER
-            int newIdVisit = ConnectionManager.DefaultManager.scheduleVisit(autoSchedulableVisit).Result;
+            int newIdVisit = await ConnectionManager.DefaultManager.scheduleVisit(autoSchedulableVisit);
 
             if (newIdVisit == 0)
             {
@@ -519,13 +519,13 @@ namespace TelviNix.Screens
 
         private void OrderButtonTapped(object sender, EventArgs e)
         {
-            // The sort runs with the current direction, and only then is the flag flipped and the
-            // arrow turned. Rotation 180 goes with ascendingOrder true, matching the XAML default.
+            // The flag is flipped and the arrow turned, and then the sort runs with the new
+            // direction. Rotation 180 goes with ascendingOrder true, matching the XAML default.
             try
             {
-                this.FilterOrderVisits();
                 ascendingOrder = !ascendingOrder;
                 this.iOrderArrow.Rotation = ascendingOrder ? 180 : 0;
+                this.FilterOrderVisits();
             }
             catch (Exception ex)
             {
@@ -557,16 +557,16 @@ namespace TelviNix.Screens
             var myBackupVisists = this.visits;
             switch (filterDateIndexNumber) {
                 case FilterOrderMethod.IndexNumber.ThisWeek:
-                    // DayOfWeek counts Sunday as 0. For a Wednesday (3): -3+1 = -2 days gives
-                    // Monday, and -3+7 = +4 days gives Sunday.
-                    firstDate = firstDate.AddDays(-(int)firstDate.DayOfWeek + 1);
-                    lastDate = lastDate.AddDays(-(int)lastDate.DayOfWeek + 7);
+                    // DayOfWeek counts Sunday as 0, so (DayOfWeek + 6) % 7 days back is Monday: for a
+                    // Wednesday (3) -2 days, for a Sunday -6 days. Sunday is six days later.
+                    firstDate = firstDate.AddDays(-(((int)firstDate.DayOfWeek + 6) % 7));
+                    lastDate = firstDate.AddDays(6);
                     myBackupVisists = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
                 break;
                 case FilterOrderMethod.IndexNumber.NextWeek:
-                    // Eight days past the Sunday-based week start is next Monday, and lastDate is
-                    // six days after that.
-                    firstDate = firstDate.AddDays(-(int)firstDate.DayOfWeek + 8);
+                    // Seven days past this week's Monday is next Monday, and lastDate is six days
+                    // after that.
+                    firstDate = firstDate.AddDays(-(((int)firstDate.DayOfWeek + 6) % 7) + 7);
                     lastDate = firstDate.AddDays(6);
                     myBackupVisists = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
                     break;
@@ -586,21 +586,21 @@ namespace TelviNix.Screens
 
             switch (filterOrderMethodIndexNumber) {
                 case FilterOrderMethod.IndexNumber.DateConfirmed:
-                    if (ascendingOrder) {
+                    if (!ascendingOrder) {
                         Populate(myBackupVisists.OrderByDescending(v => v.dateConfirmedForExec).ToList());
                     } else {
                         Populate(myBackupVisists.OrderBy(v => v.dateConfirmedForExec).ToList());
                     }
                 break;
                 case FilterOrderMethod.IndexNumber.LastVisitDate:
-                    if (ascendingOrder) {
+                    if (!ascendingOrder) {
                         Populate(myBackupVisists.OrderByDescending(v => v.lastVisitDate).ToList());
                     } else {
                         Populate(myBackupVisists.OrderBy(v => v.lastVisitDate).ToList());
                     }
                 break;
                 case FilterOrderMethod.IndexNumber.PosName:
-                    if (ascendingOrder) {
+                    if (!ascendingOrder) {
                         Populate(myBackupVisists.OrderByDescending(v => v.pos.BusinessName).ToList());
                     } else {
                         Populate(myBackupVisists.OrderBy(v => v.pos.BusinessName).ToList());

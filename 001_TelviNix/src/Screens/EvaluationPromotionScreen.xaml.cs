@@ -186,14 +186,14 @@ namespace TelviNix.Screens
 
 		void btnInfoClick(System.Object sender, System.EventArgs e)
 		{
-			string classe = ((ImageButton)sender).ClassId.Split('_')[1];
+			string classe = ((ImageButton)sender).ClassId.Split(new[] { '_' }, 2)[1];
 			openProductInfo(classe);
 		}
 
 		async void openProductInfo(string sku)
 		{
 			DataFeedProduct prodotto = await App.Database.GetDataFeedProductBySku(sku);
-			var message = AppResources.Barcode+": " + prodotto.Ean + " - " + prodotto.ProductName;
+			var message = prodotto == null ? "" : AppResources.Barcode+": " + prodotto.Ean + " - " + prodotto.ProductName;
 			await DisplayAlert(sku, message, "Ok");
 		}
 

@@ -83,6 +83,7 @@ namespace TelviNix.Screens
                             {
                                 SecureStorage.RemoveAll();
                             }
+                            await SecureStorage.SetAsync("dwp", ePassword.Text);
                         }catch
                         {
                             
@@ -91,7 +92,6 @@ namespace TelviNix.Screens
                         
                         Application.Current.Properties["userId"] = user.UserId;
                         Application.Current.Properties["email"] = eUsername.Text;
-                        Application.Current.Properties["dwp"] = ePassword.Text;
 
                         if (Constants.Test)
                         {
@@ -153,6 +153,7 @@ namespace TelviNix.Screens
                 catch (Exception ex)
                 {
                     var s = ex;
+                    success = false;
                     await DisplayAlert(AppResources.Login, AppResources.LoginError, AppResources.Ok);
                 }
             }

@@ -167,7 +167,7 @@ namespace TelviNix.Screens
                 // Decimal point fixed to "." whatever the device culture, e.g. "12.50" parses as
                 // 12.50 while "12,50" does not.
                 var invC = new System.Globalization.NumberFormatInfo() { NumberDecimalSeparator = "." };
-                orderProduct.Price = decimal.Parse(ePrice.Text, invC);
+                orderProduct.Price = decimal.Parse(ePrice.Text, System.Globalization.NumberStyles.AllowDecimalPoint, invC);
             }
             else
             {

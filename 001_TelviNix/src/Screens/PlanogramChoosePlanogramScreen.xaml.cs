@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using TelviNix.Interfaces;
 using TelviNix.Manager;
 using TelviNix.Model;
@@ -60,7 +61,7 @@ namespace TelviNix.Screens
         /// <summary>
         /// Populates the view with the planograms
         /// </summary>
-        private async void Populate()
+        private async Task Populate()
         {
             IsBusy = true;
 
@@ -83,6 +84,8 @@ namespace TelviNix.Screens
                 // of the chain, and cluster keeps whatever value it had reached.
                 planos = await App.Database.GetPlanograms(idChain);
             }
+            // Only the planograms shown below stay in the list, so a row index is also their index.
+            planos = planos.FindAll(p => cluster == -1 || cluster == p.Cluster);
 
             // i counts only the rows actually shown. It becomes the row index stored in ClassId
             // and the position in cbsBindedToPos, ePlanogramsNotes and iPlanogramsCompliance, so

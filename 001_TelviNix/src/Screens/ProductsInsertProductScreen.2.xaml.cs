@@ -126,7 +126,8 @@ namespace TelviNix.Screens
             }
 
             // A promotion tied to an edited or deleted product must get a note before confirming;
-            // completion then continues from the notes popup callback instead of here.
+            // completion then continues from the notes popup callback instead of here. Without an
+            // evaluation to note, it is confirmed at once.
             if (promotionProductsModified && idPromotionModified != 0)
             {
                 List<ExternalPromotionEvaluation> externalEvaluationStatus = await App.Database.GetExternalPromotionEvaluation(idVisit, idPromotionModified);
@@ -135,6 +136,10 @@ namespace TelviNix.Screens
                     Popup.PromotionChangedNotesPopupPage popUpPromotionNotes = new Popup.PromotionChangedNotesPopupPage(idPromotionModified, externalEvaluationStatus[0].Id);
                     popUpPromotionNotes.backString += OnCallbackPromotionChangedNotesPopupPage;
                     await PopupNavigation.Instance.PushAsync(popUpPromotionNotes, true);
+                }
+                else
+                {
+                    confirmSavedInventory();
                 }
             }
             else

@@ -441,8 +441,8 @@ namespace TelviNix.Screens
                 Color = accentColor,
                 VerticalOptions = LayoutOptions.Start
             };
-            AbsoluteLayout.SetLayoutBounds(topBar, new Rectangle(0, 0, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(topBar, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(topBar, new Rectangle(0, 0, 1, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutFlags(topBar, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
 
             Content = new AbsoluteLayout
             {

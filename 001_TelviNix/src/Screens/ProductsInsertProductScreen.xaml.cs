@@ -405,8 +405,9 @@ namespace TelviNix.Screens
         protected override async void OnDisappearing()
         {
             // Promotions entered on an inventory that was never completed are deleted when
-            // leaving, unless inventories can be reopened.
-            if (!this.inventoryCompleted && !Constants.CanReOpenInventory)
+            // leaving, unless inventories can be reopened; the scanner or the marketing material
+            // screen opened over this page leaves it in the navigation stack.
+            if (!this.inventoryCompleted && !Constants.CanReOpenInventory && !Navigation.NavigationStack.Contains(this))
                 await this.DeleteInventoryPromotions();
 
             base.OnDisappearing();
@@ -421,10 +422,9 @@ namespace TelviNix.Screens
         {
             if (Constants.CanChooseProductPosition)
             {
-                // int.Parse throws on empty or non-numeric text, so these entries must hold whole
-                // numbers before inserting.
-                this.nextColumn = int.Parse(eColumns.Text);
-                this.nextRow = int.Parse(eRows.Text);
+                // Empty or non-numeric text keeps the next free position for that entry.
+                if (long.TryParse(eColumns.Text, out long column)) this.nextColumn = column;
+                if (long.TryParse(eRows.Text, out long row)) this.nextRow = row;
 
                 if (this.nextRow > this.spaceRows)
                 {
@@ -459,7 +459,7 @@ namespace TelviNix.Screens
             decimal price;
             // The price is read with "." as the decimal separator whatever the device culture, so
             // "1.50" parses as 1.5.
-            bool priceValid = decimal.TryParse(this.ePrice.Text, NumberStyles.Any, new NumberFormatInfo { NumberDecimalSeparator = "." }, out price);
+            bool priceValid = decimal.TryParse(this.ePrice.Text, NumberStyles.AllowDecimalPoint, new NumberFormatInfo { NumberDecimalSeparator = "." }, out price);
             int qty;
             bool qtyValid = int.TryParse(this.eQuantity.Text, out qty);
 

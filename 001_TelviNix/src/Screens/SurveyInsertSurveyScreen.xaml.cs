@@ -317,7 +317,8 @@ namespace TelviNix.Screens
             ComboBoxElement newIndex = (ComboBoxElement)e.Value;
             if (oldIndex != null)
                 ChangeDependingElements(oldIndex.QuestionOptionId, false);
-            ChangeDependingElements(newIndex.QuestionOptionId, true);
+            if (newIndex != null)
+                ChangeDependingElements(newIndex.QuestionOptionId, true);
         }
         /// <summary>
         /// Shows or hides every answer control and header that depends on the given question option
@@ -389,10 +390,12 @@ namespace TelviNix.Screens
                         break;
                     case 3://Dropdown menu
                         SfComboBox cbo = (SfComboBox)slSurvey.Children[answer.IndexIntoStackLayout];
-                        // An optional dropdown left empty has SelectedIndex -1, and that -1 is
-                        // still passed on.
-                        await App.Database.SaveAnswer(idVisit, answer.QuestionId,
-                            await App.Database.GetSurveyOptionChoice(answer.QuestionOptionGroup, cbo.SelectedIndex), answer.QuestionTypeId, "");
+                        // An optional dropdown left empty has SelectedIndex -1 and produces no row.
+                        if (cbo.SelectedIndex >= 0)
+                        {
+                            await App.Database.SaveAnswer(idVisit, answer.QuestionId,
+                                await App.Database.GetSurveyOptionChoice(answer.QuestionOptionGroup, cbo.SelectedIndex), answer.QuestionTypeId, "");
+                        }
                         break;
                     case 4://Radio button
                         SfRadioGroup rbtn = (SfRadioGroup)slSurvey.Children[answer.IndexIntoStackLayout];

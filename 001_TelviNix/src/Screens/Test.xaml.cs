@@ -32,7 +32,7 @@ namespace TelviNix.Screens
             if (file != null)
             {
                 MemoryStream ms = new MemoryStream();
-                (file.GetStream()).CopyTo(ms);
+                using (Stream photo = file.GetStream()) photo.CopyTo(ms);
                 // Rewind after CopyTo, or the editor reads from the end and gets no image.
                 ms.Position = 0; 
                 // The factory returns the same stream each call, so a second read starts where the

@@ -67,8 +67,8 @@ namespace TelviNix.Screens
                 Color = AccentColor,
                 VerticalOptions = LayoutOptions.Start
             };
-            AbsoluteLayout.SetLayoutBounds(topBar, new Rectangle(0, 0, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(topBar, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(topBar, new Rectangle(0, 0, 1, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutFlags(topBar, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
             root.Children.Add(topBar);
 
             ScrollView scroll = new ScrollView { Margin = new Thickness(0, 20, 0, 20) };

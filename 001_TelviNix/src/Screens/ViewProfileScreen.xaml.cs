@@ -143,7 +143,7 @@ namespace TelviNix.Screens
                     if (_image != null)
                     {
                         ms = new MemoryStream();
-                        _image.GetStream().CopyTo(ms);
+                        using (Stream photo = _image.GetStream()) photo.CopyTo(ms);
                         // CopyTo leaves the position at the end, so rewind before the image source
                         // reads it.
                         ms.Position = 0;
@@ -158,6 +158,7 @@ namespace TelviNix.Screens
                         {
                             ms = new MemoryStream();
                             image.CopyTo(ms);
+                            image.Dispose();
                             ms.Position = 0;
                             iPhoto.Source = ImageSource.FromStream(() => ms);
                         }

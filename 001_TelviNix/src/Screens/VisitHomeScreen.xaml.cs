@@ -517,12 +517,14 @@ namespace TelviNix.Screens
             }
             catch (Exception ex)
             {
-                // Errors are only sent to the server. No alert is shown and IsBusy is not reset,
-                // so the page can stay disabled.
+                // Errors are sent to the server and shown; the visit stays open and the page is
+                // enabled again.
                 await Task.Run(() =>
                 {
                     return ConnectionManager.DefaultManager.sendError("Functions checkout " + ex.Message);
                 });
+                this.IsBusy = false;
+                await DisplayAlert(AppResources.Error, AppResources.VisitHomeScreenCheckOutError, AppResources.Ok);
             }
 		}
 

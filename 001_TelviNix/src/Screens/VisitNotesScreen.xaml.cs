@@ -53,9 +53,9 @@ namespace TelviNix.Screens
 
                 foreach(VisitRating rating in ratings)
                 {
-                    // Notes are matched by visit id; a rating with no note shows an empty string,
-                    // so the filter never meets a null note.
-                    VisitNote visitNote = notes.Find(n => n.visitId == rating.visitId);
+                    // Notes are matched by visit id; a rating with no note, or with no notes loaded,
+                    // shows an empty string, so the filter never meets a null note.
+                    VisitNote visitNote = notes?.Find(n => n.visitId == rating.visitId);
                     ratingsNotes.Add(new NoteRatingDisplay
                     {
                         note = visitNote != null? visitNote.note : "",
