@@ -128,7 +128,7 @@ namespace TelviNix.Tests
             using var backend = new Backend();
             using var phone = new Phone(backend);
             var output = phone.Run(Visit(Shelf, Inventory, new[] { "type eBarcode 8001234500030", "type eQuantity 1", "type ePrice 35", "type eColumns 1",
-                "tap Insert", "answer OK", "type eColumns 5", "tap Insert", "answer No", "type eRows 4", "type eColumns 1", "tap Insert", "answer Yes" }));
+                "tap Insert", "answer OK", "type eColumns 5", "tap Insert", "answer No", "type eRows 12345678901", "type eRows 4", "type eColumns 1", "tap Insert", "answer Yes" }));
             Assert.Contains("message=\"Another product is already in this position.\"", After(output, "tap Insert", 1));
             Assert.Contains("message=\"This column is beyond the columns of the space. Do you want to continue?\"", After(output, "tap Insert", 2));
             Assert.Contains("message=\"This row is beyond the rows of the space. Do you want to continue?\"", After(output, "tap Insert", 3));
@@ -175,7 +175,7 @@ namespace TelviNix.Tests
             using var phone = new Phone(backend);
             var output = phone.Run(Visit(Shelf, new[] { "tap btnPromo", "tap Give feedback", "tap imgGreenTick", "tap btnEvaluate", "type Entry#2 5",
                 "type Entry#3 2", "type Entry#4 1", "type Entry#7 3", "type Entry#8 2", "type Entry#9 2", "tap btnConfirm", "back", "tap bPostInventory",
-                "tap lvInventoryProducts 0", "type eQuantity 4", "tap Confirm", "swipe lvInventoryProducts 1", "tap deleteIcon.png", "answer Yes",
+                "tap lvInventoryProducts 0", "type eQuantity ", "back", "tap lvInventoryProducts 0", "type eQuantity 4", "tap Confirm", "swipe lvInventoryProducts 1", "tap deleteIcon.png", "answer Yes",
                 "tap bCompleteInventory", "type eNotesPromoChanged One cartridge sold out", "tap btnConfirmPromoChanged", "answer OK" }));
             Assert.Contains("lblPromoName text=\"Back to school ink bundle\"", After(output, "tap bCompleteInventory"));
             Assert.DoesNotContain("#1", After(output, "answer Yes", 2));
