@@ -61,7 +61,7 @@ namespace TelviNix.Screens
 
 			switch (section)
             {
-                case 1:
+                case (int)Procedure.MandatoryVisits:
                     Title = AppResources.ChoosePosScreenTitleConfirmedVisits;
 					lvPointOfSales.AllowSwiping = true;
 
@@ -90,12 +90,12 @@ namespace TelviNix.Screens
 					this.visits = visits.OrderBy(v => v.dateConfirmedForExec).ToList();
 
                     break;
-                case 2:
+                case (int)Procedure.AutoschedulableVisits:
                     Title = AppResources.ChoosePosScreenTitleAutoscheduledVisits;
 					lvPointOfSales.AllowSwiping = true;
 					this.visits = visits.OrderBy(v => v.lastVisitDate).ToList();
                     break;
-                case 3:
+                case (int)Procedure.ClosedVisits:
                     Title = AppResources.ChoosePosScreenTitleClosedVisits;
 					this.visits = visits.OrderByDescending(v => v.dateSynchroUpload).ToList();
                     break;
@@ -151,10 +151,10 @@ namespace TelviNix.Screens
                     LastVisitDate = AppResources.LastVisitsDate + ": " + (v.lastVisitDate == null ? "-" : ((DateTime)v.lastVisitDate).ToLocalTime().ToString("d", userCulture)),
                     IsSpan = v.dateConfirmedForExec == null,
                     State = v.state,
-                    Warning = (v.dateConfirmedForExec != null && this.section == 1) ? ((DateTime)v.dateConfirmedForExec).Date <= DateTime.UtcNow.Date : false,
-                    Img = this.section != 3 ? (v.dateCheckOut != null ? "greenTick.png" : v.dateCheckIn != null ? "play.png" : "blueArrow.png") : (v.dateSynchroUpload == null ? "blueArrow.png" : "greenTick.png"),
+                    Warning = (v.dateConfirmedForExec != null && this.section == (int)Procedure.MandatoryVisits) ? ((DateTime)v.dateConfirmedForExec).Date <= DateTime.UtcNow.Date : false,
+                    Img = this.section != (int)Procedure.ClosedVisits ? (v.dateCheckOut != null ? "greenTick.png" : v.dateCheckIn != null ? "play.png" : "blueArrow.png") : (v.dateSynchroUpload == null ? "blueArrow.png" : "greenTick.png"),
                     Index = i,
-                    CanEditDateConfirmedFoxExec = this.section == 1 ? (v.dateCheckOut == null && v.dateCheckIn == null) : false,
+                    CanEditDateConfirmedFoxExec = this.section == (int)Procedure.MandatoryVisits ? (v.dateCheckOut == null && v.dateCheckIn == null) : false,
                     IdVisit = v.id,
                 });
                 i++;
@@ -205,7 +205,7 @@ namespace TelviNix.Screens
         private async Task BeginVisit(Visit visit, bool beginAutoschedulableVisit = false)
         {
 
-            if (section == 1 || beginAutoschedulableVisit)
+            if (section == (int)Procedure.MandatoryVisits || beginAutoschedulableVisit)
             {
 
                 // A shop that still has an unsynchronised visit cannot start another one.
@@ -308,7 +308,7 @@ namespace TelviNix.Screens
                         // Clearing dateSynchroUpload marks the visit as waiting for upload.
                         visit.dateSynchroUpload = null;
                         // Only for state 1 does check-in also set the confirmed date, to now.
-                        if (visit.state == 1) {
+                        if (visit.state == (int)VisitState.PLANNED) {
                             visit.dateConfirmedForExec = DateTime.UtcNow;
                         }
 
@@ -345,7 +345,7 @@ namespace TelviNix.Screens
                     Application.Current.MainPage = new MainPageVisit(visit.idPos);
                 }
 
-            } else if (section == 2) {
+            } else if (section == (int)Procedure.AutoschedulableVisits) {
                 // Kept in a field because OnCallBackPopup runs later and has no other way to know
                 // which visit was picked.
                 autoSchedulableVisit = visit;
@@ -353,7 +353,7 @@ namespace TelviNix.Screens
                 var chooseDatePopup = new PopupScreens.ChooseDateAutoschedulableVisitPopup(DateTime.Now, DateTime.MaxValue);
                 chooseDatePopup.backParameters += new EventHandler<object[]>(OnCallBackPopup);
                 await PopupNavigation.Instance.PushAsync(chooseDatePopup, true);
-            } else if (section == 3) {
+            } else if (section == (int)Procedure.ClosedVisits) {
                 if (visit.dateSynchroUpload != null)
                 {
                     var sendByEmailPopup = new Popup.SendPdfVisitPopup(visit.id);
@@ -385,7 +385,7 @@ namespace TelviNix.Screens
             autoSchedulableVisit.dateConfirmedForExec = DateTime.SpecifyKind(dt.Date, DateTimeKind.Utc).ToLocalTime();
             autoSchedulableVisit.dateReqTo = DateTime.SpecifyKind(dt.Date, DateTimeKind.Utc).ToLocalTime();
             autoSchedulableVisit.dateReqFrom = DateTime.SpecifyKind(autoSchedulableVisit.dateReqFrom, DateTimeKind.Utc).ToLocalTime();
-            autoSchedulableVisit.type = 1;
+            autoSchedulableVisit.type = (int)VisitType.Mandatory;
             autoSchedulableVisit.dateSynchroUpload = null;
             autoSchedulableVisit.dateUpd = DateTime.UtcNow;
 

@@ -249,7 +249,7 @@ namespace TelviNix.Screens
 						string classeRiga = row.ClassId;
 						InventoryProduct prod = new InventoryProduct();
 
-						prod.inventoryType = 2; // Promotion
+						prod.inventoryType = (int)Constants.InventoryType.PostDOWithoutCategory; // Promotion
 
 						prod.currency = DependencyService.Get<IRegionInfoHelper>().GetCurrentCurrency();
 						prod.dateIns = DateTime.UtcNow;
@@ -296,7 +296,7 @@ namespace TelviNix.Screens
 						{
 							prod.barcode = prodotto.Ean;
 						}
-						List<InventoryProduct> checkPositions = await App.Database.GetInventoryProductsAlreadyDone(idSpace, 2, idVisit, prod.row, prod.column);
+						List<InventoryProduct> checkPositions = await App.Database.GetInventoryProductsAlreadyDone(idSpace, (int)Constants.InventoryType.PostDOWithoutCategory, idVisit, prod.row, prod.column);
 
 						if(checkPositions.Count > 0)
 						{

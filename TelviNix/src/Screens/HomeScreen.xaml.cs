@@ -106,7 +106,7 @@ namespace TelviNix.Screens
 			// hold both kinds.
 			mandatoryVisits.AddRange(await apiManager.getConfirmedVisits(userId));
 			autoschedulableVisits = await apiManager.getAutoschedulableVisits(userId);
-			closedVisits = await App.Database.GetMandatoryVisitsByState(4);
+			closedVisits = await App.Database.GetMandatoryVisitsByState((int)VisitState.Finished);
 			var toSyncVisits = await App.Database.GetSynchroVisits();
 			numberVisitsToSync = toSyncVisits.Count;
 
@@ -127,9 +127,9 @@ namespace TelviNix.Screens
 			}
 
 			visits = new ObservableCollection<VisitDisplay>();
-			visits.Add(new VisitDisplay { Section = (int)TelviNix.Procedure.MandatoryVisits, Source = "mandatoryJob.png", Text = AppResources.MandatoryJobs, Counter = mandatoryVisits.Count });
-			visits.Add(new VisitDisplay { Section = (int)TelviNix.Procedure.AutoschedulableVisits, Source = "autoschedulableJob.png", Text = AppResources.AutoschedulableJobs, Counter = autoschedulableVisits.Count });
-			visits.Add(new VisitDisplay { Section = (int)TelviNix.Procedure.ClosedVisits, Source = "closedJob.png", Text = AppResources.ClosedJobs, Counter = closedVisits.Count });
+			visits.Add(new VisitDisplay { Section = (int)Procedure.MandatoryVisits, Source = "mandatoryJob.png", Text = AppResources.MandatoryJobs, Counter = mandatoryVisits.Count });
+			visits.Add(new VisitDisplay { Section = (int)Procedure.AutoschedulableVisits, Source = "autoschedulableJob.png", Text = AppResources.AutoschedulableJobs, Counter = autoschedulableVisits.Count });
+			visits.Add(new VisitDisplay { Section = (int)Procedure.ClosedVisits, Source = "closedJob.png", Text = AppResources.ClosedJobs, Counter = closedVisits.Count });
 
 			lvVisits.ItemsSource = visits;
 			lvVisits.ItemTapped += (sender, e) =>

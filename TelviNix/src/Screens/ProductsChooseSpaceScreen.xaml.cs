@@ -64,8 +64,8 @@ namespace TelviNix.Screens
                     spaceImg = inventorySpaceType.Image;
                 }
 
-                int productsInvPre = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, 1)).Count;
-                int productsInvPost = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, 2)).Count;
+                int productsInvPre = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, (int)Constants.InventoryType.PreDOWithoutCategory)).Count;
+                int productsInvPost = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, (int)Constants.InventoryType.PostDOWithoutCategory)).Count;
                 int mktgMaterialsCount = (await App.Database.GetInventoryMktgMaterials((long)space.localId, (long)this.idVisit)).Count;
 
                 bool isEnabled = true;
@@ -338,16 +338,16 @@ namespace TelviNix.Screens
 
             if (inventorySpacevisit != null)
             {
-                int productsInvPre = (await App.Database.GetInventoryProducts((long)space.localId, (long)this.idVisit, 1)).Count;
-                int productsInvPost = (await App.Database.GetInventoryProducts((long)space.localId, (long)this.idVisit, 2)).Count;
-                int mktgMaterialsCount = (await App.Database.GetInventoryMktgMaterials((long)space.localId, (long)this.idVisit)).Count;
+                int productsInvPre = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, (int)Constants.InventoryType.PreDOWithoutCategory)).Count;
+                int productsInvPost = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, (int)Constants.InventoryType.PostDOWithoutCategory)).Count;
+                int mktgMaterialsCount = (await App.Database.GetInventoryMktgMaterials(space.localId, this.idVisit)).Count;
 
                 await App.Database.DeleteInventoryProducts(space.localId, this.idVisit);
                 await App.Database.DeleteInventoryMktgMaterials(space.localId, this.idVisit);
 
-                productsInvPre = (await App.Database.GetInventoryProducts((long)space.localId, (long)this.idVisit, 1)).Count;
-                productsInvPost = (await App.Database.GetInventoryProducts((long)space.localId, (long)this.idVisit, 2)).Count;
-                mktgMaterialsCount = (await App.Database.GetInventoryMktgMaterials((long)space.Id, (long)this.idVisit)).Count;
+                productsInvPre = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, (int)Constants.InventoryType.PreDOWithoutCategory)).Count;
+                productsInvPost = (await App.Database.GetInventoryProducts(space.localId, this.idVisit, (int)Constants.InventoryType.PostDOWithoutCategory)).Count;
+                mktgMaterialsCount = (await App.Database.GetInventoryMktgMaterials(space.Id, this.idVisit)).Count;
 
                 List<Photo> spacePhotos = await App.Database.GetPhotosByIdSpaceVisit(inventorySpacevisit.id);
                 foreach (Photo photos in spacePhotos)

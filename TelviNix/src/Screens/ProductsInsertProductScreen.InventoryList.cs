@@ -521,8 +521,8 @@ namespace TelviNix.Screens
         {
             // Price entry is reached only for inventory type 2, or type 1 when prices are picked
             // before the inventory.
-            if (inventoryType == 2 ||
-                (inventoryType == 1 && Constants.PickPricePreInventory))
+            if (inventoryType == (int)Constants.InventoryType.PostDOWithoutCategory ||
+                (inventoryType == (int)Constants.InventoryType.PreDOWithoutCategory && Constants.PickPricePreInventory))
             {
                 ePrice.Focus();
             }

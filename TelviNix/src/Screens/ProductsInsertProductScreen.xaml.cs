@@ -104,7 +104,7 @@ namespace TelviNix.Screens
             {
                 // Pre-inventory without price capture hides the price field and fixes its text at
                 // "0", so the price check and parse still get a value.
-                if (inventoryType == 1)
+                if (inventoryType == (int)Constants.InventoryType.PreDOWithoutCategory)
                 {
                     if (Constants.PickPricePreInventory == false)
                     {
@@ -130,7 +130,7 @@ namespace TelviNix.Screens
                 eRows.IsVisible = true;
             }
 
-            this.Title = (inventoryType == 1) ? AppResources.PreInventory : AppResources.PostInventory;
+            this.Title = (inventoryType == (int)Constants.InventoryType.PreDOWithoutCategory) ? AppResources.PreInventory : AppResources.PostInventory;
 
             await Populate();
         }
@@ -165,7 +165,7 @@ namespace TelviNix.Screens
                     product.ProductQuantity = inventoryProduct.qty;
                     product.Row = inventoryProduct.row;
                     product.Column = inventoryProduct.column;
-                    product.ShowPrice = (this.inventoryType == 2) || (this.inventoryType == 1 && Constants.PickPricePreInventory);
+                    product.ShowPrice = (this.inventoryType == (int)Constants.InventoryType.PostDOWithoutCategory) || (this.inventoryType == (int)Constants.InventoryType.PreDOWithoutCategory && Constants.PickPricePreInventory);
                     product.CanDeleteItem = Constants.CanDeleteAllProducts;
                     product.CanEditProduct = Constants.CanEditAllProducts;
                     product.IdPromotion = (inventoryPromotion != null) ? inventoryPromotion.id : 0;
@@ -474,7 +474,7 @@ namespace TelviNix.Screens
                 qty = 0;
                 price = 0;
             }
-            else if (barcode.Length < 11 || ((this.inventoryType == 2 && !priceValid) || !qtyValid))
+            else if (barcode.Length < 11 || ((this.inventoryType == (int)Constants.InventoryType.PostDOWithoutCategory && !priceValid) || !qtyValid))
                 return;
 
             ProductPromotionDisplay product = new ProductPromotionDisplay();
@@ -483,7 +483,7 @@ namespace TelviNix.Screens
             product.ProductQuantity = qty;
             product.Row = this.nextRow;
             product.Column = this.nextColumn;
-            product.ShowPrice = (this.inventoryType == 2) || (this.inventoryType == 1 && Constants.PickPricePreInventory);
+            product.ShowPrice = (this.inventoryType == (int)Constants.InventoryType.PostDOWithoutCategory) || (this.inventoryType == (int)Constants.InventoryType.PreDOWithoutCategory && Constants.PickPricePreInventory);
             product.CanDeleteItem = Constants.CanDeleteAllProducts;
             product.CanEditProduct = Constants.CanEditAllProducts;
             product.IdExternalPromotion = 0;
@@ -541,7 +541,7 @@ namespace TelviNix.Screens
             // While out-of-stock is on, the quantity is reset to "0" instead of cleared, to match
             // the disabled field.
             this.eQuantity.Text = this.sOutStock.IsToggled ? "0" : "";
-            if(Constants.PickPricePreInventory || (!Constants.PickPricePreInventory && this.inventoryType == 2))
+            if(Constants.PickPricePreInventory || (!Constants.PickPricePreInventory && this.inventoryType == (int)Constants.InventoryType.PostDOWithoutCategory))
             {
                 ePrice.IsEnabled = true;
                 this.ePrice.Text = "";

@@ -210,7 +210,7 @@ namespace TelviNix.Screens
                     listAnswersTitles.Add(new AnswerFeature(slSurvey.Children.Count - 1, dependingOn, question.Question.Id));
                     switch (question.Question.InputTypeId)
                     {
-                        case 1:
+                        case (int)SurveyInputTypes.Text:
                             // StyleId is set but never read back. Answers are found through
                             // listAnswers.
                             Entry ans = new Entry { Placeholder = AppResources.Answer, StyleId = question.Question.Id.ToString() + "" };
@@ -373,7 +373,7 @@ namespace TelviNix.Screens
             {
                 switch (answer.QuestionTypeId)
                 {
-                    case 1://Open text entry format
+                    case (int)SurveyInputTypes.Text://Open text entry format
                         Entry entry = (Entry)slSurvey.Children[answer.IndexIntoStackLayout];
                         // Text answers carry QuestionOptionId 0. A required entry was checked
                         // non-empty, but an optional one may save null or "".
@@ -449,7 +449,7 @@ namespace TelviNix.Screens
             {
                 switch (answer.QuestionTypeId)
                 {
-                    case 1://Open text entry format
+                    case (int)SurveyInputTypes.Text://Open text entry format
                         Entry entry = (Entry)slSurvey.Children[answer.IndexIntoStackLayout];
                         if (answer.Required && (entry.Text == null || entry.Text.Length == 0))
                         {

@@ -254,12 +254,12 @@ namespace TelviNix.Screens
 						productsPre = (await App.Database.GetInventoryProducts(
 							inventorySpacesVisit.idInvSpace,
 							inventorySpacesVisit.idVisit,
-							1)).Count;
+							(int)Constants.InventoryType.PreDOWithoutCategory)).Count;
 
 						productsPost = (await App.Database.GetInventoryProducts(
 							inventorySpacesVisit.idInvSpace,
 							inventorySpacesVisit.idVisit,
-							2)).Count;
+							(int)Constants.InventoryType.PostDOWithoutCategory)).Count;
 
 						if (visit.doInvPre && productsPre == 0)
 						{
@@ -306,7 +306,7 @@ namespace TelviNix.Screens
 						productsPost = (await App.Database.GetInventoryProducts(
 							inventorySpacesVisit.idInvSpace,
 							inventorySpacesVisit.idVisit,
-							2)).Count;
+							(int)Constants.InventoryType.PostDOWithoutCategory)).Count;
 
 						if (visit.doInvPost && productsPost == 0)
 						{
@@ -504,9 +504,9 @@ namespace TelviNix.Screens
                 await App.Database.SavePhoto(photo);
 
                 visit.dateUpd = await ConnectionManager.DefaultManager.GetServerDateTime();
-                // State 4 marks the visit as checked out; it is saved only after every earlier
+                // The finished state marks the visit as checked out; it is saved only after every earlier
                 // step has succeeded.
-                visit.state = 4;
+                visit.state = (int)VisitState.Finished;
                 await App.Database.SaveVisit(visit, true);
 
                 this.IsBusy = false;
