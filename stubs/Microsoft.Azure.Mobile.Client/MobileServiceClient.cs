@@ -35,9 +35,3 @@ namespace Microsoft.WindowsAzure.MobileServices
         }
     }
 }
-
-namespace Microsoft.WindowsAzure.MobileServices.Eventing
-{
-    /// <summary>Named by a using only; no member is called.</summary>
-    public interface IMobileServiceEvent { }
-}

@@ -54,7 +54,6 @@ namespace TelviNix.Behaviors
             {
                 if ((me.Text != null) && (me.Text.Length > this.fixedLength))
                 {
-                    string prova = me.Text;
                     // The handler is unhooked before the old text is restored so that the
                     // assignment does not re-enter it. It is hooked again right after.
                     me.TextChanged -= OnEntryTextChanged;              
@@ -76,7 +75,6 @@ namespace TelviNix.Behaviors
                 // the eleventh character is dropped, so at most 10 characters remain.
                 if ((me.Text != null) && (me.Text.Length > this.maximumLength))
                 {
-                    string prova = me.Text;
                     me.TextChanged -= OnEntryTextChanged;
                     me.Text = e.OldTextValue;
                     me.TextChanged += OnEntryTextChanged;

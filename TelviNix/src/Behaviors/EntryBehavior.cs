@@ -87,7 +87,6 @@ namespace TelviNix.Behaviors
             {
                 if (me.Text.Length > this.fixedLength)
                 {
-                    string prova = me.Text;
                     // The handler is unhooked so that restoring the old text does not re-enter it.
                     me.TextChanged -= OnEntryTextChanged;
                     me.Text = e.OldTextValue;
@@ -105,7 +104,6 @@ namespace TelviNix.Behaviors
                 // Using > lets text reach exactly maximumLength, and null text is skipped.
                 if ((me.Text!=null) && (me.Text.Length > this.maximumLength))
                 {
-                    string prova = me.Text;
                     me.TextChanged -= OnEntryTextChanged;
                     me.Text = e.OldTextValue;
                     me.TextChanged += OnEntryTextChanged;

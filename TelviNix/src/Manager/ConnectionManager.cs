@@ -2,7 +2,6 @@ using TelviNix.Interfaces;
 using TelviNix.Model;
 using TelviNix.Utility;
 using Microsoft.WindowsAzure.MobileServices;
-using Microsoft.WindowsAzure.MobileServices.Eventing;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using System;
@@ -1415,7 +1414,6 @@ namespace TelviNix.Manager
                                             int countDateUpd = 0;
                                             foreach (InventorySpace inv in singleInventorySpaces)
                                             {
-                                                long oldIdPos = inv.idPos;
                                                 int oldId = inv.localId;
                                                 inv.dateSynchro = DateTime.UtcNow;
                                                 inv.Id = responseReturn.newInventorySpaceIds[count];
@@ -1647,7 +1645,7 @@ namespace TelviNix.Manager
                     var body = new SynchronizationErrorReport
                     {
                         fileName = fileName,
-                        report = "User: " + userId.ToString() + Environment.NewLine + errorMessage
+                        report = "User: " + userId + Environment.NewLine + errorMessage
                     };
 
                     String uri = Constants.ApplicationURL + "api/synchronization/reportError";

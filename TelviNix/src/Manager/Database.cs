@@ -966,7 +966,6 @@ namespace TelviNix.Manager
             // the other.
             var inventoryspaces = await this.database.Table<InventorySpace>().Where(s => s.idPos == idPos).ToListAsync();
             var backupInventoryspaces = await this.database.Table<InventorySpace>().Where(s => s.idPos == idPos).ToListAsync();
-            int count = 0;
 
 
             // Any space that is the parent of another space of this point of sale is removed from
@@ -984,8 +983,6 @@ namespace TelviNix.Manager
 
                     inventoryspaces.Remove(index);
                 }
-
-                count++;
             }
 
             return inventoryspaces;
@@ -1730,13 +1727,13 @@ namespace TelviNix.Manager
                 await this.DeleteOrder(ord.Id);
             }
 
-            var listPlanogramUpdate = await this.GetPlanogramsUpdateByIdPos((int)v.pos.Id);
+            var listPlanogramUpdate = await this.GetPlanogramsUpdateByIdPos(v.pos.Id);
             foreach (var planUpdate in listPlanogramUpdate)
             {
                 await this.DeletePlanogramUpdate(planUpdate.Id);
             }
 
-            var listContacts = await this.GetContacts((int)v.pos.Id);
+            var listContacts = await this.GetContacts(v.pos.Id);
             foreach (var contact in listContacts)
             {
                 // Only contacts with pending local changes are dropped. Contacts already in step
@@ -1837,9 +1834,8 @@ namespace TelviNix.Manager
                 await this.DeleteOrder(ord.Id);
             }
 
-            // The point of sale id is narrowed to int to match the planogram update key. v.pos is
-            // filled by GetVisit and is null when the point of sale row is missing.
-            var listPlanogramUpdate = await this.GetPlanogramsUpdateByIdPos((int)v.pos.Id);
+            // v.pos is filled by GetVisit and is null when the point of sale row is missing.
+            var listPlanogramUpdate = await this.GetPlanogramsUpdateByIdPos(v.pos.Id);
             foreach (var planUpdate in listPlanogramUpdate)
             {
                 await this.DeletePlanogramUpdate(planUpdate.Id);
@@ -1904,13 +1900,12 @@ namespace TelviNix.Manager
                 // The cast is safe because the query only returns visits with a non-null
                 // dateSynchroUpload.
                 TimeSpan span = (now - (DateTime)vi.dateSynchroUpload);
-                double totalDays = span.TotalDays;
-                double auxDays = totalDays;
+                double days = span.TotalDays;
                 // The absolute value treats an upload date in the future the same as one in the
                 // past. Example: with a limit of 7, an upload 10 days ago and one dated 10 days
                 // ahead both give 10 and are deleted. One 3 days ago gives 3 and is kept.
-                auxDays = Math.Abs(auxDays);
-                if (auxDays > Constants.maxDaysStorage)
+                days = Math.Abs(days);
+                if (days > Constants.maxDaysStorage)
                 {
                     // DeleteVisit may still refuse and return 0 when another finished visit of the
                     // same point of sale is not uploaded yet. So count can be lower than the
@@ -2194,7 +2189,7 @@ namespace TelviNix.Manager
             {
                 id = await this.database.InsertAsync(surveyHeader);
             }
-            return ((id > 1) ? true : false);
+            return id > 1;
         }
 
         /// <summary>
@@ -2209,7 +2204,7 @@ namespace TelviNix.Manager
             {
                 id = await this.database.InsertAsync(surveySection);
             }
-            return ((id > 1) ? true : false);
+            return id > 1;
         }
 
         /// <summary>
@@ -2224,7 +2219,7 @@ namespace TelviNix.Manager
             {
                 id = await this.database.InsertAsync(surveyQuestion);
             }
-            return ((id > 1) ? true : false);
+            return id > 1;
         }
 
         /// <summary>
@@ -2239,7 +2234,7 @@ namespace TelviNix.Manager
             {
                 id = await this.database.InsertAsync(surveyOptionGroup);
             }
-            return ((id > 1) ? true : false);
+            return id > 1;
         }
 
         /// <summary>
@@ -2254,7 +2249,7 @@ namespace TelviNix.Manager
             {
                 id = await this.database.InsertAsync(surveyOptionChoice);
             }
-            return ((id > 1) ? true : false);
+            return id > 1;
         }
 
         /// <summary>
@@ -2269,7 +2264,7 @@ namespace TelviNix.Manager
             {
                 id = await this.database.InsertAsync(surveyQuestionOption);
             }
-            return ((id > 1) ? true : false);
+            return id > 1;
         }
 
         /// <summary>
@@ -2284,7 +2279,7 @@ namespace TelviNix.Manager
             {
                 id = await this.database.InsertAsync(surveySchedule);
             }
-            return ((id > 1) ? true : false);
+            return id > 1;
         }
 
         /// <summary>
@@ -2516,7 +2511,6 @@ namespace TelviNix.Manager
         /// <returns></returns>
         public async Task<bool> CheckIfCompiledSurvey(long idSurvey, long idVisit)
         {
-            Survey survey = new Survey();
             SurveyHeader surveyHeader = await this.database.Table<SurveyHeader>().Where(s => s.Id == idSurvey).FirstOrDefaultAsync();
             List<SurveySection> surveySections = await this.database.Table<SurveySection>().Where(s => s.SurveyHeaderId == surveyHeader.Id).ToListAsync();
 

@@ -13,8 +13,8 @@ namespace TelviNix.Model
         /// it's necessary to host more iterations of this activity. The Primary Key is indexed and has 
         /// to be unique.
         /// </summary>
-        [SQLite.PrimaryKeyAttribute]
-        [SQLite.AutoIncrementAttribute]
+        [SQLite.PrimaryKey]
+        [SQLite.AutoIncrement]
         public int Id { get; set; }
 
         /// <summary>

@@ -73,13 +73,13 @@ namespace TelviNix.Popup
                 var inventorySpace = await App.Database.GetInventorySpace(idSpace, true);
 
                 eName.Text = inventorySpace.name;
-                eColumns.Text = inventorySpace.columns.ToString() ?? "";
-                eDepth.Text = inventorySpace.depth.ToString() ?? "";
-                eheight.Text = inventorySpace.height.ToString() ?? "";
-                ePegs.Text = inventorySpace.pegs.ToString() ?? "";
-                eRows.Text = inventorySpace.rows.ToString() ?? "";
-                eSlots.Text = inventorySpace.slots.ToString() ?? "";
-                eWidth.Text = inventorySpace.width.ToString() ?? "";
+                eColumns.Text = inventorySpace.columns.ToString();
+                eDepth.Text = inventorySpace.depth.ToString();
+                eheight.Text = inventorySpace.height.ToString();
+                ePegs.Text = inventorySpace.pegs.ToString();
+                eRows.Text = inventorySpace.rows.ToString();
+                eSlots.Text = inventorySpace.slots.ToString();
+                eWidth.Text = inventorySpace.width.ToString();
 
                 cbBrands.SelectedItem = brands.Find(b => b.Id == inventorySpace.idBrand);
                 Brand brand = await App.Database.GetBrand(inventorySpace.idBrand);
@@ -253,7 +253,7 @@ namespace TelviNix.Popup
                             // new idInvSpaceVisit for each moved record.
                             var spaceVisitId = await App.Database.SaveInventorySpaceVisit(idVisit, newId);
 
-                            var invProducts = await App.Database.GetInventoryProducts((long)inventorySpace.localId, (long)idVisit);
+                            var invProducts = await App.Database.GetInventoryProducts(inventorySpace.localId, idVisit);
                             foreach (var product in invProducts)
                             {
                                 product.idInvSpaceVisit = spaceVisitId;
@@ -261,7 +261,7 @@ namespace TelviNix.Popup
                                 await App.Database.SaveInventoryProduct(product);
                             }
 
-                            var invMktgMaterials = await App.Database.GetInventoryMktgMaterials((long)inventorySpace.localId, (long)idVisit);
+                            var invMktgMaterials = await App.Database.GetInventoryMktgMaterials(inventorySpace.localId, idVisit);
                             foreach (var mktMaterial in invMktgMaterials)
                             {
                                 mktMaterial.idInvSpaceVisit = spaceVisitId;
@@ -382,7 +382,7 @@ namespace TelviNix.Popup
             var brand = (Brand)((Syncfusion.XForms.ComboBox.SfComboBox)sender).SelectedItem;
             // The note row gets star height only when the brand has a note field; otherwise it
             // shrinks to Auto and its controls are hidden.
-            bool noteField = brand.NoteField ? true : false;
+            bool noteField = brand.NoteField;
             gInput.RowDefinitions[1].Height = noteField ? GridLength.Star : GridLength.Auto;
             lBrand.IsVisible = noteField;
             bvBrand.IsVisible = noteField;

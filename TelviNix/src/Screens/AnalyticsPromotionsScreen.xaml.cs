@@ -72,10 +72,9 @@ namespace TelviNix.Screens
             {}
 
             Visit lastVisit = await App.Database.GetVisit(visitId);
-            System.Globalization.CultureInfo ci2 = System.Globalization.CultureInfo.CurrentCulture;
             // A visit with no recorded date shows "-"; otherwise the stored time is converted to
             // local time and printed as a short date in the current culture.
-            lastVisitDate = !lastVisit.lastVisitDate.HasValue ? "-" : lastVisit.lastVisitDate.Value.ToLocalTime().ToString("d", ci2);
+            lastVisitDate = !lastVisit.lastVisitDate.HasValue ? "-" : lastVisit.lastVisitDate.Value.ToLocalTime().ToString("d", CultureInfo.CurrentCulture);
             List<InventoryPromotion> promotions = await ConnectionManager.DefaultManager.getLastVisitPromotions(posId);
             if (promotions != null)
             {

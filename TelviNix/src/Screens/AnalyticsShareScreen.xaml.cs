@@ -123,8 +123,8 @@ namespace TelviNix.Screens
                 {
                     Label = group.Key,
                     Value1 = totalShare,
-                    Value2 = totalPotential > 0 ? ((totalScore).ToString() + "/" + (totalPotential).ToString() + " (" + (((double)((totalScore) * (100)) / (double)(totalPotential)).ToString("0")) + "%)") : "0/0 (0%)",
-                    Value3 = totalPotential > 0 ? (((double)((totalScore) * (100)) / (double)(totalPotential))) : 0
+                    Value2 = totalPotential > 0 ? (totalScore.ToString() + "/" + totalPotential.ToString() + " (" + ((double)(totalScore * 100) / totalPotential).ToString("0") + "%)") : "0/0 (0%)",
+                    Value3 = totalPotential > 0 ? (double)(totalScore * 100) / totalPotential : 0
                 });
             }
             return reportChart;

@@ -97,7 +97,7 @@ namespace TelviNix.Screens
 
 			// Each tick's ClassId in the XAML ("1" green, "2" yellow, "3" red) is copied into
 			// btnEvaluate.ClassId, which carries the chosen rating to BtnEvaluate_Clicked.
-			switch (((FFImageLoading.Forms.CachedImage)sender).ClassId.ToString())
+			switch (((FFImageLoading.Forms.CachedImage)sender).ClassId)
 			{
 				case "1":
 					imgGreenTick.Opacity = 1;
@@ -165,7 +165,7 @@ namespace TelviNix.Screens
 			{
 				ExternalPromotionEvaluation promoEvaluations = new ExternalPromotionEvaluation();
 
-				int idPromo = Convert.ToInt32(((Button)sender).ClassId.Split('_')[1]);
+				int idPromo = Convert.ToInt32(button.ClassId.Split('_')[1]);
 
 				ExternalPromotion promo = await App.Database.GetExternalPromotionById(idPromo, false);
 

@@ -635,7 +635,7 @@ namespace TelviNix.Screens
                     return;
                 }
             }
-            updatedVisit.dateConfirmedForExec = (DateTime)newDate;
+            updatedVisit.dateConfirmedForExec = newDate;
             updatedVisit.dateAccepted = DateTime.UtcNow;
 
             var result = await ConnectionManager.DefaultManager.UpdateVisitDateConfirmedForExec(updatedVisit);
@@ -669,7 +669,6 @@ namespace TelviNix.Screens
 
         private void lvInventoryProductsSwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
         {
-            var data = (POSDisplay)e.ItemData;
             // A new swipe disables the swipe icons until the swipe ends and sets the row index.
             this.itemIndex = -1;
         }

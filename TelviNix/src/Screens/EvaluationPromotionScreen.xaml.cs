@@ -246,7 +246,6 @@ namespace TelviNix.Screens
 					if (view.GetType() == typeof(StackLayout))
 					{
 						StackLayout row = (StackLayout)view;
-						string classeRiga = row.ClassId;
 						InventoryProduct prod = new InventoryProduct();
 
 						prod.inventoryType = (int)Constants.InventoryType.PostDOWithoutCategory; // Promotion
@@ -340,7 +339,6 @@ namespace TelviNix.Screens
 					if (view.GetType() == typeof(StackLayout))
 					{
 						StackLayout row = (StackLayout)view;
-						string classeRiga = row.ClassId;
 
 						foreach (View stackEntryGrid in row.Children)
 						{

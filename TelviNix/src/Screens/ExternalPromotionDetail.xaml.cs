@@ -42,7 +42,7 @@ namespace TelviNix.Screens
                     PromotionPrice = Resx.AppResources.PromoPrice + ": " + item.PromotionPrice.ToString() + " " + item.Currency,
                     RequiredQuantity = Resx.AppResources.RequiredQuantity + ": " + item.RequiredQuantity.ToString(),
                     PartnerName = string.IsNullOrEmpty(item.PartnerName) ? (Resx.AppResources.Partner + ": " + "ND") : (Resx.AppResources.Partner + ": " + item.PartnerName),
-                    IsPartnerVisible = !(string.IsNullOrEmpty(item.PartnerName))? true: false
+                    IsPartnerVisible = !string.IsNullOrEmpty(item.PartnerName)
                 });
             }
             lvProducts.ItemsSource = listProducts;

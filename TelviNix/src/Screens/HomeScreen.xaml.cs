@@ -45,17 +45,8 @@ namespace TelviNix.Screens
 		{
 			this.InitializeComponent();
 
-			ImageSource source;
-
-			if(Device.RuntimePlatform == "iOS")
-			{
-				// The sync count is always zero in the constructor, so the first icon is green.
-				// Populate sets the real icon and text later.
-				source = ImageSource.FromResource(numberVisitsToSync == 0 ? "syncGreen32.png" : "syncRed32.png");
-			}else{
-				source = ImageSource.FromResource(numberVisitsToSync == 0 ? "syncGreen.png" : "syncRed.png");
-			}
-
+			// The sync count is always zero in the constructor, so the first icon is green.
+			// Populate sets the real icon and text later.
 			var tbi = new ToolbarItem {
 				Icon = Device.RuntimePlatform == "iOS" ? (FileImageSource)(numberVisitsToSync == 0 ? "syncGreen32.png" : "syncRed32.png") : (FileImageSource)(numberVisitsToSync == 0 ? "syncGreen.png" : "syncRed.png"),
 				Text = AppResources.VisitsToSynchronize + ": " + numberVisitsToSync.ToString(),

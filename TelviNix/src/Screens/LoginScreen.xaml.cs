@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using Plugin.Connectivity;
 using Plugin.FirebasePushNotification;
 using System;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -145,14 +144,9 @@ namespace TelviNix.Screens
                         await Download(user.UserId);
                         
                     }
-
-                    var httpClient = new HttpClient();
-
-
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    var s = ex;
                     success = false;
                     await DisplayAlert(AppResources.Login, AppResources.LoginError, AppResources.Ok);
                 }

@@ -4,10 +4,10 @@ namespace TelviNix.Screens {
     using Xamarin.Forms.Xaml;
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class MasterPageVisit : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MasterPageVisit : ContentPage {
         
-        public Xamarin.Forms.ListView ListView {
+        public ListView ListView {
             get {
                 return listView;
             }

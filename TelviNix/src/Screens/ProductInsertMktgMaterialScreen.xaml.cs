@@ -304,7 +304,6 @@ namespace TelviNix.Screens
                 return;
 
             ListView myListView = (ListView)sender;
-            MarketingMaterialDisplay item = (MarketingMaterialDisplay)myListView.SelectedItem;
             // The selection is cleared so the tapped row does not stay highlighted. Tapping a row
             // has no other effect.
             myListView.SelectedItem = null;

@@ -63,9 +63,6 @@ namespace TelviNix.Screens
                 bPreInventory.Opacity = 0.5;
                 bPreInventory.IsEnabled = false;
 
-                bPreInventory.Opacity = 0.5;
-                bPreInventory.IsEnabled = false;
-
                 slPreInventory.IsEnabled = false;
                 slPreInventory.Opacity = 0.5;
             }

@@ -24,7 +24,7 @@ namespace TelviNix.Screens
                 lastPromotion = (InventoryPromotion)result[1];
                 lastPromotionPhotos = (List<Model.Helper.PromotionPhoto>)result[2];
                 string promotionPrice = lastPromotion.price.ToString();
-                string promotionBarCode = lastPromotion.barcode.ToString();
+                string promotionBarCode = lastPromotion.barcode;
                 string promotionQuantity = (string)result[3];
                 // A missing or empty quantity from the promotion popup becomes "0", so the check
                 // below never fails on quantity alone.

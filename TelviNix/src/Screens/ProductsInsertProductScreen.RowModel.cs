@@ -40,8 +40,7 @@ namespace TelviNix.Screens
                     }
                     catch (Exception ex)
                     {
-                        var price = ProductPrice;
-                        return price.ToString() ?? string.Empty;
+                        return ProductPrice.ToString();
                     }
                 }
             }

@@ -54,7 +54,6 @@ namespace TelviNix.Screens
             public AnswerFeature(int indexIntoStackLayout, int questionTypeId, int questionId, int questionOptionId, int questionOptionGroup, bool required,
                     bool visible, int dependingOn, int maxMultipleAnswers, int cbGroup)
             {
-                CbGroup = cbGroup;
                 IndexIntoStackLayout = indexIntoStackLayout;
                 QuestionTypeId = questionTypeId;
                 QuestionId = questionId;
@@ -213,7 +212,7 @@ namespace TelviNix.Screens
                         case (int)SurveyInputTypes.Text:
                             // StyleId is set but never read back. Answers are found through
                             // listAnswers.
-                            Entry ans = new Entry { Placeholder = AppResources.Answer, StyleId = question.Question.Id.ToString() + "" };
+                            Entry ans = new Entry { Placeholder = AppResources.Answer, StyleId = question.Question.Id.ToString() };
                             slSurvey.Children.Add(ans);
                             ans.IsVisible = dependingOn == 0;
                             listAnswers.Add(new AnswerFeature(slSurvey.Children.Count - 1, question.Question.InputTypeId, question.Question.Id,

@@ -65,15 +65,13 @@ namespace TelviNix.Screens
             cbDeleteExt.IsChecked = user.CanDeleteExt;
 
             Country userCountry = await App.Database.GetCountryByCountrya2(user.Country);
-            List<Country> countries_TMP = await App.Database.GetCountries();
-            countries = new ObservableCollection<Country>(countries_TMP);
+            countries = new ObservableCollection<Country>(await App.Database.GetCountries());
             pCountry.ItemsSource = countries;
             // Single requires exactly one country matching the user's code. The selected index is
             // read back against this same collection when saving.
             pCountry.SelectedIndex = countries.IndexOf(countries.Single(c => c.countryA2 == userCountry.countryA2));
 
-            List<Culture> cultures_TMP = await App.Database.GetCultures();
-            cultures = new ObservableCollection<Culture>(cultures_TMP);
+            cultures = new ObservableCollection<Culture>(await App.Database.GetCultures());
             Culture userCulture = await App.Database.GetCulture(user.MainCultureCode);
             pCulture.ItemsSource = cultures;
             pCulture.SelectedIndex = cultures.IndexOf(cultures.Single(c => c.CultureCode == userCulture.CultureCode));

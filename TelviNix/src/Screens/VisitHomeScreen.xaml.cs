@@ -12,7 +12,6 @@ using TelviNix.Resx;
 using TelviNix.Popup;
 
 using Rg.Plugins.Popup.Services;
-using Exception = System.Exception;
 
 namespace TelviNix.Screens
 {
@@ -53,12 +52,12 @@ namespace TelviNix.Screens
             {
 				// The factory lambda builds a new MemoryStream each time the image source is read,
 				// so the byte array can be loaded again.
-				this.iPhoto.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(user.ProfileImage));;
+				this.iPhoto.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(user.ProfileImage));
 			}
 			else
             {
                 this.iPhoto.Source = ImageSource.FromFile("defaultImage.png");
-            };
+            }
 			// Runs only after idPos has been set from the visit; if it ran earlier, the surveys
 			// would be looked up with idPos 0.
 			UpdateLabels();
@@ -84,7 +83,7 @@ namespace TelviNix.Screens
 					}
 				}
 			}
-			this.bQuestionnairesCount.IsVisible = nSurveysToBeCompiled > 0 ? true : false;
+			this.bQuestionnairesCount.IsVisible = nSurveysToBeCompiled > 0;
 			this.bQuestionnairesCount.Text = nSurveysToBeCompiled > 0 ? nSurveysToBeCompiled.ToString() : "";
 		}
 
