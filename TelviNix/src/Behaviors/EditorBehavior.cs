@@ -36,17 +36,17 @@ namespace TelviNix.Behaviors
 
         protected override void OnAttachedTo(Editor editor)
         {
-            editor.TextChanged += OnEntryTextChanged;
+            editor.TextChanged += OnEditorTextChanged;
             base.OnAttachedTo(editor);
         }
 
         protected override void OnDetachingFrom(Editor editor)
         {
-            editor.TextChanged -= OnEntryTextChanged;
+            editor.TextChanged -= OnEditorTextChanged;
             base.OnDetachingFrom(editor);
         }
 
-        private void OnEntryTextChanged(object sender, TextChangedEventArgs e)
+        private void OnEditorTextChanged(object sender, TextChangedEventArgs e)
         {
             IsValid = true;        
             Editor me = (Editor)sender;
@@ -56,11 +56,11 @@ namespace TelviNix.Behaviors
                 {
                     // The handler is unhooked before the old text is restored so that the
                     // assignment does not re-enter it. It is hooked again right after.
-                    me.TextChanged -= OnEntryTextChanged;              
+                    me.TextChanged -= OnEditorTextChanged;              
                     // Restoring the previous text stops input beyond fixedLength. For example,
                     // with fixedLength 5 a sixth character is dropped.
                     me.Text = e.OldTextValue;
-                    me.TextChanged += OnEntryTextChanged;
+                    me.TextChanged += OnEditorTextChanged;
                 }
                 // This check runs after the revert, so text shorter than fixedLength is still
                 // marked invalid.
@@ -75,9 +75,9 @@ namespace TelviNix.Behaviors
                 // the eleventh character is dropped, so at most 10 characters remain.
                 if ((me.Text != null) && (me.Text.Length > this.maximumLength))
                 {
-                    me.TextChanged -= OnEntryTextChanged;
+                    me.TextChanged -= OnEditorTextChanged;
                     me.Text = e.OldTextValue;
-                    me.TextChanged += OnEntryTextChanged;
+                    me.TextChanged += OnEditorTextChanged;
                 }
             }
             if (this.bMinimumLength == true)

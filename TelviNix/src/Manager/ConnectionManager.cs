@@ -40,7 +40,7 @@ namespace TelviNix.Manager
         }
 
         #region Login & Logout
-        public Utility.checkUserResult CheckUserAsyncOffline(List<AspNetUser> aspNetUsers, string username, string password)
+        public Utility.checkUserResult CheckUserOffline(List<AspNetUser> aspNetUsers, string username, string password)
         {
             if (aspNetUsers.Count() == 0)
             {
@@ -153,7 +153,7 @@ namespace TelviNix.Manager
                         client.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
                         client.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
 
-                        var uri = Constants.ApplicationURL + "api/inventoryMktgMaterial/getCategories?lastInsert=" + lastUpdateString + "&language=" + Functions.GetDeviceCountry();
+                        var uri = Constants.ApplicationURL + "api/inventoryMktgMaterial/getCategories?lastInsert=" + lastUpdateString + "&language=" + Functions.GetDeviceLanguage();
                         var response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -457,7 +457,7 @@ namespace TelviNix.Manager
                         client.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
                         client.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
 
-                        var uri = Constants.ApplicationURL + "api/inventorySpaces/getInventorySpacesTypes?lastUpdate=" + lastUpdateString + "&language=" + Functions.GetDeviceCountry();
+                        var uri = Constants.ApplicationURL + "api/inventorySpaces/getInventorySpacesTypes?lastUpdate=" + lastUpdateString + "&language=" + Functions.GetDeviceLanguage();
                         var response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -495,7 +495,7 @@ namespace TelviNix.Manager
                         client.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
                         client.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
 
-                        var uri = Constants.ApplicationURL + "api/promotions/getPromotionType?lastUpdate=" + lastUpdateString + "&language=" + Functions.GetDeviceCountry();
+                        var uri = Constants.ApplicationURL + "api/promotions/getPromotionType?lastUpdate=" + lastUpdateString + "&language=" + Functions.GetDeviceLanguage();
                         var response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -837,7 +837,7 @@ namespace TelviNix.Manager
                         client.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
                         client.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
 
-                        var uri = Constants.ApplicationURL + "api/orders/getFulfillmentTypesLocalization?ISOLanguageCode=" + Functions.GetDeviceCountry();
+                        var uri = Constants.ApplicationURL + "api/orders/getFulfillmentTypesLocalization?ISOLanguageCode=" + Functions.GetDeviceLanguage();
                         var response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -892,7 +892,7 @@ namespace TelviNix.Manager
                         client.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
                         client.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
 
-                        var uri = Constants.ApplicationURL + "api/datafeed/getProductsNew?" + "&lastUpdate=" + lastUpdateString + "&languageA2=" + Functions.GetDeviceCountry();
+                        var uri = Constants.ApplicationURL + "api/datafeed/getProductsNew?" + "&lastUpdate=" + lastUpdateString + "&languageA2=" + Functions.GetDeviceLanguage();
                         var response = await client.GetAsync(uri);
 
                         if (response.IsSuccessStatusCode)
@@ -1343,12 +1343,12 @@ namespace TelviNix.Manager
                                 }
                             }
 
-                            using (HttpClient clientGetVisit = new HttpClient() { Timeout = TimeSpan.FromMinutes(20) })
+                            using (HttpClient clientSynchronize = new HttpClient() { Timeout = TimeSpan.FromMinutes(20) })
                             {
                                 section += "headers" + Environment.NewLine;
-                                clientGetVisit.DefaultRequestHeaders.Add("Connection", "keep-alive");
-                                clientGetVisit.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
-                                clientGetVisit.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
+                                clientSynchronize.DefaultRequestHeaders.Add("Connection", "keep-alive");
+                                clientSynchronize.DefaultRequestHeaders.Add("KeyName", Functions.GetKeyName());
+                                clientSynchronize.DefaultRequestHeaders.Add("KeySecret", Functions.GetKeySecret());
 
                                 section += "creationObject " + DateTime.UtcNow.ToString("dd-MM-yyyy HH:mm:ss") + Environment.NewLine;
                                 var uri = Constants.ApplicationURL + "api/synchronization/synchronize";
@@ -1400,7 +1400,7 @@ namespace TelviNix.Manager
                                     inputContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
                                     section += "BeginClientPostAsync " + DateTime.UtcNow.ToString("dd-MM-yyyy HH:mm:ss") + Environment.NewLine;
-                                    var response = await clientGetVisit.PostAsync(uri, inputContent);
+                                    var response = await clientSynchronize.PostAsync(uri, inputContent);
                                     section += "EndClientPostAsync " + DateTime.UtcNow.ToString("dd-MM-yyyy HH:mm:ss") + Environment.NewLine;
 
                                     if (response != null && response.IsSuccessStatusCode)
@@ -1456,14 +1456,14 @@ namespace TelviNix.Manager
 
                                             foreach (InventorySpaceUpdate inventorySpaceUpdate in singleInventorySpacesUpdate)
                                             {
-                                                InventorySpace isLocal = await App.Database.GetInventorySpaceFromServer(inventorySpaceUpdate.IdInventorySpace);
+                                                InventorySpace localSpace = await App.Database.GetInventorySpaceFromServer(inventorySpaceUpdate.IdInventorySpace);
 
-                                                if (isLocal != null)
+                                                if (localSpace != null)
                                                 {
-                                                    isLocal.isEnabled = inventorySpaceUpdate.isEnabled;
-                                                    isLocal.localDateUpd = DateTime.UtcNow;
+                                                    localSpace.isEnabled = inventorySpaceUpdate.isEnabled;
+                                                    localSpace.localDateUpd = DateTime.UtcNow;
 
-                                                    await App.Database.SaveInventorySpace(isLocal, false);
+                                                    await App.Database.SaveInventorySpace(localSpace, false);
                                                 }
                                             }
 

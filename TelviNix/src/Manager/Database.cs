@@ -385,9 +385,9 @@ namespace TelviNix.Manager
 
             if (inventoryMktgMaterial != null)
             {
-                var ids = await this.GetInventoryMktgMaterial(inventoryMktgMaterial.id);
+                var storedMaterial = await this.GetInventoryMktgMaterial(inventoryMktgMaterial.id);
 
-                if (ids == null)
+                if (storedMaterial == null)
                 {
                     await this.database.InsertAsync(inventoryMktgMaterial);
                     // Returns the new rowid only on insert. An update, or a skipped update because
@@ -398,7 +398,7 @@ namespace TelviNix.Manager
                 {
                     // An existing material is overwritten only when its stored dateUpd is not
                     // later than the incoming one.
-                    if (ids.dateUpd <= inventoryMktgMaterial.dateUpd)
+                    if (storedMaterial.dateUpd <= inventoryMktgMaterial.dateUpd)
                     {
                         await this.database.UpdateAsync(inventoryMktgMaterial);
                     }
@@ -474,9 +474,9 @@ namespace TelviNix.Manager
         public async Task<int> DeleteInventoryMktgMaterials(long idSpace, long idVisit)
         {
             int result = 0;
-            var ligstMktgMaterial = await this.GetInventoryMktgMaterials(idSpace, idVisit);
+            var listMktgMaterial = await this.GetInventoryMktgMaterials(idSpace, idVisit);
 
-            foreach (var item in ligstMktgMaterial)
+            foreach (var item in listMktgMaterial)
             {
                 result += await this.DeleteInventoryMktgMaterial(item.id);
             }
@@ -671,9 +671,9 @@ namespace TelviNix.Manager
         public async Task<int> DeleteInventoryProducts(long idSpace, long idVisit)
         {
             int results = 0;
-            var listPromo = await this.GetInventoryProducts(idSpace, idVisit);
+            var listProducts = await this.GetInventoryProducts(idSpace, idVisit);
 
-            foreach (var item in listPromo)
+            foreach (var item in listProducts)
             {
                 results += await this.DeleteInventoryProduct(item.id);
             }
@@ -979,9 +979,9 @@ namespace TelviNix.Manager
                 {
                     // The parent may belong to another point of sale. Then Find returns null,
                     // Remove(null) returns false and the list is unchanged.
-                    var index = inventoryspaces.Find(s => s.localId == idParent);
+                    var parentSpace = inventoryspaces.Find(s => s.localId == idParent);
 
-                    inventoryspaces.Remove(index);
+                    inventoryspaces.Remove(parentSpace);
                 }
             }
 
@@ -1501,12 +1501,12 @@ namespace TelviNix.Manager
 
         public async Task<List<PromotionType>> GetPromotionTypes()
         {
-            return await this.database.Table<PromotionType>().Where(ist => ist.Enabled == true).OrderBy(pt => pt.Order).ToListAsync();
+            return await this.database.Table<PromotionType>().Where(pt => pt.Enabled == true).OrderBy(pt => pt.Order).ToListAsync();
         }
 
         public async Task<PromotionType> GetPromotionTypes(int promotionType)
         {
-            return await this.database.Table<PromotionType>().Where(ist => ist.Id == promotionType).FirstOrDefaultAsync();
+            return await this.database.Table<PromotionType>().Where(pt => pt.Id == promotionType).FirstOrDefaultAsync();
         }
 
         #endregion
@@ -1693,10 +1693,10 @@ namespace TelviNix.Manager
             }
 
             //Getting Space Visit 
-            var InvListInvSpaceVisit = await this.GetInventorySpaceVisits(idVisit);
-            foreach (var invListInvSpace in InvListInvSpaceVisit)
+            var spaceVisits = await this.GetInventorySpaceVisits(idVisit);
+            foreach (var spaceVisit in spaceVisits)
             {
-                await this.DeleteSpaceVisit(invListInvSpace.id);
+                await this.DeleteSpaceVisit(spaceVisit.id);
             }
 
             //Getting Promotion Inventory for POS
@@ -1805,9 +1805,9 @@ namespace TelviNix.Manager
             }
 
             //Getting Space Visit 
-            foreach (var invListInvSpace in await this.GetInventorySpaceVisits(idVisit))
+            foreach (var spaceVisit in await this.GetInventorySpaceVisits(idVisit))
             {
-                await this.DeleteSpaceVisit(invListInvSpace.id);
+                await this.DeleteSpaceVisit(spaceVisit.id);
             }
 
             //Getting Promotion Inventory for POS
@@ -2433,8 +2433,8 @@ namespace TelviNix.Manager
         /// </summary>
         public async Task<long> GetSurveyOptionChoice(int optionGroupId, int position)
         {
-            var selectedOption = await this.database.Table<SurveyOptionChoice>().Where(oc => oc.OptionGroupId == optionGroupId).OrderBy(oc => oc.Order).ToListAsync();
-            return selectedOption[position].Id;
+            var choices = await this.database.Table<SurveyOptionChoice>().Where(oc => oc.OptionGroupId == optionGroupId).OrderBy(oc => oc.Order).ToListAsync();
+            return choices[position].Id;
 
         }
 
@@ -2455,26 +2455,26 @@ namespace TelviNix.Manager
                 surveyQuestionOption = await this.database.Table<SurveyQuestionOption>().Where(qo => qo.QuestionId == questionId && qo.OptionChoiceId == optionChoiceid).FirstOrDefaultAsync();
             }
 
-            SurveyAnswer serveryAnswer = new SurveyAnswer();
-            serveryAnswer.QuestionId = questionId;
+            SurveyAnswer surveyAnswer = new SurveyAnswer();
+            surveyAnswer.QuestionId = questionId;
             if (optionType == (int)SurveyInputTypes.Text)
             {
                 // Text answers are linked to no option and carry 0 as their option id. The answer
                 // itself goes in AnswerText.
-                serveryAnswer.QuestionOptionId = 0;
+                surveyAnswer.QuestionOptionId = 0;
             }
             else
             {
-                serveryAnswer.QuestionOptionId = surveyQuestionOption.Id;
+                surveyAnswer.QuestionOptionId = surveyQuestionOption.Id;
             }
-            serveryAnswer.AnswerText = answer;
-            serveryAnswer.DateIns = DateTime.UtcNow;
+            surveyAnswer.AnswerText = answer;
+            surveyAnswer.DateIns = DateTime.UtcNow;
             // The "userId" application property must be set before answering. A missing key throws
             // when the indexer is read.
-            serveryAnswer.UserId = Xamarin.Forms.Application.Current.Properties["userId"].ToString();
-            serveryAnswer.UserIns = Xamarin.Forms.Application.Current.Properties["userId"].ToString();
-            serveryAnswer.VisitId = visitId;
-            await this.database.InsertAsync(serveryAnswer);
+            surveyAnswer.UserId = Xamarin.Forms.Application.Current.Properties["userId"].ToString();
+            surveyAnswer.UserIns = Xamarin.Forms.Application.Current.Properties["userId"].ToString();
+            surveyAnswer.VisitId = visitId;
+            await this.database.InsertAsync(surveyAnswer);
         }
 
         /// <summary>
@@ -3234,8 +3234,8 @@ namespace TelviNix.Manager
         /// </summary>
         public async Task<int> DeleteExternalPromotionEvaluation(long idVisita)
         {
-            var listPromo = await this.database.Table<ExternalPromotionEvaluation>().Where(u => u.IdVisit == idVisita).ToListAsync();
-            foreach (var item in listPromo)
+            var listPromoEval = await this.database.Table<ExternalPromotionEvaluation>().Where(u => u.IdVisit == idVisita).ToListAsync();
+            foreach (var item in listPromoEval)
             {
                 await this.database.DeleteAsync(item);
             }

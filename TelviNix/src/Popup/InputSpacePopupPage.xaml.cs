@@ -434,11 +434,11 @@ namespace TelviNix.Popup
 
         void cbSpaceTypeSelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
-            var cb = (InventorySpaceType)e.Value;
+            var spaceType = (InventorySpaceType)e.Value;
             // Rows 4 and 5 are the pegs and slots inputs; a height of 0 hides them for space types
             // that do not use them, but their stored values are still saved.
-            gInput.RowDefinitions[4].Height = cb.InputPegs ? GridLength.Star : new GridLength(0);
-            gInput.RowDefinitions[5].Height = cb.InputSlots ? GridLength.Star : new GridLength(0);
+            gInput.RowDefinitions[4].Height = spaceType.InputPegs ? GridLength.Star : new GridLength(0);
+            gInput.RowDefinitions[5].Height = spaceType.InputSlots ? GridLength.Star : new GridLength(0);
         }
     }
 }

@@ -60,17 +60,17 @@ namespace TelviNix.Popup
         {
             // A null Text is treated as empty, so the full list is shown.
             string input = eInputSearch.Text == null ? "" : eInputSearch.Text;
-            List<PickerPopupDisplayClass> temp;
+            List<PickerPopupDisplayClass> matches;
             // Contains is ordinal and case-sensitive, so typing "ab" does not match "Abc".
             if (input.Length > 0)
-                temp = displayClass.Where(d => d.DisplayName.Contains(input)).ToList();
+                matches = displayClass.Where(d => d.DisplayName.Contains(input)).ToList();
             else
-                temp = displayClass.ToList();
+                matches = displayClass.ToList();
 
             // A new collection is assigned on each search rather than clearing the old one in
             // place.
             oc = new ObservableCollection<PickerPopupDisplayClass>();
-            foreach (PickerPopupDisplayClass obj in temp.OrderBy(d => d.DisplayName))
+            foreach (PickerPopupDisplayClass obj in matches.OrderBy(d => d.DisplayName))
             {
                 // Each shown entry is a fresh copy, so a tapped item is never the same reference
                 // as an element of the caller's list. Callers must match on Value or DisplayName.

@@ -362,11 +362,11 @@ namespace TelviNix.Popup
             // ClassId carries the display text, so the first part is the SKU (or the EAN when the
             // SKU is empty) and the second part is the product name. A name containing " - " still
             // leaves the code at index 0.
-            var skuAndEan = sourceText.Split(new[] { " - " }, StringSplitOptions.None);
-            if (skuAndEan.Length >= 2)
+            var codeAndName = sourceText.Split(new[] { " - " }, StringSplitOptions.None);
+            if (codeAndName.Length >= 2)
             {
-                var popupcs = new ShowImagePopup(skuAndEan[0], "ean", skuAndEan[1]);
-                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popupcs);
+                var popup = new ShowImagePopup(codeAndName[0], "ean", codeAndName[1]);
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup);
             }
         }
 

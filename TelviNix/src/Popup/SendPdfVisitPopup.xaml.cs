@@ -39,14 +39,14 @@ namespace TelviNix.Popup
         /// </summary>
         private void PopulateEmails()
         {
-            Entry eString = new Entry();
-            emailAddressesEntries.Add(eString);
+            Entry eEmailAddress = new Entry();
+            emailAddressesEntries.Add(eEmailAddress);
 
             gEmailAddresses.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             // The label number comes from the row count after adding, so the first row reads
             // "Email 1".
             gEmailAddresses.Children.Add(new Label {Text = AppResources.Email + " " + gEmailAddresses.RowDefinitions.Count.ToString(), VerticalTextAlignment = TextAlignment.Center, TextColor = Color.Black, FontSize = 18},0, gEmailAddresses.RowDefinitions.Count - 1);
-            gEmailAddresses.Children.Add(eString, 1, gEmailAddresses.RowDefinitions.Count - 1);
+            gEmailAddresses.Children.Add(eEmailAddress, 1, gEmailAddresses.RowDefinitions.Count - 1);
         }
 
         protected override void OnAppearing()

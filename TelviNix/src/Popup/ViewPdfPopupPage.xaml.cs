@@ -26,8 +26,8 @@ namespace TelviNix.Popup
             pvPdf.EnableDocumentLinkAnnotation = false;
             pvPdf.IsTextSelectionEnabled = false;
 
-            IReadFromFile noteService = DependencyService.Get<IReadFromFile>();
-            sPdf = noteService.LoadFromfile(fileName);
+            IReadFromFile fileReader = DependencyService.Get<IReadFromFile>();
+            sPdf = fileReader.LoadFromfile(fileName);
             pvPdf.LoadDocument(sPdf);
 
         }

@@ -59,11 +59,11 @@ namespace TelviNix.Screens
 			// activity indicator is shown.
 			IsBusy = true;
 
-			List<Model.Photo> l = await Manager.ConnectionManager.DefaultManager.GetLastVisitInventoryPhotos(posId);
-			if (l != null)
+			List<Model.Photo> photos = await Manager.ConnectionManager.DefaultManager.GetLastVisitInventoryPhotos(posId);
+			if (photos != null)
 			{
 				var list = new ObservableCollection<GenericChartItemDisplay>();
-				foreach (Model.Photo ph in l)
+				foreach (Model.Photo ph in photos)
 				{
 					string desc = "";
 					// Checks run in order and later matches overwrite earlier ones, so Promotion
@@ -89,7 +89,7 @@ namespace TelviNix.Screens
 				lvLastVisitPhotos.ItemsSource = list;
 			}
 			// Null and empty results both show the no-photos message.
-			if(l == null || l.Count == 0)
+			if(photos == null || photos.Count == 0)
 			{
 				IsVisibleMessage = true;
 				Message = Resx.AppResources.AnalyticsPhotosScreenNoElements;

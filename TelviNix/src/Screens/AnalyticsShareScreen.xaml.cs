@@ -58,7 +58,7 @@ namespace TelviNix.Screens
             }
             IsBusy = false;
         }
-        private List<GenericChartItemDisplay> CollapseChartShareItems(List<Share> reportShare, ChartType types)
+        private List<GenericChartItemDisplay> CollapseChartShareItems(List<Share> reportShare, ChartType chartType)
         {
             List<GenericChartItemDisplay> reportChart = new List<GenericChartItemDisplay>();
 
@@ -74,7 +74,7 @@ namespace TelviNix.Screens
                 var totalPotential = 0;
                 var totalShare = 0.0;
 
-                switch (types)
+                switch (chartType)
                 {
                     case ChartType.Shelf:
                         totalScore = group.Where(rs => rs.SpaceConfirmed).Sum(rs => rs.SlotsCalculated);

@@ -57,7 +57,7 @@ namespace TelviNix.Screens
             public string PromotionProductsMemo { get; set; }
         }
 
-        private bool ascendingOrder = true;
+        private bool descendingOrder = true;
         private int section = 0;
         private ObservableCollection<ExternalPromotionDisplay> promos;
         private List<ExternalPromotion> promotions;
@@ -200,8 +200,8 @@ namespace TelviNix.Screens
             {
                 // The flag flips before the list is rebuilt, so a tap reverses the order shown and
                 // the arrow with it.
-                ascendingOrder = !ascendingOrder;
-                iOrderArrow.Rotation = ascendingOrder ? 180 : 0;
+                descendingOrder = !descendingOrder;
+                iOrderArrow.Rotation = descendingOrder ? 180 : 0;
                 FilterOrderPromotions();
             }
             catch (Exception error)
@@ -230,8 +230,8 @@ namespace TelviNix.Screens
             // SelectedIndex is -1.
             FilterOrderMethod.IndexNumber index = ((FilterOrderMethod)pFilterDate.SelectedItem).Index;
 
-            DateTime firstDayOfWeek = DateTime.UtcNow.Date;
-            DateTime lastDayOfWeek = DateTime.UtcNow.Date;
+            DateTime firstDate = DateTime.UtcNow.Date;
+            DateTime lastDate = DateTime.UtcNow.Date;
             DateTime monthEnd = DateTime.UtcNow.Date;
             switch (index)
             {
@@ -239,29 +239,27 @@ namespace TelviNix.Screens
                     // Week runs Monday to Sunday from DayOfWeek, Sunday being 0: on a Wednesday
                     // (3) the start is today - 2 days and the end today + 4; on a Sunday it is
                     // today - 6 days to today.
-                    firstDayOfWeek = firstDayOfWeek.AddDays(-(((int)firstDayOfWeek.DayOfWeek + 6) % 7));
-                    lastDayOfWeek = firstDayOfWeek.AddDays(6);
+                    firstDate = firstDate.AddDays(-(((int)firstDate.DayOfWeek + 6) % 7));
+                    lastDate = firstDate.AddDays(6);
                     // Keeps only promotions lying wholly inside the window, up to the end of its
                     // Sunday; one that started before it or ends after it is dropped.
-                    filtered = promotions.Where(v => v.DateFrom >= firstDayOfWeek && v.DateTo < lastDayOfWeek.AddDays(1)).ToList();
+                    filtered = promotions.Where(v => v.DateFrom >= firstDate && v.DateTo < lastDate.AddDays(1)).ToList();
                     break;
                 case FilterOrderMethod.IndexNumber.ThisMonth:
                     // Month window: first day of the current UTC month through its last day, e.g.
                     // February 2024 gives the 1st to the end of the 29th.
-                    firstDayOfWeek = new DateTime(firstDayOfWeek.Year, firstDayOfWeek.Month, 1);
-                    monthEnd = firstDayOfWeek.AddMonths(1).AddDays(-1);
+                    firstDate = new DateTime(firstDate.Year, firstDate.Month, 1);
+                    monthEnd = firstDate.AddMonths(1).AddDays(-1);
                     // Bounds are UTC midnight dates compared with the raw DateFrom/DateTo; the
                     // window runs to the end of the last day.
-                    filtered = promotions.Where(v => v.DateFrom >= firstDayOfWeek && v.DateTo < monthEnd.AddDays(1)).ToList();
+                    filtered = promotions.Where(v => v.DateFrom >= firstDate && v.DateTo < monthEnd.AddDays(1)).ToList();
                     break;
             }
             index = ((FilterOrderMethod)pOrderMethods.SelectedItem).Index;
             switch (index)
             {
-                // ascendingOrder true produces OrderByDescending; the flag and the arrow rotation
-                // follow this inverted meaning for every sort key.
                 case FilterOrderMethod.IndexNumber.DateTo:
-                    if (ascendingOrder)
+                    if (descendingOrder)
                     {
                         Populate(filtered.OrderByDescending(v => v.DateTo.ToLocalTime()).ToList());
                     }
@@ -271,7 +269,7 @@ namespace TelviNix.Screens
                     }
                     break;
                 case FilterOrderMethod.IndexNumber.Name:
-                    if (ascendingOrder)
+                    if (descendingOrder)
                     {
                         Populate(filtered.OrderByDescending(v => v.Name).ToList());
                     }
@@ -281,7 +279,7 @@ namespace TelviNix.Screens
                     }
                     break;
                 case FilterOrderMethod.IndexNumber.Chain:
-                    if (ascendingOrder)
+                    if (descendingOrder)
                     {
                         Populate(filtered.OrderByDescending(v => v.Chain).ToList());
                     }
@@ -291,7 +289,7 @@ namespace TelviNix.Screens
                     }
                     break;
                 case FilterOrderMethod.IndexNumber.Country:
-                    if (ascendingOrder)
+                    if (descendingOrder)
                     {
                         Populate(filtered.OrderByDescending(v => v.Country).ToList());
                     }

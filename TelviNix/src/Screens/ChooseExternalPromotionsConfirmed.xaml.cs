@@ -134,13 +134,13 @@ namespace TelviNix.Screens
 		{
 			var button = (Button)sender;
 			string promoId = lblEvaluate.ClassId;
-			string evaluationNote = button.ClassId;
+			string evaluationLevel = button.ClassId;
 			popupEvaluateView.IsVisible = false;
 			// Green (1) and yellow (2) open the detailed evaluation screen; red (3) asks for a
 			// note and is saved here instead.
-			if (Convert.ToInt64(evaluationNote) == 1 || Convert.ToInt64(evaluationNote) == 2)
+			if (Convert.ToInt64(evaluationLevel) == 1 || Convert.ToInt64(evaluationLevel) == 2)
 			{
-				await Navigation.PushAsync(new EvaluationPromotionScreen(Convert.ToInt64(promoId), Convert.ToInt64(evaluationNote), idSpace, idVisit));
+				await Navigation.PushAsync(new EvaluationPromotionScreen(Convert.ToInt64(promoId), Convert.ToInt64(evaluationLevel), idSpace, idVisit));
 			}
 			else
 			{

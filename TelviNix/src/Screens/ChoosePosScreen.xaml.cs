@@ -154,7 +154,7 @@ namespace TelviNix.Screens
                     Warning = (v.dateConfirmedForExec != null && this.section == (int)Procedure.MandatoryVisits) ? ((DateTime)v.dateConfirmedForExec).Date <= DateTime.UtcNow.Date : false,
                     Img = this.section != (int)Procedure.ClosedVisits ? (v.dateCheckOut != null ? "greenTick.png" : v.dateCheckIn != null ? "play.png" : "blueArrow.png") : (v.dateSynchroUpload == null ? "blueArrow.png" : "greenTick.png"),
                     Index = i,
-                    CanEditDateConfirmedFoxExec = this.section == (int)Procedure.MandatoryVisits ? (v.dateCheckOut == null && v.dateCheckIn == null) : false,
+                    CanEditDateConfirmedForExec = this.section == (int)Procedure.MandatoryVisits ? (v.dateCheckOut == null && v.dateCheckIn == null) : false,
                     IdVisit = v.id,
                 });
                 i++;
@@ -467,14 +467,14 @@ namespace TelviNix.Screens
             if (itemIndex >= 0 && sender != null && sender is FFImageLoading.Forms.CachedImage) { 
 
                 // itemIndex comes from the last swipe and indexes the rows currently shown.
-                POSDisplay pOSDisplay = poss[itemIndex];
+                POSDisplay posDisplay = poss[itemIndex];
 
                 if ((sender as FFImageLoading.Forms.CachedImage).ClassId == "iSettings") {
                     var popup = new PopupScreens.ChooseDateAutoschedulableVisitPopup(DateTime.Now, DateTime.MaxValue);
                     popup.backParameters += new EventHandler<object[]>(PopupBackParameters);
                     await PopupNavigation.Instance.PushAsync(popup, true);
                 } else if ((sender as FFImageLoading.Forms.CachedImage).ClassId == "iMap") {
-                    var popup = new Popup.ViewMapPopupPage(pOSDisplay.PosLat, pOSDisplay.PosLng, pOSDisplay.PosName);
+                    var popup = new Popup.ViewMapPopupPage(posDisplay.PosLat, posDisplay.PosLng, posDisplay.PosName);
                     await PopupNavigation.Instance.PushAsync(popup, true);
                 }
             }
@@ -494,7 +494,7 @@ namespace TelviNix.Screens
             public string Img { get; set; }
             public bool IsSpan { get; set; }
             public bool Warning { get; set; }
-            public bool CanEditDateConfirmedFoxExec { get; set; }
+            public bool CanEditDateConfirmedForExec { get; set; }
             public long State { get; set; }
             public long IdVisit { get; set; }
             public string LastVisitDate { get; set; }
@@ -554,28 +554,28 @@ namespace TelviNix.Screens
 
             var firstDate = DateTime.UtcNow.Date;
             var lastDate = DateTime.UtcNow.Date;
-            var myBackupVisists = this.visits;
+            var filteredVisits = this.visits;
             switch (filterDateIndexNumber) {
                 case FilterOrderMethod.IndexNumber.ThisWeek:
                     // DayOfWeek counts Sunday as 0, so (DayOfWeek + 6) % 7 days back is Monday: for a
                     // Wednesday (3) -2 days, for a Sunday -6 days. Sunday is six days later.
                     firstDate = firstDate.AddDays(-(((int)firstDate.DayOfWeek + 6) % 7));
                     lastDate = firstDate.AddDays(6);
-                    myBackupVisists = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
+                    filteredVisits = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
                 break;
                 case FilterOrderMethod.IndexNumber.NextWeek:
                     // Seven days past this week's Monday is next Monday, and lastDate is six days
                     // after that.
                     firstDate = firstDate.AddDays(-(((int)firstDate.DayOfWeek + 6) % 7) + 7);
                     lastDate = firstDate.AddDays(6);
-                    myBackupVisists = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
+                    filteredVisits = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
                     break;
                 case FilterOrderMethod.IndexNumber.ThisMonth:
                     firstDate = new DateTime(firstDate.Year, firstDate.Month, 1);
                     // First to last day of the month, e.g. February 2024 gives the 1st to the
                     // 29th.
                     lastDate = firstDate.AddMonths(1).AddDays(-1);
-                    myBackupVisists = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
+                    filteredVisits = this.visits.Where(v => v.dateConfirmedForExec >= firstDate && v.dateConfirmedForExec <= lastDate).ToList();
                     break;
                 default:
 
@@ -587,23 +587,23 @@ namespace TelviNix.Screens
             switch (filterOrderMethodIndexNumber) {
                 case FilterOrderMethod.IndexNumber.DateConfirmed:
                     if (!ascendingOrder) {
-                        Populate(myBackupVisists.OrderByDescending(v => v.dateConfirmedForExec).ToList());
+                        Populate(filteredVisits.OrderByDescending(v => v.dateConfirmedForExec).ToList());
                     } else {
-                        Populate(myBackupVisists.OrderBy(v => v.dateConfirmedForExec).ToList());
+                        Populate(filteredVisits.OrderBy(v => v.dateConfirmedForExec).ToList());
                     }
                 break;
                 case FilterOrderMethod.IndexNumber.LastVisitDate:
                     if (!ascendingOrder) {
-                        Populate(myBackupVisists.OrderByDescending(v => v.lastVisitDate).ToList());
+                        Populate(filteredVisits.OrderByDescending(v => v.lastVisitDate).ToList());
                     } else {
-                        Populate(myBackupVisists.OrderBy(v => v.lastVisitDate).ToList());
+                        Populate(filteredVisits.OrderBy(v => v.lastVisitDate).ToList());
                     }
                 break;
                 case FilterOrderMethod.IndexNumber.PosName:
                     if (!ascendingOrder) {
-                        Populate(myBackupVisists.OrderByDescending(v => v.pos.BusinessName).ToList());
+                        Populate(filteredVisits.OrderByDescending(v => v.pos.BusinessName).ToList());
                     } else {
-                        Populate(myBackupVisists.OrderBy(v => v.pos.BusinessName).ToList());
+                        Populate(filteredVisits.OrderBy(v => v.pos.BusinessName).ToList());
                     }
                 break;
             }
@@ -667,13 +667,13 @@ namespace TelviNix.Screens
             }
         }
 
-        private void lvInventoryProductsSwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
+        private void lvPointOfSalesSwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
         {
             // A new swipe disables the swipe icons until the swipe ends and sets the row index.
             this.itemIndex = -1;
         }
 
-        private void lvInventoryProductsSwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
+        private void lvPointOfSalesSwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
         {
             this.itemIndex = e.ItemIndex;
         }

@@ -25,11 +25,11 @@ namespace TelviNix.Screens
 		private const string numericRegex = "^\\d+$";
 		private const string decimalRegexWithThreeDecimals = "^[0-9]+(\\.[0-9]{1,3})?$";
 
-		public EvaluationPromotionScreen(long idPromotion, long checkEvaluate, long idSpace, long idVisit)
+		public EvaluationPromotionScreen(long idPromotion, long evaluationLevel, long idSpace, long idVisit)
 		{
 			InitializeComponent();
 			idPromo = idPromotion;
-			evaluationLevel = checkEvaluate;
+			this.evaluationLevel = evaluationLevel;
 			this.idSpace = idSpace;
 			this.idVisit = idVisit;
 			populateData();

@@ -52,7 +52,7 @@ namespace TelviNix.Screens
         {
             var orders = await App.Database.GetOrdersByIdPromotion(idPromo);
 
-            var currency = CultureInfo.CurrentCulture;
+            var culture = CultureInfo.CurrentCulture;
             var listOrders = new List<ExternalPromotionOrderDisplay>();
             foreach (var item in orders)
             {
@@ -61,7 +61,7 @@ namespace TelviNix.Screens
                     Id = item.Id,
                     IdPromotionProduct = item.IdPromotionProduct,
                     Quantity = Resx.AppResources.OrderedQuantity + ": " + item.Quantity.ToString(),
-                    OrderDate = item.OrderDate != null && item.OrderDate != DateTime.MinValue ? (Resx.AppResources.OrderDate + ": " + item.OrderDate.Value.ToLocalTime().ToString("d", currency)) : (Resx.AppResources.OrderDate + ": " + "ND"),
+                    OrderDate = item.OrderDate != null && item.OrderDate != DateTime.MinValue ? (Resx.AppResources.OrderDate + ": " + item.OrderDate.Value.ToLocalTime().ToString("d", culture)) : (Resx.AppResources.OrderDate + ": " + "ND"),
                     Wholesaler = Resx.AppResources.Distributor + ": " + item.Wholesaler,
                     Sku = item.Sku,
                     ProductName = item.ProductName,

@@ -158,7 +158,7 @@ namespace TelviNix.Screens
                 {
                     ConnectionManager cmgr = ConnectionManager.DefaultManager;
                     var users = await App.Database.GetUsers();
-                    var checkUser = cmgr.CheckUserAsyncOffline(users, eUsername.Text, ePassword.Text);
+                    var checkUser = cmgr.CheckUserOffline(users, eUsername.Text, ePassword.Text);
 
                     if (checkUser == checkUserResult.NoUserInDb)
                     {

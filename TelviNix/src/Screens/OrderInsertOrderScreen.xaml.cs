@@ -235,12 +235,12 @@ namespace TelviNix.Screens
             }
         }
 
-        private void lvInventoryProductsSwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
+        private void lvOrderSwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
         {
             itemIndex = -1;
         }
 
-        private void lvInventoryProductsSwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
+        private void lvOrderSwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
         {
             itemIndex = e.ItemIndex;
         }

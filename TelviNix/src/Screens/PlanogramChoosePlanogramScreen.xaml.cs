@@ -118,32 +118,32 @@ namespace TelviNix.Screens
                     // Row layout: the checkbox and name share row 0, the compliance ticks span
                     // rows 1 and 2 under the checkbox, the description is in row 1, the note is in
                     // row 2, and the PDF icon spans all three rows on the right.
-                    Grid gen = new Grid()
+                    Grid rowGrid = new Grid()
                     {
                         HeightRequest = 110
                     };
 
-                    gen.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-                    gen.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-                    gen.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                    rowGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                    rowGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                    rowGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-                    gen.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.35, GridUnitType.Star) });
-                    gen.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
-                    gen.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) });
+                    rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.35, GridUnitType.Star) });
+                    rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+                    rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) });
 
-                    SfCheckBox btn = new SfCheckBox
+                    SfCheckBox cbBindedToPos = new SfCheckBox
                     {
                         IsChecked = pu != null ? pu.BindedToPos : p.BindedToPos,
                         ClassId = i.ToString(),
                         IsThreeState = false,
                         HeightRequest = 30
                     };
-                    btn.StateChanged += CbBindedToPosCheckedChanged;
-                    cbsBindedToPos.Add(btn);
-                    gen.Children.Add(btn, 0, 0);
+                    cbBindedToPos.StateChanged += CbBindedToPosCheckedChanged;
+                    cbsBindedToPos.Add(cbBindedToPos);
+                    rowGrid.Children.Add(cbBindedToPos, 0, 0);
 
-                    gen.Children.Add(new Label { Text = p.Name }, 1, 0);
-                    gen.Children.Add(new Label { Text = p.Description }, 1, 1);
+                    rowGrid.Children.Add(new Label { Text = p.Name }, 1, 0);
+                    rowGrid.Children.Add(new Label { Text = p.Description }, 1, 1);
 
                     Grid compliance = new Grid();
                     compliance.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
@@ -162,42 +162,42 @@ namespace TelviNix.Screens
                     CachedImage cimagegreen = new CachedImage
                     {
                         Source = "planogramGreenTick.png",
-                        IsEnabled = btn.IsChecked.Value,
+                        IsEnabled = cbBindedToPos.IsChecked.Value,
                         Opacity = pu != null && pu.ComplianceLevel == 1? 1 :0.1,
                         ClassId = i + " " + 0,
                         HeightRequest = 30
                     };
 
                     TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
-                    tapGestureRecognizer.Tapped += TickTappedTapped;
+                    tapGestureRecognizer.Tapped += TickTapped;
 
                     cimagegreen.GestureRecognizers.Add(tapGestureRecognizer);
 
                     CachedImage cimageyellow = new CachedImage
                     {
                         Source = "planogramYellowTick.png",
-                        IsEnabled = btn.IsChecked.Value,
+                        IsEnabled = cbBindedToPos.IsChecked.Value,
                         Opacity = pu != null && pu.ComplianceLevel == 2 ? 1 : 0.1,
                         ClassId = i + " " + 1,
                         HeightRequest = 30
                     };
 
                     TapGestureRecognizer tapGestureRecognizer2 = new TapGestureRecognizer();
-                    tapGestureRecognizer2.Tapped += TickTappedTapped;
+                    tapGestureRecognizer2.Tapped += TickTapped;
 
                     cimageyellow.GestureRecognizers.Add(tapGestureRecognizer2);
 
                     CachedImage cimagered = new CachedImage
                     {
                         Source = "planogramRedTick.png",
-                        IsEnabled = btn.IsChecked.Value,
+                        IsEnabled = cbBindedToPos.IsChecked.Value,
                         Opacity = pu != null && pu.ComplianceLevel == 3 ? 1 : 0.1,
                         ClassId = i + " " + 2,
                         HeightRequest = 30
                     };
 
                     TapGestureRecognizer tapGestureRecognizer3 = new TapGestureRecognizer();
-                    tapGestureRecognizer3.Tapped += TickTappedTapped;
+                    tapGestureRecognizer3.Tapped += TickTapped;
 
                     cimagered.GestureRecognizers.Add(tapGestureRecognizer3);
 
@@ -209,7 +209,7 @@ namespace TelviNix.Screens
                     compliance.Children.Add(cimageyellow, 1, 0);
                     compliance.Children.Add(cimagered, 2, 0);
 
-                    gen.Children.Add(compliance, 0, 1);
+                    rowGrid.Children.Add(compliance, 0, 1);
                     Grid.SetRowSpan(compliance, 2);
 
                     Entry ePlanogramNote = new Entry
@@ -218,7 +218,7 @@ namespace TelviNix.Screens
                         Text = pu != null ? pu.ComplianceNotes : ""
                     };
                     ePlanogramsNotes.Add(ePlanogramNote);
-                    gen.Children.Add(ePlanogramNote, 1, 2);
+                    rowGrid.Children.Add(ePlanogramNote, 1, 2);
 
                     // The saved PDF path travels in ClassId so the tap handler can read it from
                     // the sender.
@@ -228,14 +228,14 @@ namespace TelviNix.Screens
                         Source = "PDFicon.png",
                     };
 
-                    var tapGestureRecognizerPrintEmailScreen = new TapGestureRecognizer();
-                    tapGestureRecognizerPrintEmailScreen.Tapped += OnPdfButtonClicked;
-                    cImage.GestureRecognizers.Add(tapGestureRecognizerPrintEmailScreen);
+                    var tapGestureRecognizerPdf = new TapGestureRecognizer();
+                    tapGestureRecognizerPdf.Tapped += OnPdfButtonClicked;
+                    cImage.GestureRecognizers.Add(tapGestureRecognizerPdf);
 
-                    gen.Children.Add(cImage, 2, 0);
+                    rowGrid.Children.Add(cImage, 2, 0);
                     Grid.SetRowSpan(cImage, 3);
 
-                    slPlanogram.Children.Add(gen);
+                    slPlanogram.Children.Add(rowGrid);
 
                     BoxView boxView = new BoxView
                     {
@@ -252,7 +252,7 @@ namespace TelviNix.Screens
             IsBusy = false;
         }
 
-        private void TickTappedTapped(object sender, EventArgs e)
+        private void TickTapped(object sender, EventArgs e)
         {
             // ClassId is split on the space into the row index and the tick index, as written in
             // Populate.

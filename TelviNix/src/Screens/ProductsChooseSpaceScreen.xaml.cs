@@ -82,7 +82,7 @@ namespace TelviNix.Screens
                     int photosCount = (await App.Database.GetPhotosByIdSpace(space.localId)).Count;
                     Brand brand = await App.Database.GetBrand((int)space.idBrand);
 
-                    SpaceDisplay spaceListView = new SpaceDisplay()
+                    SpaceDisplay spaceItem = new SpaceDisplay()
                     {
                         spaceType = spaceTypeName,
                         spaceName = isEnabled ? space.name : (space.name + " - " + Resx.AppResources.Deleted),
@@ -104,16 +104,16 @@ namespace TelviNix.Screens
                             && ((productsInvPost > 0 && visit.doInvPost) || !visit.doInvPost)))
                             || (Constants.SpaceCompletedSimpleConditions == true && (productsInvPre > 0 ||
                             productsInvPost > 0)))
-                            spaceListView.img += "Completed.png";
+                            spaceItem.img += "Completed.png";
                         else
-                            spaceListView.img += ".png";
+                            spaceItem.img += ".png";
                     }
                     else if(productsInvPost > 0)
-                        spaceListView.img += "Completed.png";
+                        spaceItem.img += "Completed.png";
                     else
-                        spaceListView.img += ".png";
+                        spaceItem.img += ".png";
 
-                    spaceDisplay.Add(spaceListView);
+                    spaceDisplay.Add(spaceItem);
                 }
             }
 
@@ -260,10 +260,10 @@ namespace TelviNix.Screens
 
             IsBusy = true;
 
-            int idSpaceVisit = Convert.ToInt32(((CachedImage)sender).ClassId);
-            if (idSpaceVisit > 0)
+            int idSpace = Convert.ToInt32(((CachedImage)sender).ClassId);
+            if (idSpace > 0)
             {
-                await App.Database.DeleteInventorySpacePhotos(idSpaceVisit);
+                await App.Database.DeleteInventorySpacePhotos(idSpace);
                 Populate();
             }
             IsBusy = false;
@@ -350,9 +350,9 @@ namespace TelviNix.Screens
                 mktgMaterialsCount = (await App.Database.GetInventoryMktgMaterials(space.Id, this.idVisit)).Count;
 
                 List<Photo> spacePhotos = await App.Database.GetPhotosByIdSpaceVisit(inventorySpacevisit.id);
-                foreach (Photo photos in spacePhotos)
+                foreach (Photo photo in spacePhotos)
                 {
-                    await App.Database.DeletePhoto(photos.id);
+                    await App.Database.DeletePhoto(photo.id);
                 }
                 await App.Database.DeleteSpaceVisitByIdSpace(spaceId);
             }

@@ -387,7 +387,7 @@ namespace TelviNix.Screens
             if (parameters == null) return;
 
             // The callback array is positional: 0 id, 1 delete, 2 delete promotions, 3 modify, 4
-            // price text, 5 quantity, 6 barcode, 7 promotion id, 8 promotion from price.
+            // price text, 5 quantity, 6 barcode, 7 promotion id, 8 promotion product modified.
             long productId = Convert.ToInt64(parameters[0]);
             bool delete = Convert.ToBoolean(parameters[1]);
 
@@ -426,8 +426,8 @@ namespace TelviNix.Screens
             // This runs for deletes and edits alike, flagging the promotion for the notes step
             // when confirming.
             Int32 idPromotion = Convert.ToInt32(parameters[7]);
-            Boolean idPromFromPrice = Convert.ToBoolean(parameters[8]);
-            if (idPromotion != 0 && idPromFromPrice)
+            Boolean promoProductModified = Convert.ToBoolean(parameters[8]);
+            if (idPromotion != 0 && promoProductModified)
             {
                 promotionProductsModified = true;
                 idPromotionModified = Convert.ToInt64(parameters[7]);

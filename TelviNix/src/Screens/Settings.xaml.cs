@@ -65,10 +65,10 @@ namespace TelviNix.Screens
             {
                 if (c.CanEditEvents)
                 {
-                    PickerPopupDisplayClass tmp = new PickerPopupDisplayClass();
-                    tmp.DisplayName = c.AccountName + " " + c.Name;
-                    tmp.Value = c.ExternalID;
-                    this.displayClassList.Add(tmp);
+                    PickerPopupDisplayClass calendarItem = new PickerPopupDisplayClass();
+                    calendarItem.DisplayName = c.AccountName + " " + c.Name;
+                    calendarItem.Value = c.ExternalID;
+                    this.displayClassList.Add(calendarItem);
                     if (c.ExternalID.CompareTo(calendarId) == 0)
                     {
                         selectedIndex = calendarIndex;
@@ -76,7 +76,7 @@ namespace TelviNix.Screens
                 }
                 // The counter advances for every calendar, including those skipped above, so
                 // selectedIndex points into the full calendars list rather than into
-                // displayClassList. Line 85 relies on this when it reads calendars[selectedIndex].
+                // displayClassList. The else branch below relies on this when it reads calendars[selectedIndex].
                 calendarIndex++;
             }
 

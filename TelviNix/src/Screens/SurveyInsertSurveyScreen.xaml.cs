@@ -112,11 +112,11 @@ namespace TelviNix.Screens
             Label titleLabel = new Label { Text = name, FontSize = 25f, TextColor = Color.FromHex("#E610218B") };
             slSurvey.Children.Add(titleLabel);
 
-            Label nameLabel = new Label { Text = headerDescription, FontSize = 20f };
-            slSurvey.Children.Add(nameLabel);
+            Label descriptionLabel = new Label { Text = headerDescription, FontSize = 20f };
+            slSurvey.Children.Add(descriptionLabel);
 
-            Label nameLabel2 = new Label { Text = headerIntructions, FontSize = 20f };
-            slSurvey.Children.Add(nameLabel2);
+            Label instructionsLabel = new Label { Text = headerIntructions, FontSize = 20f };
+            slSurvey.Children.Add(instructionsLabel);
 
 
 
@@ -129,43 +129,43 @@ namespace TelviNix.Screens
                     Orientation = StackOrientation.Horizontal,
                     Margin = new Thickness(10, 20, 10, 20)
                 };
-                BoxView p = new BoxView
+                BoxView leftLine = new BoxView
                 {
                     BackgroundColor = Color.Black,
                     HeightRequest = 2,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.Center
                 };
-                BoxView btn = new BoxView
+                BoxView rightLine = new BoxView
                 {
                     BackgroundColor = Color.Black,
                     HeightRequest = 2,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.Center
                 };
-                CachedImage s = new CachedImage
+                CachedImage diamondImage = new CachedImage
                 {
                     Source = "diamond.png",
                     WidthRequest = 30
                 };
 
-                sectionSL.Children.Add(p);
-                sectionSL.Children.Add(s);
-                sectionSL.Children.Add(btn);
+                sectionSL.Children.Add(leftLine);
+                sectionSL.Children.Add(diamondImage);
+                sectionSL.Children.Add(rightLine);
                 slSurvey.Children.Add(sectionSL);
 
-                Label v = new Label
+                Label sectionTitle = new Label
                 {
                     Text = section.Section.SectionName,
                     FontSize = 18,
                 };
-                slSurvey.Children.Add(v);
-                Label w = new Label
+                slSurvey.Children.Add(sectionTitle);
+                Label sectionSubtitle = new Label
                 {
                     Text = section.Section.SectionName,
                     FontSize = 15,
                 };
-                slSurvey.Children.Add(w);
+                slSurvey.Children.Add(sectionSubtitle);
 
                 foreach (SurveyQuestionExtended question in section.Questions)
                 {
@@ -312,12 +312,12 @@ namespace TelviNix.Screens
         /// </summary>
         private void ComboBoxSelectionChanging(object sender, Syncfusion.XForms.ComboBox.SelectionChangingEventArgs e)
         {
-            ComboBoxElement oldIndex = (ComboBoxElement)((Syncfusion.XForms.ComboBox.SfComboBox)sender).SelectedItem;
-            ComboBoxElement newIndex = (ComboBoxElement)e.Value;
-            if (oldIndex != null)
-                ChangeDependingElements(oldIndex.QuestionOptionId, false);
-            if (newIndex != null)
-                ChangeDependingElements(newIndex.QuestionOptionId, true);
+            ComboBoxElement oldItem = (ComboBoxElement)((Syncfusion.XForms.ComboBox.SfComboBox)sender).SelectedItem;
+            ComboBoxElement newItem = (ComboBoxElement)e.Value;
+            if (oldItem != null)
+                ChangeDependingElements(oldItem.QuestionOptionId, false);
+            if (newItem != null)
+                ChangeDependingElements(newItem.QuestionOptionId, true);
         }
         /// <summary>
         /// Shows or hides every answer control and header that depends on the given question option
@@ -443,8 +443,8 @@ namespace TelviNix.Screens
 
             // Hidden questions are skipped. Their group rows stay zero and pass, so a hidden
             // required group is not enforced.
-            List<AnswerFeature> listToSave = listAnswers.FindAll(la => la.IsVisible);
-            foreach (AnswerFeature answer in listToSave)
+            List<AnswerFeature> visibleAnswers = listAnswers.FindAll(la => la.IsVisible);
+            foreach (AnswerFeature answer in visibleAnswers)
             {
                 switch (answer.QuestionTypeId)
                 {

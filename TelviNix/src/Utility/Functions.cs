@@ -31,7 +31,7 @@ namespace TelviNix.Utility
             return Environment.GetEnvironmentVariable("TELVINIX_KEY_SECRET") ?? "telvinix-mobile-key";
         }
 
-        public static string GetDeviceCountry()
+        public static string GetDeviceLanguage()
         {
             return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
         }
