@@ -9,7 +9,7 @@ namespace TelviNix
     {
         public enum InventoryType { PreDOWithoutCategory = 1, PostDOWithoutCategory = 2 }
 
-        // Backend address (ends in "/"); TELVINIX_URL overrides it on this machine.
+        // Backend address (ends in "/"); the TELVINIX_URL environment variable overrides it.
         public static readonly string ApplicationURL = Environment.GetEnvironmentVariable("TELVINIX_URL") ?? "https://salesportal.example/";
         public static readonly string ApplicationVersion = "1.0.0";
 
