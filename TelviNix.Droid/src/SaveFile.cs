@@ -4,7 +4,6 @@ using System.IO;
 using Xamarin.Forms;
 
 
-using TelviNix.Droid;
 using TelviNix.Interfaces;
 
 [assembly: Dependency(typeof(TelviNix.Droid.SaveFile))]

@@ -1,6 +1,5 @@
 using System.IO;
 using Android.Graphics;
-using Java.Nio;
 
 [assembly: Xamarin.Forms.Dependency(typeof(TelviNix.Droid.Implementation.ImageResizer))]
 
@@ -16,15 +15,13 @@ namespace TelviNix.Droid.Implementation
             int height = originalImage.Height;
             // Casts truncate: 1000x750 at scale 0.5 gives 500x375; a side below 1 becomes 0 and
             // scaling fails.
-            Bitmap bitmaps = Bitmap.CreateScaledBitmap(originalImage, (int)(width * scale), (int)(height * scale), false);
+            Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)(width * scale), (int)(height * scale), false);
 
             using (var ms = new MemoryStream())
             {
-                var byteBuffer = ByteBuffer.Allocate(bitmaps.ByteCount);
-                bitmaps.CopyPixelsToBuffer(byteBuffer);
-                bitmaps.Compress(Bitmap.CompressFormat.Jpeg, 75, ms);
+                resizedImage.Compress(Bitmap.CompressFormat.Jpeg, 75, ms);
                 originalImage.Recycle();
-                bitmaps.Recycle();
+                resizedImage.Recycle();
                 return ms.ToArray();
             }
         }

@@ -10,7 +10,7 @@ namespace TelviNix.Droid.Implementation
         public Stream LoadFromfile(string fileName)
         {
             // The caller owns the returned stream; a missing file throws FileNotFoundException.
-            return File.OpenRead(fileName.ToString());
+            return File.OpenRead(fileName);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Graphics (Bitmap, BitmapFactory) and Java.Nio.ByteBuffer:
+// Stand-in for Mono.Android's Android.Graphics (Bitmap, BitmapFactory):
 // decoding, scaling and JPEG encoding are done by SkiaSharp.
 using System;
 using System.IO;
@@ -15,12 +15,9 @@ namespace Android.Graphics
 
         public int Width => Sk.Width;
         public int Height => Sk.Height;
-        public int ByteCount => Sk.ByteCount;
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) =>
             new Bitmap(src.Sk.Resize(new SKSizeI(dstWidth, dstHeight), filter ? new SKSamplingOptions(SKFilterMode.Linear) : SKSamplingOptions.Default));
-
-        public void CopyPixelsToBuffer(Java.Nio.ByteBuffer dst) => dst.Put(Sk.GetPixelSpan());
 
         public bool Compress(CompressFormat format, int quality, Stream stream) => Sk.Encode(stream, SKEncodedImageFormat.Jpeg, quality);
 
@@ -33,23 +30,6 @@ namespace Android.Graphics
         {
             var sk = SKBitmap.Decode(new ReadOnlySpan<byte>(data, offset, length));
             return sk == null ? null : new Bitmap(sk);
-        }
-    }
-}
-
-namespace Java.Nio
-{
-    public class ByteBuffer
-    {
-        byte[] array;
-        int position;
-
-        public static ByteBuffer Allocate(int capacity) => new ByteBuffer { array = new byte[capacity] };
-
-        internal void Put(ReadOnlySpan<byte> src)
-        {
-            src.CopyTo(array.AsSpan(position));
-            position += src.Length;
         }
     }
 }
